@@ -15,7 +15,7 @@ using GARVAREN.Core.Interfaces;
 using GARVAREN.Entity.Enums;
 using GARVAREN.Entity.Models;
 using GARVAREN.Entity.Models.DTO;
-using GARVAREN.Infrastructure;
+using GARVAREN.Service.Helper;
 
 namespace GARVAREN.App.Models
 {
@@ -411,7 +411,7 @@ namespace GARVAREN.App.Models
         {
             get
             {
-                return (IsConnected && AtomModel.connectingFrom != ConnectingFrom.DEDICATED_PAGE && AtomModel.SelectedProtocol?.ToLower() != "wireguard");
+                return (IsConnected && AtomModel.connectingFrom != ConnectingFrom.Dedicated && AtomModel.SelectedProtocol?.ToLower() != "wireguard");
             }
         }
 
@@ -719,7 +719,7 @@ namespace GARVAREN.App.Models
         {
             get
             {
-                return ConnectedTo == ConnectedTo.ShowConnection || ConnectedTo == ConnectedTo.ShowConnectionReal || ConnectedTo == ConnectedTo.HomePage;
+                return ConnectedTo == ConnectedTo.None || ConnectedTo == ConnectedTo.Disconnected || ConnectedTo == ConnectedTo.Connect || ConnectedTo == ConnectedTo.Country || ConnectedTo == ConnectedTo.QuickConnect;
             }
         }
 
@@ -1239,11 +1239,11 @@ namespace GARVAREN.App.Models
                 Common.lstFavoriteLocation = new List<LocationModel>();
             }
 
-            if (AtomModel.connectingFrom == ConnectingFrom.MAIN_PAGE || AtomModel.connectingFrom == ConnectingFrom.SIDEBAR_SMART)
+            if (AtomModel.connectingFrom == ConnectingFrom.Country || AtomModel.connectingFrom == ConnectingFrom.Quickconnect)
             {
                 IsFavorite = Common.lstFavoriteLocation.Any(x => x.Name == currentStatus.Country);
             }
-            else if (AtomModel.connectingFrom == ConnectingFrom.LOCATIONSLIST)
+            else if (AtomModel.connectingFrom == ConnectingFrom.City)
             {
                 IsFavorite = Common.lstFavoriteLocation.Any(x => x.Name == currentStatus.City);
             }
@@ -1296,8 +1296,8 @@ namespace GARVAREN.App.Models
                 Country = currentStatus.Country;
             }
             else if (currentStatus.CurrentStatus == GARVAREN.Entity.Enums.CurrentStatus.Connected &&
-                     (AtomModel.connectingFrom == ConnectingFrom.MAIN_PAGE ||
-                      AtomModel.connectingFrom == ConnectingFrom.DEDICATED_PAGE))
+                     (AtomModel.connectingFrom == ConnectingFrom.Country ||
+                      AtomModel.connectingFrom == ConnectingFrom.Dedicated))
             {
                 Country = AtomModel.BeforeConnectionLocation;
             }
@@ -1307,7 +1307,7 @@ namespace GARVAREN.App.Models
                 City = currentStatus.City;
             }
             else if (currentStatus.CurrentStatus == GARVAREN.Entity.Enums.CurrentStatus.Connected &&
-                     (AtomModel.connectingFrom == ConnectingFrom.LOCATIONSLIST))
+                     (AtomModel.connectingFrom == ConnectingFrom.City))
             {
                 City = AtomModel.BeforeConnectionLocation;
             }
@@ -1524,23 +1524,25 @@ namespace GARVAREN.App.Models
         public MessageBoxResponse ShowAccountExpiredMessage(string message)
         {
             Logger.Info("ConnectionStatus - ShowAccountExpiredMessage - " + "message:" + message);
-            if (MessageBoxExtended.Show((string.IsNullOrEmpty(message) ? Resources.AccountExpiredMessage : message),
-                Resources.AccountExpired, MessageBoxButton.YesNo, Resources.GARVARENAlert, false, Resources.RenewNow, Resources.Cancel) == MessageBoxResult.OK)
+            var messageBox = new ViewModels.MessageBoxViewModel { Message = string.IsNullOrEmpty(message) ? Resources.AccountExpiredMessage : message };
+            new WindowManager().ShowDialog(messageBox);
+            if (messageBox.MessageBoxResponse == MessageBoxResponse.Primary)
             {
                 BrowserHelper.OpenBrowser("", Common.GenerateLink("https://auth.provider.example/realms/Members/protocol/openid-connect/auth?client_id=YOUR_CLIENT_ID&scope=openid%20email%20profile&response_type=code&redirect_uri=https%3A%2F%2Fmy.provider.example%2Fapi%2Fauth%2Fcallback%2Fkeycloak&state=YOUR_STATE&code_challenge=YOUR_CODE_CHALLENGE&code_challenge_method=S256"), true);
             }
-            return MessageBoxResponse.Primary;
+            return messageBox.MessageBoxResponse ?? MessageBoxResponse.Tertiary;
         }
 
         public MessageBoxResponse ShowGigaNewsAccountExpiredMessage(string message)
         {
             Logger.Info("ConnectionStatus - ShowGigaNewsAccountExpiredMessage - " + "message:" + message);
-            if (MessageBoxExtended.Show((string.IsNullOrEmpty(message) ? Resources.GigaAccountExpiredMessage : message),
-                Resources.AccountExpired, MessageBoxButton.YesNo, Resources.GARVARENAlert, false, Resources.RenewNow, Resources.Cancel) == MessageBoxResult.OK)
+            var messageBox = new ViewModels.MessageBoxViewModel { Message = string.IsNullOrEmpty(message) ? Resources.GigaAccountExpiredMessage : message };
+            new WindowManager().ShowDialog(messageBox);
+            if (messageBox.MessageBoxResponse == MessageBoxResponse.Primary)
             {
                 BrowserHelper.OpenBrowser("", Common.GenerateLink("https://auth.provider.example/realms/Members/protocol/openid-connect/auth?client_id=YOUR_CLIENT_ID&scope=openid%20email%20profile&response_type=code&redirect_uri=https%3A%2F%2Fmy.provider.example%2Fapi%2Fauth%2Fcallback%2Fkeycloak&state=YOUR_STATE&code_challenge=YOUR_CODE_CHALLENGE&code_challenge_method=S256"), true);
             }
-            return MessageBoxResponse.Primary;
+            return messageBox.MessageBoxResponse ?? MessageBoxResponse.Tertiary;
         }
 
         /// <summary>

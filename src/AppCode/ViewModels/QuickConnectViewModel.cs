@@ -12,16 +12,15 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
 
-using GARVAREN.App.Factories;
 using GARVAREN.App.Helper;
 using GARVAREN.App.Models;
-using GARVAREN.App.Models.EventsModel;
 using GARVAREN.App.Properties;
 using GARVAREN.App.UserControls;
 using GARVAREN.Entity.Enums;
 using GARVAREN.Entity.Models;
 using GARVAREN.Service.Contracts;
 using GARVAREN.Service.Helper;
+using GARVAREN.App.Extension;
 
 namespace GARVAREN.App.ViewModels
 {
@@ -186,7 +185,7 @@ namespace GARVAREN.App.ViewModels
                 {
                     if (Common.IsExpiredUser) // ALL Expired Accounts Needs to be show sticky banner
                     {
-                        if (Common.IsElteNia)
+                        if (Common.IsGigaNews)
                         {
 
                             await _events.PublishOnUIThreadAsync(new OnErrorMessage
@@ -305,7 +304,7 @@ namespace GARVAREN.App.ViewModels
                     var statusModel = new StatusModel
                     {
                         StatusString = Resources.ConnectionStatusConnected,
-                        CurrentStatus = CurrentStatus.Connected,
+                        CurrentStatus = GARVAREN.Entity.Enums.CurrentStatus.Connected,
                         IsFromReconnectOnLaunch = true
                     };
 
@@ -331,7 +330,7 @@ namespace GARVAREN.App.ViewModels
                             {
                                 Country = _countriesConnectViewModel.FastestLocation.CountrySlug,
                                 City = _countriesConnectViewModel.FastestLocation.City.Name,
-                                CurrentStatus = CurrentStatus.Disconnected
+                                CurrentStatus = GARVAREN.Entity.Enums.CurrentStatus.Disconnected
                             });
                         }
                         catch (Exception e)
@@ -381,7 +380,7 @@ namespace GARVAREN.App.ViewModels
             var statusModel = new StatusModel
             {
                 StatusString = Resources.ConnectionStatusConnected,
-                CurrentStatus = CurrentStatus.Connected,
+                CurrentStatus = GARVAREN.Entity.Enums.CurrentStatus.Connected,
                 IsFromReconnectOnLaunch = true
             };
             try
@@ -415,8 +414,11 @@ namespace GARVAREN.App.ViewModels
             {
 
                 ConnectionStatus.ShowSessionRatingSubmittedTimerStarted = true;
+                PostSessionFeedbackThankyouLabelTimer = new System.Timers.Timer(TimeSpan.FromSeconds(5).TotalMilliseconds);
+                PostSessionFeedbackThankyouLabelTimer.Elapsed += PostSessionFeedbackThankyouLabelTimer_Elapsed;
+                PostSessionFeedbackThankyouLabelTimer.Start();
 
-                SessionRatedType = RatedType.none;
+                SessionRatedType = RatedType.None;
             }
             catch (Exception e)
             {
@@ -557,7 +559,7 @@ namespace GARVAREN.App.ViewModels
                 {
                     ConnectionStatus.ShowSpeedTestProgressRingBeforeConnection = false;
                 }
-                _countriesConnectViewModel.ConnectLocationFromSidePanel(ConnectionStatus.RecentlyConnected, ConnectedTo.Recent);
+                _countriesConnectViewModel.ConnectLocationFromSidePanel(ConnectionStatus.RecentlyConnected, ConnectedTo.RecentLocation);
             }
             catch (Exception e)
             {
@@ -659,7 +661,7 @@ namespace GARVAREN.App.ViewModels
 
                     if (IsFromAutoConnectOnLaunch)
                     {
-                        AtomModel.connectionInitiatedBy = ConnectionInitiatedBy.AutoConnect;
+                        AtomModel.connectionInitiatedBy = ConnectionInitiatedBy.System;
                     }
                     if (_countriesConnectViewModel.FastestLocation?.City != null)
                     {
@@ -669,7 +671,7 @@ namespace GARVAREN.App.ViewModels
                         {
                             Country = _countriesConnectViewModel.FastestLocation.CountrySlug,
                             City = _countriesConnectViewModel.FastestLocation.City.Name,
-                            CurrentStatus = CurrentStatus.Disconnected
+                            CurrentStatus = GARVAREN.Entity.Enums.CurrentStatus.Disconnected
                         });
     
                         var protocol = string.Empty;
@@ -690,7 +692,7 @@ namespace GARVAREN.App.ViewModels
                         SetCountryCityFlag(new StatusModel()
                         {
                             Country = _countriesConnectViewModel.FastestLocation.Name,
-                            CurrentStatus = CurrentStatus.Disconnected
+                            CurrentStatus = GARVAREN.Entity.Enums.CurrentStatus.Disconnected
                         });
                         var protocol = string.Empty;
                         if (Common.UserSettings.IsAutomaticProtocol)
@@ -727,9 +729,9 @@ namespace GARVAREN.App.ViewModels
                         {
                             MessageBoxResponse response = MessageBoxResponse.Primary;
 
-                            if (Common.IsElteNia)
+                            if (Common.IsGigaNews)
                             {
-                                response = ShowElteNiaAccountExpiredMessage(Common.AccountExpiredMessage);
+                                response = ShowGigaNewsAccountExpiredMessage(Common.AccountExpiredMessage);
                             }
                             else
                             {
@@ -817,7 +819,7 @@ namespace GARVAREN.App.ViewModels
                 #region Auto Update
                 if (AtomModel.UpdateType != UpdateType.None)
                 {
-                    if (AtomModel.UpdateType == UpdateType.ForceUpdate)
+                    if (AtomModel.UpdateType == UpdateType.AUTO)
                     {
                         await _updateViewModel.AutoUpdate(false);
                     }
@@ -901,7 +903,7 @@ namespace GARVAREN.App.ViewModels
                     if (AtomModel.IsIksEnable && AtomModel.IsIksEnableAtAtom)
                     {
                         var confirmCancel = MessageBoxExtended.Show(Resources.IksCancelWarning, Resources.Warning, MessageBoxButton.YesNo, Resources.Warning, false, Resources.Yes, Resources.No);
-                        if ((confirmCancel == MessageBoxResult.No) || confirmCancel == MessageBoxResult.OK)
+                        if ((confirmCancel == MessageBoxResult.No) || confirmCancel == MessageBoxResult.Cancel || confirmCancel == MessageBoxResult.None)
                         {
                             return;
                         }
@@ -950,14 +952,14 @@ namespace GARVAREN.App.ViewModels
         {
             get
             {
-                return !ConnectionStatus.IsSessionRate && SessionRatedType == RatedType.dislike;
+                return !ConnectionStatus.IsSessionRate && SessionRatedType == RatedType.ThumbsDown;
             }
         }
 
         private RatedType SessionRatedType { get; set; }
         public void SessionThumbUp()
         {
-            SessionRatedType = RatedType.like;
+            SessionRatedType = RatedType.ThumbsUp;
             Common.LocationRatedType = SessionRatedType;
             ConnectionStatus.IsSessionRate = true;
             NotifyOfPropertyChange(() => IsSessionRatedBadSeleted);
@@ -1108,7 +1110,7 @@ namespace GARVAREN.App.ViewModels
                 connectionDetailsViewModel.IsDisplayPortsLoader = true;
                 if (!AtomModel.IsEnableNetworkAnalysis)
                 {
-                    IsDisplaySpeedMeasurmentLoader = false;
+                    connectionDetailsViewModel.IsDisplaySpeedMeasurmentLoader = false;
                 }
 
                 if (connectionDetailsViewModel.EnabledPortsText.IsStringNullorEmptyorWhitespace() && !connectionDetailsViewModel.IsPFRetryEnabled)

@@ -620,10 +620,10 @@ namespace GARVAREN.App.ViewModels
         {
             DateTime origionalDateTime = Common.bgVpnModel.ConnectedTime;
             DateTime nowDate = DateTime.UtcNow;
-            ConnectedSeconds = (int)(nowDate.Subtract(origionalDateTime).TotalSeconds);
-            ConnectedMinutes = (int)(nowDate.Subtract(origionalDateTime).TotalMinutes);
-            ConnectedHours = (int)(nowDate.Subtract(origionalDateTime).TotalHours);
-            ConnectedDays = (int)(nowDate.Subtract(origionalDateTime).TotalDays);
+            ConnectedSeconds = nowDate.Subtract(origionalDateTime).Seconds;
+            ConnectedMinutes = nowDate.Subtract(origionalDateTime).Minutes;
+            ConnectedHours = nowDate.Subtract(origionalDateTime).Hours;
+            ConnectedDays = nowDate.Subtract(origionalDateTime).Days;
             ConnectionStatus.Graph_Timer?.Stop();
             ConnectionStatus.Graph_Timer?.Start();
         }
@@ -673,7 +673,7 @@ namespace GARVAREN.App.ViewModels
                             AtomModel.IsCancelled = false;
                             ConnectionStatus.ConnectedTo = ConnectedTo.QuickConnect;
                             AtomModel.connectingFrom = Entity.Enums.ConnectingFrom.City;
-                            AtomModel.selectedInterfaceScreen = Entity.Enums.SelectedInterfaceScreen.Main;
+                            AtomModel.selectedInterfaceScreen = Entity.Enums.SelectedInterfaceScreen.Dashboard;
                             AtomModel.connectionInitiatedBy = Entity.Enums.ConnectionInitiatedBy.Tray;
                             if (_countriesConnectViewModel.FastestLocation != null)
                             {
@@ -812,7 +812,7 @@ namespace GARVAREN.App.ViewModels
                     {
                         await _updateViewModel.AutoUpdate(true);
                     }
-                    AtomModel.UpdateType = UpdateType.NONE;
+                    AtomModel.UpdateType = UpdateType.None;
                 }
             }
             catch (Exception)

@@ -8,15 +8,12 @@ using System.Windows.Threading;
 using System.Windows.Media;
 using GARVAREN.App.Models;
 using GARVAREN.Entity.Enums;
-using GARVAREN.Entity.Helpers;
-using GARVAREN.Entity.Models.AtomModel;
+using GARVAREN.Entity.Models;
 using GARVAREN.Entity.Models.DTO;
 using GARVAREN.Service.Contracts;
 using GARVAREN.Service.Services;
-using GARVAREN.Infrastructure;
 using GARVAREN.App.UserControls;
-using GARVAREN.Infrastructure.IPCServices;
-using Microsoft.Toolkit.Uwp.Notifications;
+using GARVAREN.Service.Helper;
 
 
 namespace GARVAREN.App.ViewModels
@@ -299,7 +296,7 @@ namespace GARVAREN.App.ViewModels
                     Comment = string.Empty;
                     IsLoading = false;
                     // Display success message
-                    UserControls.MessageBoxExtended.Show(string.Format(Properties.Resources.SupportTicketCreated, TicketNumber), Properties.Resources.SupportTicketHeading, MessageBoxButton.OK, "", false, "", Properties.Resources.OK, true);
+                    UserControls.MessageBoxExtended.Show(string.Format(Properties.Resources.SupportTicketCreated, TicketNumber), Properties.Resources.SupportTicketHeading, MessageBoxButton.OK, "", false, Properties.Resources.OK, "", true);
                 }
                 else
                 {

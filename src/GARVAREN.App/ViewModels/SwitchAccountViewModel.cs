@@ -4,10 +4,10 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using GARVAREN.App.Models;
 using GARVAREN.Entity.Enums;
-using GARVAREN.Entity.Models.AtomModel;
+using GARVAREN.Entity.Models;
 using GARVAREN.Entity.Models.DTO;
 using GARVAREN.Service.Contracts;
-using GARVAREN.Infrastructure.IPCServices;
+using GARVAREN.Service.Helper;
 
 namespace GARVAREN.App.ViewModels
 {

@@ -42,7 +42,7 @@ namespace GARVAREN.App.Views
             proc.Arguments = $"-app_version_string {Common.ProductFileVersion} -app_build_number " +
                 $"{Common.ProductBuildVersion} -app_release_code {Common.ReleaseTypeCode} -os_version \"{Common.OSName}\" " +
                 $"-user_id { QuoteArgument(string.IsNullOrEmpty(AtomModel.Username) ? "-1" : AtomModel.Username) } -live_version { QuoteArgument(this.LiveVersion) } " +
-                $"-setup_url { QuoteArgument(this.SetupUrl) } -release_notes_url { QuoteArgument((System.Windows.Application.Current as App).UrlRelease) } " +
+                $"-setup_url { QuoteArgument(this.SetupUrl) } -release_notes_url { QuoteArgument(this.ReleaseUrl) } " +
                 $"-app_forced { (AtomModel.IsUpdateForced == true ? "true" : "false") } " +
                 $"-app_auto_update { AtomModel.IsAutoUpdateEnabled }";
 

@@ -12,9 +12,9 @@ using GARVAREN.Entity.Models;
 using GARVAREN.Service.Contracts;
 using GARVAREN.Service.Helper;
 using GARVAREN.Descifrar;
+using GARVAREN.Core.Interfaces;
 using GARVAREN.Entity.Models.DTO;
 using GARVAREN.App.Models;
-using MahApps.Metro.Controls.Dialogs;
 using MahApps.Metro.Controls;
 using GARVAREN.App.Helper;
 using GARVAREN.App.Interface;
@@ -105,11 +105,13 @@ namespace GARVAREN.App.ViewModels
                 QuickConnectViewModel,
                 CountriesConnectViewModel,
                 IoC.Get<ProfileViewModel>(),
-                IoC.Get<GARVARENDevicesViewModel>(),
+                IoC.Get<DevicesViewModel>(),
                 IoC.Get<SupportViewModel>(),
                 IoC.Get<SettingsViewModel>(),
+                IoC.Get<ReferAFriendViewModel>(),
             };
             MainItems = dashboardViewModels;
+            OptionItems = new BindableCollection<object> { IoC.Get<SettingsViewModel>() };
 
             if (AtomModel.ISSDKInitialized && AtomModel.IsConnected)
             {
@@ -269,11 +271,11 @@ namespace GARVAREN.App.ViewModels
 
         private void RedirectToLastActiveTab()
         {
-            if (AtomModel.ActiveTab == TabScreen.GARVARENQuickConnect)
+            if (AtomModel.ActiveTab == TabScreen.Home)
             {
                 _events?.PublishOnUIThread(new NavigateToRequest()
                 {
-                    ViewModelType = typeof(GARVARENQuickConnectViewModel)
+                    ViewModelType = typeof(QuickConnectViewModel)
                 });
             }
             else if (AtomModel.ActiveTab == TabScreen.GARVARENSmartConnect)
@@ -308,14 +310,14 @@ namespace GARVAREN.App.ViewModels
             {
                 _events?.PublishOnUIThread(new NavigateToRequest()
                 {
-                    ViewModelType = typeof(GARVARENSettingsViewModel)
+                    ViewModelType = typeof(SettingsViewModel)
                 });
             }
             else if (AtomModel.ActiveTab == TabScreen.DedicatedIPLocations)
             {
                 _events?.PublishOnUIThread(new NavigateToRequest()
                 {
-                    ViewModelType = typeof(GARVARENDevicesViewModel)
+                    ViewModelType = typeof(DevicesViewModel)
                 });
             }
         }
@@ -764,6 +766,8 @@ namespace GARVAREN.App.ViewModels
                         {
                             settingsViewModel.SelectedSettingsTab = navigationRequest.SelectedSettingsTab;
                         }
+                        CustomSelectedItemIndex = MainItems.IndexOf(OptionItems[optionItemsIndex]);
+                        ActivateItem(OptionItems[optionItemsIndex]);
                     }
                     else
                     {
@@ -774,6 +778,7 @@ namespace GARVAREN.App.ViewModels
                         if (mainItemsIndex >= 0)
                         {
                             CustomSelectedItemIndex = mainItemsIndex;
+                            ActivateItem(MainItems[mainItemsIndex]);
                         }
                     }
                 }
@@ -1291,19 +1296,19 @@ namespace GARVAREN.App.ViewModels
                             Common.VpnUsernames = Common.loginReply.body.VPNUsers;
                             Common.SelectedVpnUsername = Common.VpnUsernames?.Where(x => x.username == Common.SelectedVpnUsername.username).FirstOrDefault();
 
-                            if (Common.SelectedVpnUsername?.status == UserStatusCode.USER_EXPIRRED.ToString())
+                            if (Common.SelectedVpnUsername?.status == UserStatusCode.Expired.ToString())
                             {
                                 IsExpired = true;
                                 IsLoading = false;
                                 return;
                             }
-                            else if (Common.SelectedVpnUsername?.status == UserStatusCode.USER_SUSPENDED.ToString())
+                            else if (Common.SelectedVpnUsername?.status == UserStatusCode.Disabled.ToString())
                             {
                                 IsDisabled = true;
                                 IsLoading = false;
                                 return;
                             }
-                            else if (Common.loginReply.body.Method != LoginMethod.EMAIL.ToString())
+                            else if (Common.loginReply.body.Method != LoginMethod.email.ToString())
                             {
                                 LoginReply passwordReply = await _dialerToServerService.GetAuthenticationKeyByUserName(Common.SelectedVpnUsername?.username.ToLower(), AtomModel.UUID);
 
@@ -1320,7 +1325,7 @@ namespace GARVAREN.App.ViewModels
                                 {
                                     if (passwordReply.body != null && !passwordReply.body.is_migrated)
                                     {
-                                        ShowMessageBox(MessageBoxFor.RegularMigrationAlert, passwordReply.header.response_code);
+                                        ShowMessageBox(MessageBoxFor.AccountNotAvailable, passwordReply.header.response_code);
                                         return;
                                     }
                                     else
@@ -1334,7 +1339,7 @@ namespace GARVAREN.App.ViewModels
 
                             }
 
-                            if (AtomModel.connectingFrom == ConnectingFrom.NearestLocation)
+                            if (AtomModel.connectingFrom == ConnectingFrom.Quickconnect)
                             {
                                 if (IsRetryAble)
                                 {
@@ -1402,7 +1407,7 @@ namespace GARVAREN.App.ViewModels
                 case MessageBoxFor.VPNUserNotFound:
                     ClearUTC();
                     break;
-                case MessageBoxFor.RegularMigrationAlert:
+                case MessageBoxFor.AccountNotAvailable:
                     if (MessageBoxExtended.Show(Resources.AccountNotAvailableMessage + code.ToString(), Resources.MessageBoxSorryCaption, MessageBoxButton.OKCancel, Resources.GARVARENAlert, false, Resources.ContactSupport, Resources.Cancel) == MessageBoxResult.OK)
                     {
                         BrowserHelper.OpenBrowser("", "https://www.vpnprovider.example/", true);
@@ -1512,7 +1517,7 @@ namespace GARVAREN.App.ViewModels
         }
         public void ContactSupport()
         {
-            if (AtomModel.connectingFrom != ConnectingFrom.NearestLocation)
+            if (AtomModel.connectingFrom != ConnectingFrom.Quickconnect)
             {
                 if (!string.IsNullOrEmpty(ActionButtonUrl))
                 {
@@ -1571,6 +1576,7 @@ namespace GARVAREN.App.ViewModels
             CustomSelectedOptionsItemIndex = -1;
             var settingsTabIndex = GetSettingsTabIndex();
             CustomSelectedItemIndex = settingsTabIndex;
+            ChangeActiveItem(MainItems[settingsTabIndex], false);
         }
 
         public void RedirectToSplit()
@@ -1579,11 +1585,12 @@ namespace GARVAREN.App.ViewModels
             CustomSelectedOptionsItemIndex = -1;
             var settingsTabIndex = GetSettingsTabIndex();
             CustomSelectedItemIndex = settingsTabIndex;
+            ChangeActiveItem(MainItems[settingsTabIndex], false);
         }
 
         private int GetSettingsTabIndex()
         {
-            var firstOrDefault = MainItems.FirstOrDefault(x => x?.GetType() == typeof(GARVARENSettingsViewModel));
+            var firstOrDefault = MainItems.FirstOrDefault(x => x?.GetType() == typeof(SettingsViewModel));
             return MainItems.IndexOf(firstOrDefault);
         }
 
@@ -1643,7 +1650,7 @@ namespace GARVAREN.App.ViewModels
                         if (Common.UserSettings.SelectedAutoConnectOption != null && !string.IsNullOrEmpty(Common.UserSettings.SelectedAutoConnectOption.Name))
                         {
                             AtomModel.selectedInterfaceScreen = SelectedInterfaceScreen.ConnectOnLaunch;
-                            AtomModel.connectionInitiatedBy = ConnectionInitiatedBy.ConnectFromAutoConnect;
+                            AtomModel.connectionInitiatedBy = ConnectionInitiatedBy.System;
                             AtomModel.ConnectedTo = ConnectedTo.AutoConnectFeature;
                             switch (Common.UserSettings.SelectedAutoConnectOption.Name)
                             {                              

@@ -60,7 +60,7 @@ namespace GARVAREN.App.ViewModels
             {
                 _AutherizationCode = value;
                 NotifyOfPropertyChange(() => AutherizationCode);
-                NotifyOfPropertyChange(() => CanLogin);
+                NotifyOfPropertyChange(() => CanAuthLogin);
             }
         }
 
@@ -104,7 +104,7 @@ namespace GARVAREN.App.ViewModels
         /// <value>
         ///   <c>true</c> if this instance can login; otherwise, <c>false</c>.
         /// </value>
-        public bool CanLogin
+        public bool CanAuthLogin
         {
             get
             {

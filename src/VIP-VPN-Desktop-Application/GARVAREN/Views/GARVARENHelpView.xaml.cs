@@ -1,13 +1,13 @@
 using System.Web;
 using System.Windows;
 using System.Windows.Controls;
-using GARVAREN.Entity.Model;
+using GARVAREN.Entity.Models;
 using GARVAREN.App.Models;
 using GARVAREN.App.Properties;
 using GARVAREN.App.Interface;
 using GARVAREN.App.UserControls;
 using System.Management;
-using GARVAREN.Entity.DTO;
+using GARVAREN.Entity.Models.DTO;
 using GARVAREN.App.ViewModels;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;

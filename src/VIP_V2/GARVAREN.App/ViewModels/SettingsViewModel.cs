@@ -18,7 +18,7 @@ using GARVAREN.Entity.Enums;
 using GARVAREN.Entity.Models;
 using GARVAREN.Service.Contracts;
 using GARVAREN.Service.Helper;
-using GARVAREN.Service.Service;
+using GARVAREN.Service.Services;
 using Common = GARVAREN.Service.Helper.Common;
 using static GARVAREN.App.Properties.Settings;
 
@@ -161,7 +161,7 @@ namespace GARVAREN.App.ViewModels
                 CustomSelectedItemIndex = Common.SettingsTabIndex;
                 Common.SettingsTabIndex = -1;
             }
-            AtomModel.ActiveTab = TabScreen.Pay;
+            AtomModel.ActiveTab = TabScreen.GARVARENSetting;
             await _events.PublishOnUIThreadAsync(new OnErrorMessage { IsError = false });
             IsLoading = true;
 
@@ -349,7 +349,9 @@ namespace GARVAREN.App.ViewModels
             {
                 _applications = value;
                 NotifyOfPropertyChange(() => Applications);
+                Common.UserSettings.SelectedApps = value.ToList();
                 AtomModel.SelectedAppsForSplit = Common.UserSettings.SelectedApps;
+                Common.SaveSettings(true);
             }
         }
 
@@ -1037,7 +1039,7 @@ namespace GARVAREN.App.ViewModels
             {
                 if (!IsLoadingSettings)
                 {
-                    if (AtomModel.IsConnecting || AtomModel.IsConnected)
+                    if (AtomModel.IsConnecting)
                     {
                         ShowDisconnectVPNMetroWindow(AtomModel.IsConnected ? Properties.Resources.SettingsDisconnectVPN : Properties.Resources.SettingsDisconnectVPNOnConnecting, Properties.Resources.Warning);
                         return;
@@ -1080,7 +1082,7 @@ namespace GARVAREN.App.ViewModels
                         Common.SetProtocolSupportedBitInRecentLocation();
                     }
                     Common.UserSettings.SelectedProtocol = value;
-                    if (!IsAutomaticProtocol && !string.IsNullOrEmpty(AtomModel.protoselection) && !string.IsNullOrEmpty(Common.UserSettings.SelectedProtocol.Name.ToLower())
+                    if (!IsAutomaticProtocol && !string.IsNullOrEmpty(AtomModel.protoselection) && !string.IsNullOrEmpty(Common.UserSettings.SelectedProtocol.Name)
                         && AtomModel.protoselection.ToLower() != Common.UserSettings.SelectedProtocol.Name.ToLower())
                     {
                         Common.ReloadLocations = true;

@@ -20,9 +20,9 @@ using GARVAREN.Entity.Models;
 using GARVAREN.Entity.Models.DTO;
 using GARVAREN.Service.Contracts;
 using GARVAREN.Service.Helper;
-using static GARVAREN.Entity.Enums;
+using GARVAREN.Entity.Enums;
 using static GARVAREN.Entity.Models.DTO.Body;
-using static GARVAREN.Service.Services.ApplicationService;
+using GARVAREN.App.Extension;
 
 namespace GARVAREN.App.ViewModels
 {
@@ -186,7 +186,7 @@ namespace GARVAREN.App.ViewModels
 
         protected async override void OnActivate()
         {
-            AtomModel.ActiveTab = TabScreen.AccountDetails;
+            AtomModel.ActiveTab = TabScreen.Profile;
             _lastInitiatedModel = this;
 
             await _events.PublishOnUIThreadAsync(new OnErrorMessage { IsError = false });
@@ -286,7 +286,7 @@ namespace GARVAREN.App.ViewModels
                 ShowFetchingUserNamesLoader(false);
                 ShowSwitchAccountWindow();
 
-                if (PrevousSelection != Common.SelectedVpnUsername)
+                if (PrevousSelection?.username != Common.SelectedVpnUsername?.username)
                 {
                     if (AtomModel.Profile?.body != null)
                     {
@@ -296,6 +296,7 @@ namespace GARVAREN.App.ViewModels
                         if (!await ProcessLoginReply())
                         {
                             Common.SelectedVpnUsername = PrevousSelection;
+                            Common.EnableTrayItems();
                             return;
                         }
                         else
@@ -338,7 +339,7 @@ namespace GARVAREN.App.ViewModels
                         }
                         if (AtomModel.Profile?.body != null && !String.IsNullOrEmpty(AtomModel.Profile?.body.BillingCycle))
                         {
-                            BillingCycle = char.ToUpper(AtomModel.Profile.body.BillingPlan[0]) + AtomModel.Profile?.body.BillingPlan.Substring(1);
+                            BillingCycle = char.ToUpper(AtomModel.Profile.body.BillingCycle[0]) + AtomModel.Profile?.body.BillingCycle.Substring(1);
                         }
                         else
                         {
@@ -504,7 +505,7 @@ namespace GARVAREN.App.ViewModels
                 }
                 ShowLoader(true);
 
-                if (Common.loginReply.body.Method != LoginMethod.PasswordLogin.ToString())
+                if (Common.loginReply.body.Method != LoginMethod.username_password.ToString())
                 {
                     var result = await _dialerToServerService.GetAuthenticationKeyByUserName(Common.SelectedVpnUsername?.username.ToLower(), AtomModel.UUID);
                     if (result.body != null && !string.IsNullOrEmpty(result.body.password))
@@ -523,8 +524,8 @@ namespace GARVAREN.App.ViewModels
                     else if (result.body != null && !result.body.is_migrated)
                     {
                         ShowLoader(false);
-                        ShowMessageBox(MessageBoxFor.PasswordLoginAPIFail, result.header.response_code);
-                        if (Common.loginReply.body.Method == LoginMethod.CredentialsLogin.ToString())
+                        ShowMessageBox(MessageBoxFor.AccountNotAvailable, result.header.response_code);
+                        if (Common.loginReply.body.Method == LoginMethod.email.ToString())
                         {
                             AtomModel.Username = Common.UserEmail;
                         }
@@ -533,8 +534,8 @@ namespace GARVAREN.App.ViewModels
                     else
                     {
                         ShowLoader(false);
-                        ShowMessageBox(MessageBoxFor.Error);
-                        if (Common.loginReply.body.Method == LoginMethod.CredentialsLogin.ToString())
+                        ShowMessageBox(MessageBoxFor.Problemencountered);
+                        if (Common.loginReply.body.Method == LoginMethod.email.ToString())
                         {
                             AtomModel.Username = Common.UserEmail;
                         }
@@ -545,8 +546,8 @@ namespace GARVAREN.App.ViewModels
             catch (Exception ex)
             {
                 ShowLoader(false);
-                ShowMessageBox(MessageBoxFor.Error);
-                if (Common.loginReply.body.Method == LoginMethod.CredentialsLogin.ToString())
+                ShowMessageBox(MessageBoxFor.Problemencountered);
+                if (Common.loginReply.body.Method == LoginMethod.email.ToString())
                 {
                     AtomModel.Username = Common.UserEmail;
                 }
@@ -624,7 +625,7 @@ namespace GARVAREN.App.ViewModels
                         SwitchUser();
                     }
                     break;
-                case MessageBoxFor.UserAssociated:
+                case MessageBoxFor.MultipleVpnUsernames:
                     MessageBoxExtended.Show(Resources.ThereAreMultipeleUsernamesAssociated, Resources.MessageBoxAlertCaption, MessageBoxButton.OK, Resources.GARVARENAlert, false, Resources.OK, "", true);
                     break;
                 case MessageBoxFor.DisabledUser:
@@ -641,14 +642,14 @@ namespace GARVAREN.App.ViewModels
                         BrowserHelper.OpenBrowser("", "https://www.provider.example/", true);
                     }
                     break;
-                case MessageBoxFor.PasswordLoginAPIFail:
+                case MessageBoxFor.AccountNotAvailable:
                     var resultPwdAPIFail = MessageBoxExtended.Show(Resources.AccountNotAvailableMessage + code.ToString(), Resources.MessageBoxSorryCaption, MessageBoxButton.OKCancel, Resources.GARVARENAlert, false, Resources.ContactSupport, Resources.Cancel, true);
                     if (resultPwdAPIFail == MessageBoxResult.OK)
                     {
                         BrowserHelper.OpenBrowser("", "https://www.provider.example/", true);
                     }
                     break;
-                case MessageBoxFor.Error:
+                case MessageBoxFor.Problemencountered:
                     MessageBoxExtended.Show(Resources.SomethingwentwrongSwitchUser, Resources.MessageBoxSorryCaption, MessageBoxButton.OK, Resources.GARVARENAlert, false, Resources.OK, "", true);
                     break;
             }

@@ -9,7 +9,6 @@ using GARVAREN.Core.Interfaces;
 using GARVAREN.Core.Models;
 using GARVAREN.Descifrar;
 using GARVAREN.Entity.Enums;
-using GARVAREN.Entity.Exceptions;
 using GARVAREN.Entity.Models;
 using GARVAREN.Entity.Models.DTO;
 using GARVAREN.Service.Contracts;
@@ -74,8 +73,6 @@ UpdateViewModel updateViewModel, BackgroundWorker backgroundWorker, ISettingsPro
             _authFactory = authFactory;
             _migrationService = migrationService;
             MessageBoxExtended.EventAggregator = _events;
-            MessageBoxExtendedVerticalButton.EventAggregator = _events;
-            MessageBoxExtendedThreeVerticalButton.EventAggregator = _events;
             App.OnNewAuthCodeRecieved += App_OnNewAuthCodeRecieved;
             InitializeTimer();
         }
@@ -329,7 +326,7 @@ UpdateViewModel updateViewModel, BackgroundWorker backgroundWorker, ISettingsPro
             catch
             {
                 IsLoading = false;
-                await ShowMessageBox(MessageBoxFor.AuthenticationFailed);
+                await ShowMessageBox(MessageBoxFor.Problemencountered);
             }
         }
 
@@ -342,7 +339,7 @@ UpdateViewModel updateViewModel, BackgroundWorker backgroundWorker, ISettingsPro
         {
             try
             {
-                if (Common.SelectedVpnUsername?.status == nameof(UserStatusCode.subscription_expired))
+                if (Common.SelectedVpnUsername?.status == nameof(UserStatusCode.Expired))
                 {
                     Common.IsExpiredUser = true;
                     if (!string.IsNullOrEmpty(Common.SelectedVpnUsername?.expiry_reason))
@@ -364,17 +361,17 @@ UpdateViewModel updateViewModel, BackgroundWorker backgroundWorker, ISettingsPro
                     }
                     IsLoading = false;
                 }
-                else if (Common.SelectedVpnUsername?.status == nameof(UserStatusCode.accountDisabled))
+                else if (Common.SelectedVpnUsername?.status == nameof(UserStatusCode.Disabled))
                 {
                     Common.IsDisabledUser = true;
                     IsLoading = false;
-                    await ShowMessageBox(MessageBoxFor.AccountDisabled);
+                    await ShowMessageBox(MessageBoxFor.DisabledUser);
                 }
                 else if (Common.SelectedVpnUsername?.status == Resources.InActive.ToString())
                 {
                     Common.IsInActiveUser = true;
                     IsLoading = false;
-                    await ShowMessageBox(MessageBoxFor.AccountInActive);
+                    await ShowMessageBox(MessageBoxFor.InActiveUser);
                 }
                 else
                 {
@@ -453,7 +450,7 @@ UpdateViewModel updateViewModel, BackgroundWorker backgroundWorker, ISettingsPro
                     settings.ShowInTaskbar = false;
                     settings.WindowStyle = WindowStyle.None;
                     var switchAccount = IoC.Get<SwitchAccountViewModel>();
-                    Application.Current.Dispatcher.Invoke(new Action(() =>
+                    Application.Current.Dispatcher.Invoke(new System.Action(() =>
                     {
                         windowManager.ShowDialog(switchAccount, null, settings);
                     }));
@@ -471,7 +468,7 @@ UpdateViewModel updateViewModel, BackgroundWorker backgroundWorker, ISettingsPro
             try
             {
                 Common.LoadUserSettings();
-                if (Common.loginReply.body.Method == LoginMethod.username_password.ToString())
+                if (Common.loginReply.body.Method == LoginMethod.username_password.ToString() && string.IsNullOrEmpty(AtomModel.Password))
                 {                    
                     AtomModel.Password = Password;
                 }
@@ -509,7 +506,7 @@ UpdateViewModel updateViewModel, BackgroundWorker backgroundWorker, ISettingsPro
                         {
                             Common.UserSettings.IsDoAchieved = AtomModel.Profile?.body?.DesiredOutcome ?? 0;
                             ConnectionStatus.DoAchieved = Common.UserSettings.IsDoAchieved;
-                            if (AtomModel.Profile?.body.Status == nameof(UserStatusCode.subscription_expired))
+                            if (AtomModel.Profile?.body.Status == nameof(UserStatusCode.Expired))
                             {
                                 Common.IsExpiredUser = true;
                             }
@@ -517,7 +514,7 @@ UpdateViewModel updateViewModel, BackgroundWorker backgroundWorker, ISettingsPro
                             {
                                 Common.IsExpiredUser = false;
                             }
-                            if (AtomModel.Profile?.body.Status == nameof(UserStatusCode.accountDisabled))
+                            if (AtomModel.Profile?.body.Status == nameof(UserStatusCode.Disabled))
                             {
                                 Common.IsDisabledUser = true;
                             }
@@ -587,7 +584,7 @@ UpdateViewModel updateViewModel, BackgroundWorker backgroundWorker, ISettingsPro
                         BrowserHelper.OpenBrowser(string.Empty, "https://www.provider.example/pricing", true);
                     }
                     break;
-                case MessageBoxFor.AccountExpired:
+                case MessageBoxFor.ExpiredUser:
                     var messageResult = MessageBoxResponse.Primary;
                     if (Common.IsGigaNews)
                     {
@@ -613,7 +610,7 @@ UpdateViewModel updateViewModel, BackgroundWorker backgroundWorker, ISettingsPro
                         Resources.GARVARENAlert, false, Resources.OK, "", true, false,
                         false, false, false, false, false);
                     break;
-                case MessageBoxFor.AccountDisabled:
+                case MessageBoxFor.DisabledUser:
                     if (MessageBoxExtended.Show(Resources.AccountDisabledMessage, Resources.AccountDisabled,
                             MessageBoxButton.OK, Resources.GARVARENAlert,
                             false, Resources.ChatNow, Resources.NotNow, true,
@@ -622,7 +619,7 @@ UpdateViewModel updateViewModel, BackgroundWorker backgroundWorker, ISettingsPro
                         BrowserHelper.OpenBrowser(string.Empty, "https://www.provider.example/", true);
                     }
                     break;
-                case MessageBoxFor.AccountInActive:
+                case MessageBoxFor.InActiveUser:
                     if (MessageBoxExtended.Show(Resources.AccountInActiveMessage, Resources.AccountInActive,
                             MessageBoxButton.OK, Resources.GARVARENAlert,
                             false, Resources.OK, "", true,
@@ -640,7 +637,7 @@ UpdateViewModel updateViewModel, BackgroundWorker backgroundWorker, ISettingsPro
                         BrowserHelper.OpenBrowser(string.Empty, "https://www.provider.example/", true);
                     }
                     break;
-                case MessageBoxFor.AuthenticationFailed:
+                case MessageBoxFor.Problemencountered:
                     MessageBoxExtended.Show(Resources.Somethingwentwrong,
                         Resources.MessageBoxSorryCaption, MessageBoxButton.OK,
                         Resources.GARVARENAlert, false, Resources.OK, "", true, false,
@@ -796,6 +793,9 @@ UpdateViewModel updateViewModel, BackgroundWorker backgroundWorker, ISettingsPro
                 {
                     Username = Common.UserEmail;
                 }
+                await ShowMessageBox(MessageBoxFor.AccountNotAvailable);
+                ClearTokenFromCache();
+                return;
             }
             await DoLogin();
         }

@@ -1,18 +1,12 @@
 using Caliburn.Micro;
 using System.Windows;
-using GARVAREN.App.Contracts;
-using GARVAREN.App.Events;
 using GARVAREN.App.Helper;
 using GARVAREN.App.Models;
 using GARVAREN.App.Properties;
-using GARVAREN.App.Utils;
 using GARVAREN.Core.Interfaces;
 using GARVAREN.Entity;
-using GARVAREN.Entity.AtomEntities;
-using GARVAREN.Entity.VPNEntities;
 using GARVAREN.Service.Contracts;
-using GARVAREN.Service.Model.AtomModels;
-using GARVAREN.Service.WCF;
+using GARVAREN.Service.Helper;
 
 namespace GARVAREN.App.ViewModels
 {

@@ -7,6 +7,7 @@ using GARVAREN.App.Models;
 using GARVAREN.App.Properties;
 using GARVAREN.App.UserControls;
 using GARVAREN.Entity.Enums;
+using GARVAREN.Service.Helper;
 
 namespace GARVAREN.App.ViewModels
 {

@@ -1,6 +1,7 @@
 using Caliburn.Micro;
 using GARVAREN.App.Models;
 using GARVAREN.Service.Contracts;
+using GARVAREN.Service.Helper;
 
 namespace GARVAREN.App.ViewModels
 {

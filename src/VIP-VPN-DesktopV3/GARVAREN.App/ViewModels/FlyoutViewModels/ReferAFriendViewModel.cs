@@ -13,6 +13,7 @@ using GARVAREN.Entity.Models.DTO;
 using GARVAREN.Service.Contracts;
 using Application = System.Windows.Application;
 using CommonHelper = GARVAREN.Service.Helper.Common;
+using GARVAREN.Service.Helper;
 
 namespace GARVAREN.App.ViewModels
 {

@@ -35,12 +35,12 @@ namespace GARVAREN.App.ViewModels
         {
             try
             {
-                AtomModel.ActiveTab = TabScreen.SetupOnDevices;
+                AtomModel.ActiveTab = TabScreen.DedicatedIPLocations;
                 await _events.PublishOnUIThreadAsync(new OnErrorMessage { IsError = false });
                 if (!IsSuccessfull)
                 {
                     IsShowLoadingDevices = true;
-                    GetListOfDevices_Hardcoded();
+                    GetListOfDevices();
                     return;
                 }
             }

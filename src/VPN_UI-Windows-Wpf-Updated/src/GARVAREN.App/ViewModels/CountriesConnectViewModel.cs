@@ -15,7 +15,6 @@ using GARVAREN.Entity.Enums;
 using GARVAREN.Entity.Models;
 using GARVAREN.Service.Contracts;
 using GARVAREN.Service.Helper;
-using static Common.UserPreferences;
 
 namespace GARVAREN.App.ViewModels
 {
@@ -482,7 +481,7 @@ namespace GARVAREN.App.ViewModels
         {
             try
             {
-                AtomModel.ActiveTab = TabScreen.Location;
+                AtomModel.ActiveTab = TabScreen.GARVARENSmartConnect;
                 ProcessFastestLocation();
                 if (Common.ReloadLocations)
                 {
@@ -653,7 +652,7 @@ namespace GARVAREN.App.ViewModels
                 List<CityModel> _tempCities = new List<CityModel>();
                 List<CountryModel> _tempCountries = new List<CountryModel>();
 
-                if (AtomModel.Countries == null || AtomModel.Countries.Count == 0 || AtomModel.Countries.Count(x => x.Name.ToLower().Contains(Filter.ToLower())) != Countries.Count || Common.ReloadLocations || !Common.HasCountriesLoaded || AtomModel.Cities.Count == 0)
+                if (AtomModel.Countries == null || AtomModel.Countries.Count == 0 || AtomModel.Countries.Count(x => x.Name.ToLower().Contains(Filter.ToLower())) != Countries.Count || Common.ReloadLocations || !Common.HasCountriesLoaded || AtomModel.Cities == null || AtomModel.Cities.Count == 0)
                 {
                     logger.Info("CountriesConnect ViewLoaded - Start Time: " + DateTime.Now);
                     if (Common.ReloadLocations)
@@ -671,7 +670,7 @@ namespace GARVAREN.App.ViewModels
                         Common.ReloadLocations = false;
                     }
 
-                    _tempCountries = AtomModel.Countries.OrderBy(x => x.Name).ToList();
+                    _tempCountries = AtomModel.Countries?.OrderBy(x => x.Name).ToList() ?? _tempCountries;
                     if (AtomModel.protoselection == null)
                     {
                         logger.Info("CountriesConnect ViewLoaded - Inside protoselection == null - Start Time: " + DateTime.Now);
@@ -1134,7 +1133,7 @@ namespace GARVAREN.App.ViewModels
 
                     if (!AtomModel.IsDisconnected)
                     {
-                        if (!Common.ShouldStartCOC(Common.DedicatedIp?.IP, ConnectingFrom.DedicatedIP, SelectedInterfaceScreen.Location, AtomModel.ConnectedTo))
+                        if (!Common.ShouldStartCOC(Common.DedicatedIp?.IP, ConnectingFrom.Dedicated, SelectedInterfaceScreen.Location, AtomModel.ConnectedTo))
                         {
                             return;
                         }
@@ -1173,15 +1172,15 @@ namespace GARVAREN.App.ViewModels
                         ConnectionStatus.Heading = string.Empty;
                         AtomModel.IsConnecting = true;
                         AtomModel.IsCancelled = false;
-                        AtomModel.LastConnectionType = ConnectingFrom.DedicatedIP;
-                        AtomModel.connectingFrom = ConnectingFrom.DedicatedIP;
+                        AtomModel.LastConnectionType = ConnectingFrom.Dedicated;
+                        AtomModel.connectingFrom = ConnectingFrom.Dedicated;
                         AtomModel.ConnectedTo = ConnectedTo.DedicatedIp;
                         AtomModel.selectedInterfaceScreen = SelectedInterfaceScreen.Location;
                         AtomModel.connectionInitiatedBy = ConnectionInitiatedBy.User;
                         ConnectionStatus.ConnectedTo = ConnectedTo.Country;
                         ConnectionStatus.ClearStatus();
                         ConnectionStatus.Heading = Properties.Resources.HeadingSelectedLocation;
-                        SetCountryCityFlag(new StatusModel { Country = country.CountryName, CurrentStatus = CurrentStatus.Connecting });
+                        SetCountryCityFlag(new StatusModel { Country = country.CountryName, CurrentStatus = GARVAREN.Entity.Enums.CurrentStatus.Connecting });
 
                         if (country != null && !string.IsNullOrEmpty(country.CountryName))
                         {
@@ -1202,7 +1201,7 @@ namespace GARVAREN.App.ViewModels
                 {
                     if (Common.IsExpiredUser)
                     {
-                        if (Common.IsElteNia)
+                        if (Common.IsGigaNews)
                         {
                             ShowAccountDialog(Properties.Resources.GigaAccountExpiredMessage);
                         }
@@ -1264,6 +1263,11 @@ namespace GARVAREN.App.ViewModels
             {
                 if (Common.HasSubscription && !Common.IsExpiredUser && !Common.IsDisabledUser && !Common.IsInActiveUser && Common.IsUnpaidUser == false)
                 {
+                    if (country == null)
+                    {
+                        ConnectionStatus.CurrentStatus = Properties.Resources.SelectCountry;
+                        return;
+                    }
                     if (!ShouldIgnoreQRFilter)
                     {
                         ApplyFilter(country);
@@ -1276,11 +1280,6 @@ namespace GARVAREN.App.ViewModels
                         {
                             return;
                         }
-                    }
-                    if (country == null)
-                    {
-                        ConnectionStatus.CurrentStatus = Properties.Resources.SelectCountry;
-                        return;
                     }
                     await _events.PublishOnUIThreadAsync(new OnLoginAttemptMessage() { ShowDashboard = true });
                     if (!AtomModel.IsConnecting)
@@ -1314,7 +1313,7 @@ namespace GARVAREN.App.ViewModels
                         ConnectionStatus.ConnectedTo = ConnectedTo.Country;
                         ConnectionStatus.ClearStatus();
                         ConnectionStatus.Heading = Properties.Resources.HeadingSelectedLocation;
-                        SetCountryCityFlag(new StatusModel { Country = country.Name, CurrentStatus = CurrentStatus.Connecting });
+                        SetCountryCityFlag(new StatusModel { Country = country.Name, CurrentStatus = GARVAREN.Entity.Enums.CurrentStatus.Connecting });
                         var selectedProtocol = string.Empty;
                         if (Common.UserSettings.IsAutomaticProtocol)
                         {
@@ -1393,6 +1392,11 @@ namespace GARVAREN.App.ViewModels
 
                 if (Common.HasSubscription && !Common.IsExpiredUser && !Common.IsDisabledUser && !Common.IsInActiveUser && Common.IsUnpaidUser == false)
                 {
+                    if (city == null)
+                    {
+                        ConnectionStatus.CurrentStatus = Properties.Resources.SelectCountry;
+                        return;
+                    }
                     if (!ShouldIgnoreQRFilter)
                     {
                         ApplyFilter(city);
@@ -1405,11 +1409,6 @@ namespace GARVAREN.App.ViewModels
                         {
                             return;
                         }
-                    }
-                    if (city == null)
-                    {
-                        ConnectionStatus.CurrentStatus = Properties.Resources.SelectCountry;
-                        return;
                     }
                     await _events.PublishOnUIThreadAsync(new OnLoginAttemptMessage() { ShowDashboard = true });
                     if (!AtomModel.IsConnecting)
@@ -1443,7 +1442,7 @@ namespace GARVAREN.App.ViewModels
                         ConnectionStatus.ConnectedTo = ConnectedTo.Country;
                         ConnectionStatus.ClearStatus();
                         ConnectionStatus.Heading = Properties.Resources.HeadingSelectedLocation;
-                        SetCountryCityFlag(new StatusModel { Country = city.CountrySlug, City = city.Name, CurrentStatus = CurrentStatus.Connecting });
+                        SetCountryCityFlag(new StatusModel { Country = city.CountrySlug, City = city.Name, CurrentStatus = GARVAREN.Entity.Enums.CurrentStatus.Connecting });
 
                         var selectedProtocol = string.Empty;
                         if (Common.UserSettings.IsAutomaticProtocol)
@@ -2094,7 +2093,7 @@ namespace GARVAREN.App.ViewModels
                 {
                     var statusModel = new StatusModel();
                     statusModel.Country = FastestCountry.Name;
-                    statusModel.CurrentStatus = CurrentStatus.Connecting;
+                    statusModel.CurrentStatus = GARVAREN.Entity.Enums.CurrentStatus.Connecting;
                     statusModel.IsFavorite = FastestCountry.IsFavorite;
                     if (FastestCountry != null)
                     {
@@ -2161,7 +2160,7 @@ namespace GARVAREN.App.ViewModels
                     var statusModel = new StatusModel();
                     statusModel.Country = FastestLocation.Name;
                     statusModel.City = FastestLocation.City.Name;
-                    statusModel.CurrentStatus = CurrentStatus.Connecting;
+                    statusModel.CurrentStatus = GARVAREN.Entity.Enums.CurrentStatus.Connecting;
                     statusModel.IsFavorite = FastestLocation.IsFavorite;
                     if (FastestLocation != null)
                     {
@@ -2235,11 +2234,11 @@ namespace GARVAREN.App.ViewModels
         {
             if (AtomModel.PendingToMarkFavorite != null && AtomModel.PendingToMarkFavorite.Any())
             {
-                var locname = AtomModel.PendingToMarkFavorite?.FirstOrDefault();
+                foreach (var locname in AtomModel.PendingToMarkFavorite.ToList())
                 if (!string.IsNullOrEmpty(locname) && AtomModel.LocationsRecent.Any(x => x.Name == locname))
                 {
 
-                    var loc = AtomModel.LocationsRecent.FirstOrDefault(x => x.Name == AtomModel.PendingToMarkFavorite?.FirstOrDefault());
+                    var loc = AtomModel.LocationsRecent.FirstOrDefault(x => x.Name == locname);
                     MarkRemoveFavorites(loc);
                 }
             }
@@ -2298,7 +2297,7 @@ namespace GARVAREN.App.ViewModels
             }
             else
             {
-                connectedTo = ConnectedTo.FastestServer;
+                connectedTo = ConnectedTo.Fastest;
                 interfaceScreenType = SelectedInterfaceScreen.Location;
             }
             if (country != null && country.IsFromDashboardRecentBox)
@@ -2394,9 +2393,9 @@ namespace GARVAREN.App.ViewModels
         private void ShowAccountDialog(string message)
         {
             MessageBoxResponse response = MessageBoxResponse.Primary;
-            if (Common.IsElteNia)
+            if (Common.IsGigaNews)
             {
-                response = ShowElteNiaAccountExpiredMessage(message);
+                response = ShowGigaNewsAccountExpiredMessage(message);
             }
             else
             {

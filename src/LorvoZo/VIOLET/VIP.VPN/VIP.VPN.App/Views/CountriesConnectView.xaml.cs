@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using GARVAREN.App.ViewModels;
 using GARVAREN.Entity.Models;
-using Microsoft.Toolkit.Uwp.Notifications;
 using Caliburn.Micro;
 
 namespace GARVAREN.App.Views

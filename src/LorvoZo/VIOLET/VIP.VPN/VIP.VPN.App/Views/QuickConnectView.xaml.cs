@@ -5,8 +5,6 @@ using MahApps.Metro.Controls;
 using Caliburn.Micro;
 using GARVAREN.Core;
 using GARVAREN.Entity.Models;
-using Microsoft.Toolkit.Uwp.Notifications;
-using GARVAREN.Container;
 
 namespace GARVAREN.App.Views
 {
@@ -14,6 +12,7 @@ namespace GARVAREN.App.Views
     {
         public QuickConnectView()
         {
+            InitializeComponent();
         }
     }
 }

@@ -1,0 +1,9 @@
+namespace GARVAREN.Core.Interfaces
+{
+    /// <summary>
+    /// Shows the app's message boxes.
+    /// </summary>
+    public interface IMessageBoxViewer
+    {
+    }
+}

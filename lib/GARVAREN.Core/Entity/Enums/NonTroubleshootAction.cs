@@ -1,0 +1,8 @@
+namespace GARVAREN.Entity.Enums
+{
+    public enum NonTroubleshootAction
+    {
+        none,
+        UpgradeNow
+    }
+}

@@ -1,0 +1,7 @@
+namespace GARVAREN.Entity.Enums
+{
+    public enum SubscriptionAddonType
+    {
+        DedicatedIP
+    }
+}

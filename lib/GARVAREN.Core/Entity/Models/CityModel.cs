@@ -1,0 +1,6 @@
+namespace GARVAREN.Entity.Models
+{
+    public class CityModel : LocationsBaseModel
+    {
+    }
+}

@@ -1,0 +1,189 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using GARVAREN.Core.Exceptions;
+using GARVAREN.Core.Models;
+using GARVAREN.Entity.Models.DTO;
+using GARVAREN.Service.Services;
+using Newtonsoft.Json;
+
+namespace GARVAREN.Service.Helper
+{
+    /// <summary>
+    /// Browser sign-in with a one-time code, the access token and its refresh, and the token cache that survives a restart
+    /// (in memory, and the file auth-token.json under ApiSettings.DataFolder).
+    /// </summary>
+    public static class AuthTokenHelper
+    {
+        private static Authentication _current;
+        private static HttpListener _listener;
+
+        /// <summary>
+        /// Raised with the sign-in code that the browser brings back to the loopback redirect, on the synchronization
+        /// context that called IntiateTokenRequest (the UI thread).
+        /// </summary>
+        public static event Action<string> AuthCodeReceived;
+
+        /// <summary>
+        /// Opens the sign-in page; tests replace it to follow the page themselves.
+        /// </summary>
+        public static Action<string> OpenBrowser { get; set; } = url => Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+
+        private static string CacheFile => Path.Combine(ApiSettings.DataFolder, "auth-token.json");
+
+        /// <summary>
+        /// Listens on a free 127.0.0.1 port for the sign-in redirect and opens the sign-in page in the browser.
+        /// </summary>
+        public static void IntiateTokenRequest()
+        {
+            var context = SynchronizationContext.Current;
+            _listener?.Close();
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var redirect = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/callback/";
+            probe.Stop();
+            var listener = _listener = new HttpListener();
+            listener.Prefixes.Add(redirect);
+            listener.Start();
+            _ = WaitForCode(listener, context);
+            OpenBrowser($"{ApiSettings.BaseUrl}/oauth/authorize?redirect_uri={Uri.EscapeDataString(redirect)}");
+        }
+
+        private static async Task WaitForCode(HttpListener listener, SynchronizationContext context)
+        {
+            try
+            {
+                string code = null;
+                while (string.IsNullOrEmpty(code))
+                {
+                    var call = await listener.GetContextAsync().ConfigureAwait(false);
+                    code = call.Request.QueryString["code"];
+                    var page = Encoding.UTF8.GetBytes(string.IsNullOrEmpty(code) ? "No sign-in code."
+                        : "<html><body>Signed in. You can close this window and return to GARVAREN.</body></html>");
+                    call.Response.ContentType = "text/html; charset=utf-8";
+                    call.Response.OutputStream.Write(page, 0, page.Length);
+                    call.Response.Close();
+                }
+                listener.Close();
+                if (context != null)
+                {
+                    context.Post(_ => AuthCodeReceived?.Invoke(code), null);
+                }
+                else
+                {
+                    AuthCodeReceived?.Invoke(code);
+                }
+            }
+            catch (Exception) when (!listener.IsListening)
+            {
+                // closed by a newer sign-in request or by Logout
+            }
+        }
+
+        /// <summary>
+        /// Takes the sign-in code out of what the app received: the code itself or the redirect URL that carries it.
+        /// </summary>
+        public static Task<Authentication> GetAuthTokenFromCode(string code)
+        {
+            var index = code?.IndexOf("code=") ?? -1;
+            var value = index >= 0 ? Uri.UnescapeDataString(code.Substring(index + 5).Split('&')[0]) : code?.Trim();
+            return Task.FromResult(new Authentication { AuthCode = new AuthCode { Code = string.IsNullOrEmpty(value) ? null : value } });
+        }
+
+        /// <summary>
+        /// Exchanges the sign-in code for tokens and keeps them. A refused code throws GARVARENCoreException with the API's code.
+        /// </summary>
+        public static Task<Authentication> GenerateAuthToken(string code)
+        {
+            return RequestToken(new Dictionary<string, string> { ["grant_type"] = "authorization_code", ["code"] = code ?? string.Empty });
+        }
+
+        /// <summary>
+        /// Renews the tokens. A refused refresh token clears the cache and throws ForceLogoutException.
+        /// </summary>
+        public static async Task<Authentication> GenerateTokenFromRefreshToken(string refreshToken)
+        {
+            try
+            {
+                return await RequestToken(new Dictionary<string, string> { ["grant_type"] = "refresh_token", ["refresh_token"] = refreshToken ?? string.Empty })
+                    .ConfigureAwait(false);
+            }
+            catch (GARVARENCoreException e)
+            {
+                Logout();
+                throw new ForceLogoutException(e.Message);
+            }
+        }
+
+        /// <summary>
+        /// The current token, renewed first when it has expired. Without a token throws GARVARENCoreException.
+        /// </summary>
+        public static async Task<Authentication> GetAuthToken()
+        {
+            var token = RetrieveAuthTokenFromCache() ?? throw new GARVARENCoreException(4010, "Not signed in.");
+            if (token.IsTokenExpired)
+            {
+                token = await GenerateTokenFromRefreshToken(token.RefreshToken).ConfigureAwait(false);
+            }
+            return _current = token;
+        }
+
+        /// <summary>Whether a token is held in memory.</summary>
+        public static bool IsAuthTokenAvailableInCache()
+        {
+            return _current?.Token != null;
+        }
+
+        /// <summary>Whether a token is kept on disk from an earlier run.</summary>
+        public static bool IsAuthTokenAvailableInRegCache()
+        {
+            return JsonStore.Read<Authentication>(CacheFile)?.Token != null;
+        }
+
+        /// <summary>The token in memory, else the one on disk, else null.</summary>
+        public static Authentication RetrieveAuthTokenFromCache()
+        {
+            return _current ?? JsonStore.Read<Authentication>(CacheFile);
+        }
+
+        public static void SetRetrievedTokenToAuthenticationManager(Authentication authentication)
+        {
+            _current = authentication;
+        }
+
+        /// <summary>Forgets the tokens, in memory and on disk, and stops waiting for a sign-in code.</summary>
+        public static void Logout()
+        {
+            _current = null;
+            _listener?.Close();
+            if (File.Exists(CacheFile))
+            {
+                File.Delete(CacheFile);
+            }
+        }
+
+        private static async Task<Authentication> RequestToken(Dictionary<string, string> form)
+        {
+            using (var response = await ApiClient.Http.PostAsync(ApiSettings.BaseUrl + "/oauth/token", new FormUrlEncodedContent(form)).ConfigureAwait(false))
+            {
+                var json = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                if (!response.IsSuccessStatusCode)
+                {
+                    var header = JsonConvert.DeserializeObject<ApiReply>(json)?.header;
+                    throw new GARVARENCoreException(header?.response_code ?? (int)response.StatusCode, header?.message ?? response.ReasonPhrase);
+                }
+                var token = JsonConvert.DeserializeObject<Authentication>(json);
+                token.TokenGenerationTime = DateTime.UtcNow;
+                JsonStore.Write(CacheFile, token);
+                return _current = token;
+            }
+        }
+    }
+}

@@ -1,0 +1,249 @@
+using System.Collections.Concurrent;
+using GARVAREN.Entity.Enums;
+using GARVAREN.Entity.Models;
+using GARVAREN.Entity.Models.DTO;
+using GARVAREN.Service.Services;
+using Xunit;
+
+namespace GARVAREN.Tests
+{
+    /// <summary>
+    /// The VPN engine through AtomService, called as the view models call it, over the VPN SDK stand-in's inventory.
+    /// </summary>
+    public class AtomServiceTests : IDisposable
+    {
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
+        private readonly AtomService _atom = new AtomService();
+        private readonly BlockingCollection<StatusModel> _statuses = new BlockingCollection<StatusModel>();
+        private readonly BlockingCollection<AfterConnectionModel> _disconnects = new BlockingCollection<AfterConnectionModel>();
+        private readonly BlockingCollection<StatusModel> _packets = new BlockingCollection<StatusModel>();
+
+        /// <summary>
+        /// As AuthenticationViewModel and ConnectionStatusViewModel set the service up.
+        /// </summary>
+        public AtomServiceTests()
+        {
+            AtomModel.IsIksEnable = false;
+            AtomModel.protoselection = null;
+            AtomModel.Username = "vpn-user";
+            AtomModel.Password = "vpn-password";
+            _atom.StatusChanged += _statuses.Add;
+            _atom.DisconnectedOccured += _disconnects.Add;
+            _atom.PacketTransmitOccured += _packets.Add;
+            _atom.RegisterEvents();
+            _atom.Initialize("YOUR_PARTNER_SDK_HASH", "GARVAREN_VPN").Wait();
+            _atom.SetCredentials();
+        }
+
+        public void Dispose()
+        {
+            if (_atom.GetConnectedLocation() != null)
+            {
+                _atom.Disconnect();
+                while (Next().CurrentStatus != CurrentStatus.Disconnected)
+                {
+                }
+            }
+        }
+
+        private StatusModel Next()
+        {
+            Assert.True(_statuses.TryTake(out var status, Wait), "no status change came");
+            return status;
+        }
+
+        private StatusModel Connected()
+        {
+            Assert.Equal(CurrentStatus.Connecting, Next().CurrentStatus);
+            var connected = Next();
+            Assert.Equal(CurrentStatus.Connected, connected.CurrentStatus);
+            return connected;
+        }
+
+        #region Connect, disconnect, cancel
+
+        [Fact]
+        public async Task ConnectCountry_GoesConnectingThenConnected_ToItsFastestServer_AndCountsTraffic()
+        {
+            await _atom.ConnectCountry("de", "IKEv2", false, ConnectingFrom.Country, false);
+
+            var connecting = Next();
+            Assert.Equal((CurrentStatus.Connecting, "Germany"), (connecting.CurrentStatus, connecting.Country));
+            var connected = Next();
+            Assert.Equal((CurrentStatus.Connected, "Germany", "Frankfurt", "203.0.113.61"), (connected.CurrentStatus, connected.Country, connected.City, connected.Ip));
+            Assert.True(AtomModel.IsConnected && !AtomModel.IsConnecting);
+            Assert.Equal("Frankfurt", _atom.GetConnectedLocation().City.Name);
+            Assert.True(_packets.TryTake(out var packets, Wait));
+            Assert.True(packets.BytesRecieved > 0 && packets.BytesSent > 0);
+        }
+
+        [Fact]
+        public async Task ConnectCity_ConnectsThere_WithTheProtocolAskedFor()
+        {
+            await _atom.ConnectCity("Berlin", "WireGuard", false, false);
+
+            Assert.Equal("Berlin", Connected().City);
+            Assert.Equal("wireguard", AtomModel.DialedProtocolForConnectionDetails);
+        }
+
+        [Fact]
+        public async Task Disconnect_RaisesDisconnected_AndHandsOnTheLocation()
+        {
+            await _atom.ConnectCity("London", "UDP", false, false, "", true);
+            Connected();
+
+            _atom.Disconnect(true);
+
+            Assert.Equal(CurrentStatus.Disconnected, Next().CurrentStatus);
+            Assert.True(_disconnects.TryTake(out var after, Wait));
+            Assert.Equal((ConnectingFrom.City, "London", "United Kingdom", "gb-lon-01.provider.example", true),
+                (after.ConnectionType, after.City, after.CountryName, after.NasIdentifier, after.GotThumbsUp));
+            Assert.True(AtomModel.IsDisconnected);
+        }
+
+        [Fact]
+        public async Task Cancel_WhileConnecting_EndsDisconnected_AndNeverConnects()
+        {
+            await _atom.ConnectCountry("jp", "IKEv2", false, ConnectingFrom.Country, false);
+            _atom.Cancel();
+
+            Assert.Equal(CurrentStatus.Connecting, Next().CurrentStatus);
+            Assert.Equal(CurrentStatus.Disconnected, Next().CurrentStatus);
+            Assert.False(_statuses.TryTake(out _, TimeSpan.FromSeconds(1)));
+            Assert.Empty(_disconnects);
+            Assert.True(AtomModel.IsDisconnected);
+        }
+
+        [Fact]
+        public async Task PauseAndResume_PauseTheConnection_ThenDialItAgain()
+        {
+            await _atom.ConnectCountry("se", "IKEv2", false, ConnectingFrom.Country, false);
+            Connected();
+
+            _atom.Pause();
+            Assert.True(Next().IsPaused);
+
+            _atom.Resume();
+            var resumed = Connected();
+            Assert.Equal(("Stockholm", false), (resumed.City, resumed.IsPaused));
+        }
+
+        [Fact]
+        public async Task ChangeServer_DialsAnotherServerOfTheSameLocation()
+        {
+            await _atom.ConnectCountry("us", "Automatic", true, ConnectingFrom.Country, false);
+            var first = Connected();
+
+            // as QuickConnectViewModel.OnChangeServerClick
+            var server = AtomModel.UserPreferenceServers.LastOrDefault();
+            _ = _atom.ConnectCountry(server.LocationSlug, server.SelectedProtocol, true, server.ConnectingFrom, false, "", false, false, true, null, null, null, null);
+
+            var second = Connected();
+            Assert.Equal("United States", second.Country);
+            Assert.NotEqual(first.Ip, second.Ip);
+        }
+
+        #endregion
+
+        #region Locations and server types
+
+        [Fact]
+        public async Task CountryAndCityLists_FollowTheProtocol()
+        {
+            var wireGuard = _atom.GetAtomCountriesByProtocolSync("WireGuard").Select(c => c.Name).ToList();
+            var ikev2 = (await _atom.GetCountriesWithPingByProtocol("ikev2")).Select(c => c.Name).ToList();
+            Assert.Contains("Netherlands", wireGuard);
+            Assert.DoesNotContain("Japan", wireGuard);
+            Assert.Contains("Japan", ikev2);
+            Assert.DoesNotContain("Netherlands", ikev2);
+
+            AtomModel.protoselection = "WireGuard";
+            var cities = (await _atom.GetCitiesByProtocol()).Select(c => c.Name).ToList();
+            Assert.Contains("Amsterdam", cities);
+            Assert.DoesNotContain("Frankfurt", cities);
+            Assert.Contains("Frankfurt", (await _atom.GetCities()).Select(c => c.Name));
+        }
+
+        [Fact]
+        public async Task FastestLocation_FollowsTheProtocol()
+        {
+            Assert.Equal("Frankfurt", (await _atom.GetFastestLocationByProtocol("ikev2")).City.Name);
+            Assert.Equal("Amsterdam", (await _atom.GetFastestLocationByProtocol("wireguard")).City.Name);
+        }
+
+        [Fact]
+        public async Task ServerTypeFilter_NarrowsTheServerPicked()
+        {
+            await _atom.ConnectCountry("us", "IKEv2", false, ConnectingFrom.Country, false, "", false, false, false, null, null, null, true);
+
+            Assert.Equal("Chicago", Connected().City);
+        }
+
+        [Fact]
+        public async Task ConnectDedicatedIP_ConnectsToTheAccountsDedicatedServer()
+        {
+            AtomModel.Profile = new LoginReply { body = new Body { DedicatedIpDetail = new DedicatedIpDetail { ip = "203.0.113.23" } } };
+            Assert.Equal(19, _atom.GetPingForDedicatedIP());
+            AtomModel.Profile = null;
+
+            await _atom.ConnectDedicatedIP("de-dedicated-1.provider.example", "ikev2", false);
+
+            Assert.Equal("203.0.113.23", Connected().Ip);
+        }
+
+        #endregion
+
+        #region Errors and kill switch
+
+        [Theory]
+        [InlineData("atlantis", "IKEv2", 5004)]
+        [InlineData("nl", "IKEv2", 5006)]
+        [InlineData("jp", "carrier-pigeon", 5003)]
+        public async Task AnUnservableRequest_EndsDisconnected_WithItsErrorCode(string country, string protocol, int code)
+        {
+            await _atom.ConnectCountry(country, protocol, false, ConnectingFrom.Country, false);
+
+            Assert.Equal(CurrentStatus.Connecting, Next().CurrentStatus);
+            var failed = Next();
+            Assert.Equal((CurrentStatus.Disconnected, true, code), (failed.CurrentStatus, failed.ErrorOccured, failed.ErrorCode));
+            Assert.False(AtomModel.IsConnected);
+        }
+
+        [Fact]
+        public async Task Fallback_DialsAProtocolTheLocationServes()
+        {
+            await _atom.ConnectCountry("nl", "IKEv2", true, ConnectingFrom.Country, false);
+
+            Assert.Equal("Amsterdam", Connected().City);
+            Assert.Equal("wireguard", AtomModel.DialedProtocol);
+        }
+
+        [Fact]
+        public async Task WithoutCredentials_ConnectFails()
+        {
+            AtomModel.Password = null;
+            _atom.SetCredentials();
+
+            await _atom.ConnectCountry("de", "IKEv2", false, ConnectingFrom.Country, false);
+
+            Next();
+            Assert.Equal(5002, Next().ErrorCode);
+        }
+
+        [Fact]
+        public async Task KillSwitch_BlocksAfterAFailedDial_UntilDisabled()
+        {
+            AtomModel.IsIksEnable = true;
+            await _atom.ConnectCountry("nl", "IKEv2", false, ConnectingFrom.Country, false);
+
+            Next();
+            Assert.True(Next().IsIksEnable);
+            Assert.True(AtomModel.IsIksEnableAtAtom);
+
+            _atom.DisableIKS();
+            Assert.False(AtomModel.IsIksEnableAtAtom);
+        }
+
+        #endregion
+    }
+}
