@@ -59,6 +59,11 @@ namespace AtomSdk
 
         public bool Virtual { get; set; }
 
+        /// <summary>
+        /// Connections to this server come up but pass no traffic: the SDK reports them as unable to browse.
+        /// </summary>
+        public bool UnableToBrowse { get; set; }
+
         public bool Serves(string protocolSlug)
         {
             return Protocols.Contains(protocolSlug);

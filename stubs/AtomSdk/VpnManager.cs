@@ -156,6 +156,11 @@ namespace AtomSdk
         public event EventHandler<PacketsTransmittedEventArgs> PacketsTransmitted;
 
         /// <summary>
+        /// Raised after Connected when the connection passes no traffic; Redial tries again.
+        /// </summary>
+        public event EventHandler<VpnStateChangedEventArgs> UnableToBrowse;
+
+        /// <summary>
         /// The partner's secret key and the app's name (the name the VPN profile carries) are both required.
         /// </summary>
         public bool Initialize(string secretKey, string appName)
@@ -429,7 +434,14 @@ namespace AtomSdk
             }
 
             Raise(VpnState.Connected, connection);
-            _ = PumpAsync(token);
+            if (connection.Server.UnableToBrowse)
+            {
+                UnableToBrowse?.Invoke(this, new VpnStateChangedEventArgs { State = VpnState.Connected, Connection = connection });
+            }
+            else
+            {
+                _ = PumpAsync(token);
+            }
         }
 
         private async Task PumpAsync(CancellationToken token)

@@ -122,10 +122,10 @@ public static class ProviderServerHost
             string.IsNullOrWhiteSpace(request.comment)
                 ? Error(400, 4002, "The ticket needs a comment.")
                 : Reply(new { status = "success", ticket_id = Interlocked.Increment(ref ticketNumber).ToString() })));
-        app.MapGet("/api/devices", (HttpContext context) => WithCaller(context, a => Reply(new
-        {
-            setup_devices = a.Devices.Select(d => new { title = d.Title, light_x1 = d.Image, url = d.Url })
-        })));
+        // An account without its own list gets an error; the app then shows its cached list (content/setup-other-devices).
+        app.MapGet("/api/devices", (HttpContext context) => WithCaller(context, a => a.Devices.Count == 0
+            ? Error(404, 4044, "No setup guides are listed for this account.")
+            : Reply(new { setup_devices = a.Devices.Select(d => new { title = d.Title, light_x1 = d.Image, url = d.Url }) })));
         app.MapGet("/api/refer", (HttpContext context) => WithCaller(context, a =>
             Reply(new { ReferalLink = a.ReferLink, ReferralCount = a.ReferralCount })));
         app.MapPost("/api/dedicated-ip/kill-session", (HttpContext context) => WithCaller(context, a =>

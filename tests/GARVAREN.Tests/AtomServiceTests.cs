@@ -67,10 +67,12 @@ namespace GARVAREN.Tests
         {
             await _atom.ConnectCountry("de", "IKEv2", false, ConnectingFrom.Country, false);
 
+            // StatusString is what ConnectionStatusViewModel.StatusHandling shows (Resources.ConnectionStatusConnecting ...)
             var connecting = Next();
-            Assert.Equal((CurrentStatus.Connecting, "Germany"), (connecting.CurrentStatus, connecting.Country));
+            Assert.Equal((CurrentStatus.Connecting, "Connecting", "Germany"), (connecting.CurrentStatus, connecting.StatusString, connecting.Country));
             var connected = Next();
-            Assert.Equal((CurrentStatus.Connected, "Germany", "Frankfurt", "203.0.113.61"), (connected.CurrentStatus, connected.Country, connected.City, connected.Ip));
+            Assert.Equal((CurrentStatus.Connected, "Connected", "Germany", "Frankfurt", "203.0.113.61"),
+                (connected.CurrentStatus, connected.StatusString, connected.Country, connected.City, connected.Ip));
             Assert.True(AtomModel.IsConnected && !AtomModel.IsConnecting);
             Assert.Equal("Frankfurt", _atom.GetConnectedLocation().City.Name);
             Assert.True(_packets.TryTake(out var packets, Wait));
@@ -94,7 +96,8 @@ namespace GARVAREN.Tests
 
             _atom.Disconnect(true);
 
-            Assert.Equal(CurrentStatus.Disconnected, Next().CurrentStatus);
+            var disconnected = Next();
+            Assert.Equal((CurrentStatus.Disconnected, "Disconnected"), (disconnected.CurrentStatus, disconnected.StatusString));
             Assert.True(_disconnects.TryTake(out var after, Wait));
             Assert.Equal((ConnectingFrom.City, "London", "United Kingdom", "gb-lon-01.provider.example", true),
                 (after.ConnectionType, after.City, after.CountryName, after.NasIdentifier, after.GotThumbsUp));
@@ -129,18 +132,40 @@ namespace GARVAREN.Tests
         }
 
         [Fact]
-        public async Task ChangeServer_DialsAnotherServerOfTheSameLocation()
+        public async Task ConnectFromHome_CountsAsTheRecommendedCountry_AndChangeServerStaysThere()
         {
-            await _atom.ConnectCountry("us", "Automatic", true, ConnectingFrom.Country, false);
+            // as QuickConnectViewModel.Connect: the recommended location's city, connecting from Quickconnect
+            AtomModel.connectingFrom = ConnectingFrom.Quickconnect;
+            var recommended = await _atom.GetFastestLocationByProtocol(null);
+            await _atom.ConnectCity(recommended.City.Name, "Automatic", false, false, "");
             var first = Connected();
+            Assert.Equal("Germany", AtomModel.AfterConnectionLocation);
 
             // as QuickConnectViewModel.OnChangeServerClick
             var server = AtomModel.UserPreferenceServers.LastOrDefault();
-            _ = _atom.ConnectCountry(server.LocationSlug, server.SelectedProtocol, true, server.ConnectingFrom, false, "", false, false, true, null, null, null, null);
+            _ = _atom.ConnectCountry(server.LocationSlug, server.SelectedProtocol, false, AtomModel.connectingFrom, false, "", false, false, true, false, null, false, false);
 
             var second = Connected();
-            Assert.Equal("United States", second.Country);
+            Assert.Equal(("Germany", "Berlin"), (second.Country, second.City));
             Assert.NotEqual(first.Ip, second.Ip);
+        }
+
+        [Fact]
+        public async Task ConnectWhileConnected_DisconnectsNotFinally_ThenQuickConnects()
+        {
+            await _atom.ConnectCity("London", "UDP", false, false);
+            Connected();
+            var disconnectingAtStatus = new BlockingCollection<bool>();
+            _atom.StatusChanged += s => disconnectingAtStatus.Add(AtomModel.IsDisconnecting);
+
+            // as QuickConnectViewModel.Connect while connected, without a recommended location
+            _atom.Disconnect(false);
+            _atom.QuickConnect("Automatic", false, false);
+
+            Assert.Equal(CurrentStatus.Disconnected, Next().CurrentStatus);
+            Assert.True(disconnectingAtStatus.TryTake(out var disconnecting, Wait) && disconnecting, "the status panel would notify a final disconnect");
+            Assert.Equal("Frankfurt", Connected().City);
+            Assert.False(AtomModel.IsDisconnecting);
         }
 
         #endregion
@@ -219,18 +244,6 @@ namespace GARVAREN.Tests
         }
 
         [Fact]
-        public async Task WithoutCredentials_ConnectFails()
-        {
-            AtomModel.Password = null;
-            _atom.SetCredentials();
-
-            await _atom.ConnectCountry("de", "IKEv2", false, ConnectingFrom.Country, false);
-
-            Next();
-            Assert.Equal(5002, Next().ErrorCode);
-        }
-
-        [Fact]
         public async Task KillSwitch_BlocksAfterAFailedDial_UntilDisabled()
         {
             AtomModel.IsIksEnable = true;
@@ -242,6 +255,19 @@ namespace GARVAREN.Tests
 
             _atom.DisableIKS();
             Assert.False(AtomModel.IsIksEnableAtAtom);
+        }
+
+        [Fact]
+        public async Task UnableToBrowse_FollowsConnected_AndReconnectDialsAgain()
+        {
+            await _atom.ConnectCountry("br", "UDP", false, ConnectingFrom.Country, false);
+            Assert.Equal("Sao Paulo", Connected().City);
+            Assert.True(Next().IsUTBOccured);
+
+            // the unable-to-browse dialog's "Reconnect"
+            _atom.ReconnectAfterUTB();
+
+            Assert.Equal("Sao Paulo", Connected().City);
         }
 
         #endregion

@@ -96,6 +96,31 @@ namespace GARVAREN.Tests
             Assert.Null(foreign.body);
         }
 
+        /// <summary>
+        /// What the sign-in's checks read: the VPN user's status as the app compares it (UserStatusCode names and
+        /// Resources.InActive, "InActive"), an account without VPN user names, and, after a log out, the password of
+        /// the VPN user chosen among several.
+        /// </summary>
+        [Fact]
+        public async Task SignInChecksReadTheStatusAndTheChosenVpnUser()
+        {
+            await using var server = await StartServer();
+            foreach (var (email, status) in new[] { ("disabled@example.com", nameof(UserStatusCode.Disabled)), ("inactive@example.com", "InActive") })
+            {
+                await SignIn(email);
+                Assert.Equal(status, Assert.Single((await _dialer.GetUserProfile()).body.VPNUsers).status);
+            }
+            await SignIn("nouser@example.com");
+            Assert.Empty((await _dialer.GetUserProfile()).body.VPNUsers);
+
+            AuthTokenHelper.Logout();
+            Assert.Null(AuthTokenHelper.RetrieveAuthTokenFromCache());
+            await SignIn("sam@example.com");
+            var chosen = (await _dialer.GetUserProfile()).body.VPNUsers.Single(u => u.username == "sam_office");
+            var reply = await _dialer.GetAuthenticationKeyByUserName(chosen.username, (await AuthTokenHelper.GetAuthToken()).UserId);
+            Assert.Equal("Sam-Office-8813", Manager.Decrypt(reply.body.password, true));
+        }
+
         [Fact]
         public async Task AccountIsUnpaidUntilATestMarksItPaid()
         {
@@ -152,6 +177,28 @@ namespace GARVAREN.Tests
             Assert.Null(AuthTokenHelper.RetrieveAuthTokenFromCache());
         }
 
+        /// <summary>
+        /// The fields the account page (ProfileViewModel.UpdateProfile) reads, and the status that shows its renew button.
+        /// </summary>
+        [Fact]
+        public async Task ProfileCarriesWhatTheAccountPageShows()
+        {
+            await using var server = await StartServer();
+            await SignIn("sam@example.com");
+            var sam = (await _dialer.GetUserProfile()).body;
+            Assert.Equal(("sam", "monthly", "Active"), (sam.Username, sam.BillingCycle, sam.Status));
+            Assert.True(DateTimeOffset.TryParse(sam.ExpiryDate, out _));
+            Assert.Equal((true, 5), (sam.GracePeriod, sam.DaysRemaining));
+            Assert.Equal("https://www.provider.example/refer/sam-Q9W4", sam.ReferralLink);
+
+            await SignIn("alex@example.com");
+            var addon = (await _dialer.GetUserProfile()).body.ActiveAddons[0];
+            Assert.Equal(("Dedicated IP", "2027-03-31"), (addon.Title, addon.Expiry));
+
+            await SignIn("expired@example.com");
+            Assert.Equal(nameof(UserStatusCode.Expired), (await _dialer.GetUserProfile()).body.Status);
+        }
+
         [Fact]
         public async Task EachTicketGetsANewNumber()
         {
@@ -165,7 +212,7 @@ namespace GARVAREN.Tests
         }
 
         [Fact]
-        public async Task DevicesReferLinkAndCachedContent()
+        public async Task DevicesWithFallbackReferLinkAndCachedContent()
         {
             var caching = new CachingService();
             await using (var server = await StartServer())
@@ -175,6 +222,9 @@ namespace GARVAREN.Tests
                 Assert.Equal(new[] { "Windows", "Android", "IOS" }, devices.body.setup_devices.Select(d => d.title));
                 Assert.Equal("https://www.provider.example/refer/alex-7K2P", (await _dialer.GetReferAFrinedCountAndLink()).body.ReferalLink);
                 Assert.Contains("Dedicated IP", caching.GetContent("dedicated-ip-addon-details-en.html"));
+                // no list for this account: the answer on which DevicesViewModel shows the cached list below
+                await SignIn("expired@example.com");
+                Assert.NotEqual(200, (await _dialer.GetSetupOtherDevices()).header.response_code);
                 Assert.Equal(4, JsonConvert.DeserializeObject<SetupDevicesBody>(caching.GetContent("setup-other-devices")).setup_devices.Count);
             }
             // server gone: the kept copies

@@ -178,7 +178,7 @@ namespace GARVAREN.App.ViewModels
                         ActionButtonText = Resources.BuyNowButtonText,
                         BackgroundColor = "#FFD5D5",
                         ShowCloseButton = false,
-                        Action = NonTroubleshootAction.none.ToString()
+                        Action = NonTroubleshootAction.UpgradeNow.ToString()
                     });
                 }
                 else
@@ -817,9 +817,9 @@ namespace GARVAREN.App.ViewModels
 
                 ShowAppSurvey();
                 #region Auto Update
-                if (AtomModel.UpdateType != UpdateType.None)
+                if (AtomModel.UpdateType == UpdateType.AUTO)
                 {
-                    if (AtomModel.UpdateType == UpdateType.AUTO)
+                    if (AtomModel.IsUpdateForced)
                     {
                         await _updateViewModel.AutoUpdate(false);
                     }

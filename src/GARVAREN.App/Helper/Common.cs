@@ -284,7 +284,7 @@ namespace GARVAREN.Service.Helper
                 case 5006:
                     return new GeneralError(code, Resources.UnabletoConnectHeading, Resources.ProtocolNotAvailableMessage, Action.Protocol, Resources.ChangeVPNProtocol);
                 default:
-                    return new GeneralError(code, Resources.UnabletoConnectHeading, Resources.GeneralErrorMessage, Action.url, Resources.ContactSupport)
+                    return new GeneralError(code, Resources.UnabletoConnectHeading, Resources.GeneralErrorMessage, Action.TryTobeThere, Resources.ContactSupport)
                     {
                         Url = GenerateLink(SupportUrl)
                     };

@@ -53,8 +53,8 @@ namespace GARVAREN.App.ViewModels
             {
                 if (!AtomModel.IsEventsRegister)
                 {
-                    this._atomService.StatusChanged += this.StatusHandling;
-                    this._atomService.DisconnectedOccured += this.AddRecent;
+                    this._atomService.StatusChanged += status => Execute.OnUIThread(() => this.StatusHandling(status));
+                    this._atomService.DisconnectedOccured += model => Execute.OnUIThread(() => this.AddRecent(model));
                     this._atomService.PacketTransmitOccured += this.ShowPacketTransmission;
 
                     this._atomService.RegisterEvents();
@@ -262,6 +262,7 @@ namespace GARVAREN.App.ViewModels
                                     Heading = generalError.Title,
                                     Message = generalError.Message,
                                     ActionButtonUrl = generalError.Url,
+                                    ActionButtonText = generalError.Cta,
                                     ShowCloseButton = true,
                                     BackgroundColor = "#FFD5D5",
                                     Action = generalError.Action,
@@ -804,7 +805,7 @@ namespace GARVAREN.App.ViewModels
 
                 if (AtomModel.UpdateType == UpdateType.AUTO)
                 {
-                    if (AtomModel.UpdateType == UpdateType.AUTO)
+                    if (AtomModel.IsUpdateForced)
                     {
                         await _updateViewModel.AutoUpdate(false);
                     }

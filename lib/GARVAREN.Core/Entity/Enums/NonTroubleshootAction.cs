@@ -2,7 +2,6 @@ namespace GARVAREN.Entity.Enums
 {
     public enum NonTroubleshootAction
     {
-        none,
         UpgradeNow
     }
 }

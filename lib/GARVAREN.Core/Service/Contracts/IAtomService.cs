@@ -14,7 +14,8 @@ namespace GARVAREN.Service.Contracts
         event Action<InitializingStatusModel> InitializingStatusChanged;
 
         /// <summary>
-        /// Connecting, Connected (also when paused, with IsPaused) and Disconnected, with the location and any error.
+        /// Connecting, Connected (also when paused, with IsPaused) and Disconnected, with the location and any error;
+        /// after Connected, IsUTBOccured when the connection passes no traffic.
         /// </summary>
         event Action<StatusModel> StatusChanged;
 

@@ -41,6 +41,7 @@ namespace GARVAREN.Service.Services
             {
                 _vpn.StateChanged += OnStateChanged;
                 _vpn.PacketsTransmitted += OnPacketsTransmitted;
+                _vpn.UnableToBrowse += (sender, e) => StatusChanged?.Invoke(new StatusModel { CurrentStatus = CurrentStatus.Connected, StatusString = e.State.ToString(), IsUTBOccured = true });
                 _eventsRegistered = true;
             }
         }
@@ -379,10 +380,12 @@ namespace GARVAREN.Service.Services
 
         /// <summary>
         /// What the app reads after a connection is made: its location and the preference "change server" dials again.
+        /// A quick connect to the recommended city counts as its country, as Home shows it (AtomModel.connectingFrom).
         /// </summary>
         private static void Remember(Connection connection, AppRequest request)
         {
-            var isCity = request.ConnectionType == ConnectingFrom.City;
+            var kind = AtomModel.connectingFrom == ConnectingFrom.Quickconnect ? ConnectingFrom.Quickconnect : request.ConnectionType;
+            var isCity = kind == ConnectingFrom.City;
             AtomModel.AfterConnectionLocation = isCity ? connection.City.Name : connection.Country.Name;
             if (request.DedicatedHost == null)
             {
@@ -397,7 +400,7 @@ namespace GARVAREN.Service.Services
                 {
                     LocationSlug = isCity ? connection.City.Slug : connection.Country.Slug,
                     SelectedProtocol = request.Protocol,
-                    ConnectingFrom = request.ConnectionType
+                    ConnectingFrom = kind
                 });
             }
         }

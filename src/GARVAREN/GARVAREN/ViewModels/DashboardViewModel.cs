@@ -539,6 +539,7 @@ namespace GARVAREN.App.ViewModels
 
                 var connectionStatusViewModel = IoC.Get<ConnectionStatusViewModel>();
 
+                CustomSelectedItemIndex = 0;
                 ActivateItem(MainItems[0]);
 
                 if (!Common.IsShowInitializingSdkLoader)
@@ -1263,6 +1264,8 @@ namespace GARVAREN.App.ViewModels
             IsTryLocation = false;
             IsTryProtocol = false;
             IsTryAgain = false;
+            IsContactSupport = false;
+            IsContactSupport5059 = false;
             var message = string.Empty;
             try
             {
@@ -1339,7 +1342,7 @@ namespace GARVAREN.App.ViewModels
 
                             }
 
-                            if (AtomModel.connectingFrom == ConnectingFrom.Quickconnect)
+                            if (AtomModel.connectingFrom == ConnectingFrom.Dedicated)
                             {
                                 if (IsRetryAble)
                                 {
@@ -1517,7 +1520,7 @@ namespace GARVAREN.App.ViewModels
         }
         public void ContactSupport()
         {
-            if (AtomModel.connectingFrom != ConnectingFrom.Quickconnect)
+            if (AtomModel.connectingFrom != ConnectingFrom.Dedicated)
             {
                 if (!string.IsNullOrEmpty(ActionButtonUrl))
                 {

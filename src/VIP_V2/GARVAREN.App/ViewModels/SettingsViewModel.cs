@@ -195,7 +195,7 @@ namespace GARVAREN.App.ViewModels
             allProtocol.Add(mainProtocols.First(x => x.Name.ToLower() == "tcp"));
             Protocols = allProtocol;
 
-            AutoConnectOptions = new List<AutoConnectOptionModel>
+            AutoConnectOptions ??= new List<AutoConnectOptionModel>
             {
                 new AutoConnectOptionModel
                 {
@@ -229,7 +229,7 @@ namespace GARVAREN.App.ViewModels
                 IsAutomaticProtocol = true;
             }
             else
-                SelectedProtocol = Protocols.FirstOrDefault(x => x.Name.ToLower() == Common.UserSettings.SelectedProtocol.Name.ToLower());
+                SelectedProtocol = Protocols.FirstOrDefault(x => x.Name.ToLower() == Common.UserSettings.SelectedProtocol.Name?.ToLower());
 
             if (Common.UserSettings.SelectedApps == null)
             {
@@ -774,7 +774,7 @@ namespace GARVAREN.App.ViewModels
                 ConnectedCountry = "";
                 Applications = new BindableCollection<ApplicationListModel>();
                 await Common.ClearPreference();
-                SelectedProtocol = Protocols.FirstOrDefault(x => x.Name.ToLower() == Common.UserSettings.SelectedProtocol.Name.ToLower());
+                SelectedProtocol = Protocols.FirstOrDefault(x => x.Name.ToLower() == Common.UserSettings.SelectedProtocol.Name?.ToLower());
                 SelectedAutoConnectOption = AutoConnectOptions.FirstOrDefault(x => x.Name.ToLower() == Common.UserSettings.SelectedAutoConnectOption.Name.ToLower());
                 Common.RemoveRecentsFromTrayOnLogout();
                 await _events.PublishOnUIThreadAsync(new OnClearPreference { ClearCountryViewModelProps = true });
@@ -1111,6 +1111,7 @@ namespace GARVAREN.App.ViewModels
 						if (result == MessageBoxResult.Cancel)
 						{
 							Common.UserSettings.SelectedProtocol = previousText;
+							Common.SaveSettings(true);
 							return;
 						}
 

@@ -589,7 +589,7 @@ namespace GARVAREN.App.ViewModels
                 Settings.Default.IsLoggedInWithAuth = true;
                 Settings.Default.Save();
 
-                AtomModel.Profile.body.DedicatedIpDetail.ip = null;
+                AtomModel.Profile.body.DedicatedIpDetail?.ip = null;
                 if (Common.HasSubscription)
                 {
                     try

@@ -123,6 +123,11 @@ UpdateViewModel updateViewModel, BackgroundWorker backgroundWorker, ISettingsPro
             try
             {
                 base.OnViewLoaded(view);
+                if (_grantCode != null)
+                {
+                    // shown again for the code being signed in with (App_OnNewAuthCodeRecieved): the start has run already
+                    return;
+                }
                 IsLoading = true;
                 await Task.Delay(2000);
                 await _events.PublishOnUIThreadAsync(new OnLoginAttemptMessage
@@ -315,6 +320,7 @@ UpdateViewModel updateViewModel, BackgroundWorker backgroundWorker, ISettingsPro
                 AtomModel.IsBannerManuallyClosed = false;
                 Common.IsFromLogout = false;
                 IsError = false;
+                IsLoading = true;
                 Settings.Username = Username;
                 Settings.Password = Password;
                 Properties.Settings.Default.Save();
@@ -360,6 +366,7 @@ UpdateViewModel updateViewModel, BackgroundWorker backgroundWorker, ISettingsPro
                         Logger.Info("ProcessLoginReply - expired -  AccountExpiredMessage:" + Common.AccountExpiredMessage);
                     }
                     IsLoading = false;
+                    await ShowMessageBox(MessageBoxFor.ExpiredUser);
                 }
                 else if (Common.SelectedVpnUsername?.status == nameof(UserStatusCode.Disabled))
                 {
@@ -894,6 +901,10 @@ UpdateViewModel updateViewModel, BackgroundWorker backgroundWorker, ISettingsPro
                 }
                 ClearTokenFromCache();
                 IsLoading = false;
+            }
+            finally
+            {
+                _grantCode = null;
             }
         }
 

@@ -20,6 +20,7 @@ namespace GARVAREN.App.ViewModels
 
         public MessageBoxViewModel()
         {
+            DisplayName = App.AppName;
             Title = Resources.AccountExpired;
             Message = Resources.AccountExpiredMessage;
             PrimaryButtonText = Resources.RenewNow;

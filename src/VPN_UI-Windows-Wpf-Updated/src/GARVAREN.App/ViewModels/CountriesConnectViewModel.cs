@@ -1005,6 +1005,9 @@ namespace GARVAREN.App.ViewModels
                     if (AtomModel.Profile.body.DedicatedIpDetail != null && AtomModel.Profile.body.DedicatedIpDetail.ip != null && AtomModel.Profile.body.DedicatedIpDetail.hosts != null)
                     {
                         _dedi.CountrySlug = AtomModel.Profile.body.DedicatedIpDetail.iso;
+                        _dedi.CountryName = AtomModel.Profile.body.DedicatedIpDetail.country;
+                        _dedi.IP = AtomModel.Profile.body.DedicatedIpDetail.ip;
+                        _dedi.Host = AtomModel.Profile.body.DedicatedIpDetail.hosts.FirstOrDefault();
                         _dedi.Latency = _atomService.GetPingForDedicatedIP();
                         _dedi.ShowPing = IsShowPingValues;
                         _lstdedi.Add(_dedi);
@@ -1146,7 +1149,7 @@ namespace GARVAREN.App.ViewModels
 
                     if (!Common.UserSettings.IsAutomaticProtocol && Common.UserSettings.SelectedProtocol.ProtocolSlug.ToLower() != "ikev2")
                     {
-                        if (MessageBoxExtended.Show(Properties.Resources.DedicatedIpWarningMessage.Replace("$$", Common.UserSettings.SelectedProtocol.ProtocolSlug), Properties.Resources.Warning, MessageBoxButton.YesNo, Properties.Resources.Warning, false, Properties.Resources.Proceed, Properties.Resources.Cancel) == MessageBoxResult.Cancel)
+                        if (MessageBoxExtended.Show(Properties.Resources.DedicatedIpWarningMessage.Replace("$$", Common.UserSettings.SelectedProtocol.ProtocolSlug), Properties.Resources.Warning, MessageBoxButton.YesNo, Properties.Resources.Warning, false, Properties.Resources.Proceed, Properties.Resources.Cancel) != MessageBoxResult.OK)
                         {
                             return;
                         }
@@ -1730,7 +1733,7 @@ namespace GARVAREN.App.ViewModels
         {
             try
             {
-                MarkRemoveFavorites(location, "Fastest");
+                MarkRemoveCityFavorites(location.City);
             }
             catch (Exception)
             {
@@ -1918,13 +1921,13 @@ namespace GARVAREN.App.ViewModels
         /// <param name="location"></param>
         private void ApplyFilter(LocationModel location)
         {
+            location.AddedWithObfFilter = null;
+            location.AddedWithP2pFilter = null;
+            location.AddedWithQRFilter = null;
+            location.AddedWithTorFilter = null;
+            location.AddedWithVirtualFilter = null;
             if (AtomModel.locationFilters != null && AtomModel.locationFilters.Count > 0)
             {
-                location.AddedWithObfFilter = null;
-                location.AddedWithP2pFilter = null;
-                location.AddedWithQRFilter = null;
-                location.AddedWithTorFilter = null;
-                location.AddedWithVirtualFilter = null;
                 foreach (var filter in AtomModel.locationFilters)
                 {
                     if (filter == LocationFilter.Obfuscate)
@@ -2132,13 +2135,11 @@ namespace GARVAREN.App.ViewModels
                         {
                             FastestLocation.City.FavImgSource = Properties.Resources.FavoriteIconSelected;
                             FastestLocation.City.IsFavorite = true;
-                            ConnectionStatus.IsFavorite = true;
                         }
                         else
                         {
                             FastestLocation.City.FavImgSource = Properties.Resources.FavoriteIconUnSelected;
                             FastestLocation.City.IsFavorite = false;
-                            ConnectionStatus.IsFavorite = false;
                         }
                     }
                 }
@@ -2162,6 +2163,7 @@ namespace GARVAREN.App.ViewModels
                     statusModel.City = FastestLocation.City.Name;
                     statusModel.CurrentStatus = GARVAREN.Entity.Enums.CurrentStatus.Connecting;
                     statusModel.IsFavorite = FastestLocation.IsFavorite;
+                    ConnectionStatus.IsFavorite = FastestLocation.City.IsFavorite;
                     if (FastestLocation != null)
                     {
                         statusModel.IsFastestServerAvailable = true;
@@ -2413,6 +2415,7 @@ namespace GARVAREN.App.ViewModels
         {
             var _showDedicatedIP = ShowDedicatedIP;
             ShowDedicatedIP = _showDedicatedIP;
+            BindDedicatedIp();
         }
 
         bool _IsAllServers = Common.UserSettings.AllServers;
@@ -2478,6 +2481,7 @@ namespace GARVAREN.App.ViewModels
             if (IsP2PServers)
                 filter = LocationFilter.P2P;
             AtomModel.locationFilters.Add(filter);
+            SetUIProperties(LocationFilter.All, true);
             SetUIProperties(filter, true);
             ResetFilters(isFilterEvent: true);
         }
@@ -2868,8 +2872,8 @@ namespace GARVAREN.App.ViewModels
 
         public void Handle(ShowP2PLocations message)
         {
+            IsP2PServers = true;
             AllServers();
-            P2PServers();
             _events.PublishOnUIThreadAsync(new NavigateToRequest() { ViewModelType = GetType() });
         }
 
