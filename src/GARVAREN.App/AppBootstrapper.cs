@@ -54,6 +54,7 @@ namespace GARVAREN.App
                 .Singleton<ProfileViewModel>()
                 .Singleton<DevicesViewModel>()
                 .Singleton<SupportViewModel>()
+                .Singleton<ReferAFriendViewModel>()
                 .PerRequest<AuthenticationCodeViewModel>()
                 .PerRequest<SwitchAccountViewModel>()
                 .PerRequest<GetDedicatedAddOnViewModel>()
@@ -65,16 +66,6 @@ namespace GARVAREN.App
         protected override object GetInstance(Type service, string key)
         {
             return _container.GetInstance(service, key);
-        }
-
-        protected override IEnumerable<object> GetAllInstances(Type service)
-        {
-            return _container.GetAllInstances(service);
-        }
-
-        protected override void BuildUp(object instance)
-        {
-            _container.BuildUp(instance);
         }
 
         protected override void OnStartup(object sender, StartupEventArgs e)

@@ -133,20 +133,16 @@ namespace AtomSdk
         private string _username;
         private string _password;
         private ConnectionRequest _lastRequest;
+        private bool _initialized;
+        private bool _killSwitchEngaged;
+        private long _bytesSent;
+        private long _bytesReceived;
 
         public Inventory Inventory { get; } = Inventory.Load();
-
-        public bool IsInitialized { get; private set; }
 
         public VpnState State { get; private set; }
 
         public Connection Connection { get; private set; }
-
-        public bool KillSwitchEngaged { get; private set; }
-
-        public long BytesSent { get; private set; }
-
-        public long BytesReceived { get; private set; }
 
         /// <summary>
         /// Raised on the SDK's own thread, in order, never inside the call that caused it.
@@ -165,8 +161,8 @@ namespace AtomSdk
         /// </summary>
         public bool Initialize(string secretKey, string appName)
         {
-            IsInitialized = !string.IsNullOrWhiteSpace(secretKey) && !string.IsNullOrWhiteSpace(appName) && Inventory.Servers.Count > 0;
-            return IsInitialized;
+            _initialized = !string.IsNullOrWhiteSpace(secretKey) && !string.IsNullOrWhiteSpace(appName) && Inventory.Servers.Count > 0;
+            return _initialized;
         }
 
         public void SetCredentials(string username, string password)
@@ -281,7 +277,7 @@ namespace AtomSdk
         /// </summary>
         public void ReleaseKillSwitch()
         {
-            KillSwitchEngaged = false;
+            _killSwitchEngaged = false;
         }
 
         /// <summary>
@@ -376,7 +372,7 @@ namespace AtomSdk
         {
             VpnError error = null;
             var connection = resumed;
-            if (!IsInitialized)
+            if (!_initialized)
             {
                 error = new VpnError(VpnErrorCode.NotInitialized, "The VPN SDK is not initialized.");
             }
@@ -397,7 +393,7 @@ namespace AtomSdk
                     if (!token.IsCancellationRequested)
                     {
                         _dialing = false;
-                        KillSwitchEngaged = request.KillSwitch;
+                        _killSwitchEngaged = request.KillSwitch;
                     }
                 }
 
@@ -423,13 +419,13 @@ namespace AtomSdk
                 }
 
                 _dialing = false;
-                KillSwitchEngaged = false;
+                _killSwitchEngaged = false;
             }
 
             if (resumed == null)
             {
-                BytesSent = 0;
-                BytesReceived = 0;
+                _bytesSent = 0;
+                _bytesReceived = 0;
                 connection.ConnectedAt = DateTime.UtcNow;
             }
 
@@ -463,9 +459,9 @@ namespace AtomSdk
                             continue;
                         }
 
-                        BytesSent += _random.Next(1, 64) * 1024;
-                        BytesReceived += _random.Next(4, 512) * 1024;
-                        PacketsTransmitted?.Invoke(this, new PacketsTransmittedEventArgs { BytesSent = BytesSent, BytesReceived = BytesReceived });
+                        _bytesSent += _random.Next(1, 64) * 1024;
+                        _bytesReceived += _random.Next(4, 512) * 1024;
+                        PacketsTransmitted?.Invoke(this, new PacketsTransmittedEventArgs { BytesSent = _bytesSent, BytesReceived = _bytesReceived });
                     }
                 }
             }
@@ -485,7 +481,7 @@ namespace AtomSdk
                     State = state,
                     Connection = connection,
                     Error = error,
-                    KillSwitchEngaged = KillSwitchEngaged
+                    KillSwitchEngaged = _killSwitchEngaged
                 });
             }
         }

@@ -1,12 +1,10 @@
 // Stand-in for Caliburn.Micro (IObservableCollection / BindableCollection): an ObservableCollection changed on the UI thread.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
-using System.ComponentModel;
 
 namespace Caliburn.Micro
 {
-    public interface IObservableCollection<T> : IList<T>, INotifyPropertyChanged, INotifyCollectionChanged
+    public interface IObservableCollection<T> : IList<T>
     {
     }
 
@@ -22,11 +20,7 @@ namespace Caliburn.Micro
 
         protected override void InsertItem(int index, T item) => Execute.OnUIThread(() => base.InsertItem(index, item));
 
-        protected override void SetItem(int index, T item) => Execute.OnUIThread(() => base.SetItem(index, item));
-
         protected override void RemoveItem(int index) => Execute.OnUIThread(() => base.RemoveItem(index));
-
-        protected override void MoveItem(int oldIndex, int newIndex) => Execute.OnUIThread(() => base.MoveItem(oldIndex, newIndex));
 
         protected override void ClearItems() => Execute.OnUIThread(() => base.ClearItems());
     }

@@ -1,71 +1,45 @@
-// Stand-in for Caliburn.Micro (BootstrapperBase / AssemblySource): configures IoC and hooks the application's
-// start and exit.
+// Stand-in for Caliburn.Micro (BootstrapperBase / IoC): configures the container, hooks the application's start and
+// exit, and opens the root view model's window.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using System.Windows;
 
 namespace Caliburn.Micro
 {
-    /// <summary>
-    /// The assemblies searched for views.
-    /// </summary>
-    public static class AssemblySource
+    public static class IoC
     {
-        public static readonly List<Assembly> Instance = new List<Assembly>();
+        internal static Func<Type, string, object> GetInstance;
+
+        public static T Get<T>()
+        {
+            return (T)GetInstance(typeof(T), null);
+        }
     }
 
     public abstract class BootstrapperBase
     {
-        public void Initialize()
+        protected void Initialize()
         {
-            AssemblySource.Instance.AddRange(SelectAssemblies());
-            var application = Application.Current;
-            application.Startup += OnStartup;
-            application.Exit += OnExit;
+            Application.Current.Startup += OnStartup;
+            Application.Current.Exit += OnExit;
             Configure();
             IoC.GetInstance = GetInstance;
-            IoC.GetAllInstances = GetAllInstances;
-            IoC.BuildUp = BuildUp;
         }
 
-        protected virtual IEnumerable<Assembly> SelectAssemblies()
-        {
-            return new[] { GetType().Assembly };
-        }
+        protected abstract void Configure();
 
-        protected virtual void Configure()
-        {
-        }
+        protected abstract object GetInstance(Type service, string key);
 
-        protected virtual object GetInstance(Type service, string key)
-        {
-            return Activator.CreateInstance(service);
-        }
+        protected abstract void OnStartup(object sender, StartupEventArgs e);
 
-        protected virtual IEnumerable<object> GetAllInstances(Type service)
-        {
-            return new[] { Activator.CreateInstance(service) };
-        }
-
-        protected virtual void BuildUp(object instance)
-        {
-        }
-
-        protected virtual void OnStartup(object sender, StartupEventArgs e)
-        {
-        }
-
-        protected virtual void OnExit(object sender, EventArgs e)
-        {
-        }
+        protected abstract void OnExit(object sender, EventArgs e);
 
         /// <summary>
-        /// Shows the view model, resolved through IoC, in a window through the registered IWindowManager.
+        /// Shows the view model, resolved through IoC, in a window.
         /// </summary>
-        protected void DisplayRootViewFor<TViewModel>(IDictionary<string, object> settings = null)
+        protected void DisplayRootViewFor<TViewModel>()
         {
-            IoC.Get<IWindowManager>().ShowWindow(IoC.GetInstance(typeof(TViewModel), null), null, settings);
+            WindowManager.CreateWindow(IoC.Get<TViewModel>(), null).Show();
         }
     }
 }

@@ -1,38 +1,23 @@
-// Stand-in for Caliburn.Micro (IConductor / Conductor<T> / Conductor<T>.Collection.OneActive): a screen that
-// activates one child item at a time.
-using System.Linq;
-
+// Stand-in for Caliburn.Micro (Conductor<T> / Conductor<T>.Collection.OneActive): a screen that activates one child
+// item at a time.
 namespace Caliburn.Micro
 {
-    public interface IConductor
-    {
-        void ActivateItem(object item);
-
-        void DeactivateItem(object item, bool close);
-    }
-
     /// <summary>
     /// Conducts one item; activating another item closes the previous one.
     /// </summary>
-    public class Conductor<T> : Screen, IConductor where T : class
+    public class Conductor<T> : Screen where T : class
     {
-        private T _activeItem;
-
-        public T ActiveItem
-        {
-            get => _activeItem;
-            set => ActivateItem(value);
-        }
+        public T ActiveItem { get; private set; }
 
         protected virtual bool ClosePreviousOnActivate => true;
 
-        public virtual void ActivateItem(T item)
+        public void ActivateItem(T item)
         {
-            if (item != null && item.Equals(ActiveItem))
+            if (item == ActiveItem)
             {
                 if (IsActive)
                 {
-                    (item as IScreen)?.Activate();
+                    (item as Screen)?.Activate();
                 }
                 return;
             }
@@ -40,107 +25,51 @@ namespace Caliburn.Micro
             ChangeActiveItem(item, ClosePreviousOnActivate);
         }
 
-        public virtual void DeactivateItem(T item, bool close)
+        protected void ChangeActiveItem(T newItem, bool closePrevious)
         {
-            if (item != null && item.Equals(ActiveItem))
+            (ActiveItem as Screen)?.Deactivate(closePrevious);
+            if (newItem is Screen screen)
             {
-                ChangeActiveItem(null, close);
-            }
-        }
-
-        protected virtual void ChangeActiveItem(T newItem, bool closePrevious)
-        {
-            (_activeItem as IScreen)?.Deactivate(closePrevious);
-            newItem = EnsureItem(newItem);
-            if (IsActive)
-            {
-                (newItem as IScreen)?.Activate();
+                screen.Parent = this;
+                if (IsActive)
+                {
+                    screen.Activate();
+                }
             }
 
-            _activeItem = newItem;
+            ActiveItem = newItem;
             NotifyOfPropertyChange(nameof(ActiveItem));
         }
 
-        protected virtual T EnsureItem(T item)
+        /// <summary>
+        /// Closes the item when it is the active one (Screen.TryClose).
+        /// </summary>
+        internal void CloseItem(T item)
         {
-            if (item is IChild child && child.Parent != this)
+            if (item == ActiveItem)
             {
-                child.Parent = this;
+                ChangeActiveItem(null, true);
             }
-            return item;
         }
 
         protected override void OnActivate()
         {
-            (ActiveItem as IScreen)?.Activate();
+            (ActiveItem as Screen)?.Activate();
         }
 
         protected override void OnDeactivate(bool close)
         {
-            (ActiveItem as IScreen)?.Deactivate(close);
+            (ActiveItem as Screen)?.Deactivate(close);
         }
-
-        void IConductor.ActivateItem(object item) => ActivateItem((T)item);
-
-        void IConductor.DeactivateItem(object item, bool close) => DeactivateItem((T)item, close);
 
         public class Collection
         {
             /// <summary>
-            /// Conducts a collection of items of which one is active; switching keeps the others open.
+            /// Keeps its items open: activating another item only deactivates the previous one.
             /// </summary>
             public class OneActive : Conductor<T>
             {
-                public IObservableCollection<T> Items { get; } = new BindableCollection<T>();
-
                 protected override bool ClosePreviousOnActivate => false;
-
-                public override void DeactivateItem(T item, bool close)
-                {
-                    if (item == null)
-                    {
-                        return;
-                    }
-
-                    if (!close || !item.Equals(ActiveItem))
-                    {
-                        (item as IScreen)?.Deactivate(close);
-                    }
-                    else
-                    {
-                        var index = Items.IndexOf(item);
-                        ChangeActiveItem(Items.Count > 1 ? Items[index == 0 ? 1 : index - 1] : null, true);
-                    }
-
-                    if (close)
-                    {
-                        Items.Remove(item);
-                    }
-                }
-
-                protected override T EnsureItem(T item)
-                {
-                    if (item != null && !Items.Contains(item))
-                    {
-                        Items.Add(item);
-                    }
-                    return base.EnsureItem(item);
-                }
-
-                protected override void OnDeactivate(bool close)
-                {
-                    if (!close)
-                    {
-                        base.OnDeactivate(false);
-                        return;
-                    }
-
-                    foreach (var item in Items.ToList())
-                    {
-                        (item as IScreen)?.Deactivate(true);
-                    }
-                    Items.Clear();
-                }
             }
         }
     }

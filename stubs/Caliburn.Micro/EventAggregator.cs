@@ -1,17 +1,14 @@
-// Stand-in for Caliburn.Micro (IHandle / IEventAggregator / EventAggregator): publishes a message to every
+// Stand-in for Caliburn.Micro (IHandle<T> / IEventAggregator / EventAggregator): publishes a message to every
 // weakly held subscriber that implements IHandle<T> for the message's type.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows;
 
 namespace Caliburn.Micro
 {
-    public interface IHandle
-    {
-    }
-
-    public interface IHandle<TMessage> : IHandle
+    public interface IHandle<TMessage>
     {
         void Handle(TMessage message);
     }
@@ -20,12 +17,10 @@ namespace Caliburn.Micro
     {
         void Subscribe(object subscriber);
 
-        void Unsubscribe(object subscriber);
-
         /// <summary>
         /// Delivers the message to the subscribers' handlers inside the action given to <paramref name="marshal"/>.
         /// </summary>
-        void Publish(object message, Action<System.Action> marshal);
+        void Publish(object message, Action<Action> marshal);
     }
 
     public class EventAggregator : IEventAggregator
@@ -43,15 +38,7 @@ namespace Caliburn.Micro
             }
         }
 
-        public void Unsubscribe(object subscriber)
-        {
-            lock (_subscribers)
-            {
-                _subscribers.RemoveAll(x => x.Target == subscriber);
-            }
-        }
-
-        public void Publish(object message, Action<System.Action> marshal)
+        public void Publish(object message, Action<Action> marshal)
         {
             object[] targets;
             lock (_subscribers)
@@ -78,15 +65,21 @@ namespace Caliburn.Micro
 
     public static class EventAggregatorExtensions
     {
+        /// <summary>
+        /// Handles the message on the UI thread before returning.
+        /// </summary>
         public static void PublishOnUIThread(this IEventAggregator eventAggregator, object message)
         {
             eventAggregator.Publish(message, Execute.OnUIThread);
         }
 
+        /// <summary>
+        /// Queues the message's handling on the UI thread; the task completes when it has been handled.
+        /// </summary>
         public static Task PublishOnUIThreadAsync(this IEventAggregator eventAggregator, object message)
         {
             Task task = null;
-            eventAggregator.Publish(message, action => task = Execute.OnUIThreadAsync(action));
+            eventAggregator.Publish(message, action => task = Application.Current.Dispatcher.InvokeAsync(action).Task);
             return task;
         }
     }

@@ -2,7 +2,6 @@
 using System;
 using System.ComponentModel;
 using System.Linq.Expressions;
-using System.Runtime.CompilerServices;
 
 namespace Caliburn.Micro
 {
@@ -10,7 +9,7 @@ namespace Caliburn.Micro
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public virtual void NotifyOfPropertyChange([CallerMemberName] string propertyName = null)
+        public void NotifyOfPropertyChange(string propertyName)
         {
             Execute.OnUIThread(() => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName)));
         }

@@ -1,45 +1,14 @@
-// Stand-in for Caliburn.Micro (IScreen / IChild / IViewAware / Screen): a view model with a life cycle
-// (initialize, activate, deactivate), the view it is shown in, and a way to close itself.
+// Stand-in for Caliburn.Micro (Screen): a view model with a life cycle (initialize, activate, deactivate), the view
+// it is shown in, and a way to close itself.
 using System.Windows;
 
 namespace Caliburn.Micro
 {
-    public interface IChild
-    {
-        object Parent { get; set; }
-    }
-
-    public interface IViewAware
-    {
-        void AttachView(object view);
-
-        object GetView();
-    }
-
-    public interface IScreen : IChild, IViewAware
-    {
-        string DisplayName { get; set; }
-
-        bool IsActive { get; }
-
-        void Activate();
-
-        void Deactivate(bool close);
-
-        void TryClose(bool? dialogResult = null);
-    }
-
-    public class Screen : PropertyChangedBase, IScreen
+    public class Screen : PropertyChangedBase
     {
         private string _displayName;
-        private bool _isActive;
         private bool _isInitialized;
-        private object _view;
-
-        public Screen()
-        {
-            _displayName = GetType().FullName;
-        }
+        private FrameworkElement _view;
 
         public string DisplayName
         {
@@ -47,23 +16,18 @@ namespace Caliburn.Micro
             set
             {
                 _displayName = value;
-                NotifyOfPropertyChange();
+                NotifyOfPropertyChange(nameof(DisplayName));
             }
         }
 
-        public bool IsActive
-        {
-            get => _isActive;
-            private set
-            {
-                _isActive = value;
-                NotifyOfPropertyChange();
-            }
-        }
+        public bool IsActive { get; private set; }
 
-        public object Parent { get; set; }
+        /// <summary>
+        /// The conductor whose item this screen is.
+        /// </summary>
+        internal object Parent { get; set; }
 
-        public void Activate()
+        internal void Activate()
         {
             if (IsActive)
             {
@@ -80,12 +44,20 @@ namespace Caliburn.Micro
             OnActivate();
         }
 
-        public void Deactivate(bool close)
+        /// <summary>
+        /// Closing also lets go of the view, so that the screen gets a new one when shown again.
+        /// </summary>
+        internal void Deactivate(bool close)
         {
-            if (IsActive || (_isInitialized && close))
+            if (IsActive)
             {
                 IsActive = false;
                 OnDeactivate(close);
+            }
+
+            if (close)
+            {
+                _view = null;
             }
         }
 
@@ -108,50 +80,47 @@ namespace Caliburn.Micro
         {
         }
 
-        public void AttachView(object view)
-        {
-            _view = view;
-            if (view is FrameworkElement element)
-            {
-                if (element.IsLoaded)
-                {
-                    OnViewLoaded(view);
-                    return;
-                }
-
-                RoutedEventHandler loaded = null;
-                loaded = (sender, e) =>
-                {
-                    element.Loaded -= loaded;
-                    OnViewLoaded(view);
-                };
-                element.Loaded += loaded;
-            }
-        }
-
-        public object GetView()
+        internal FrameworkElement GetView()
         {
             return _view;
         }
 
-        /// <summary>
-        /// Asks the conductor to close this screen, or closes the window (dialog) that shows it.
-        /// </summary>
-        public virtual void TryClose(bool? dialogResult = null)
+        internal void AttachView(FrameworkElement view)
         {
-            if (Parent is IConductor conductor)
+            _view = view;
+            if (view.IsLoaded)
             {
-                conductor.DeactivateItem(this, true);
+                OnViewLoaded(view);
                 return;
             }
 
-            var window = _view as Window ?? (_view is DependencyObject view ? Window.GetWindow(view) : null);
+            RoutedEventHandler loaded = null;
+            loaded = (sender, e) =>
+            {
+                view.Loaded -= loaded;
+                OnViewLoaded(view);
+            };
+            view.Loaded += loaded;
+        }
+
+        /// <summary>
+        /// Asks the conductor to close this screen, or closes the dialog window that shows it with the result.
+        /// </summary>
+        public void TryClose(bool? dialogResult = null)
+        {
+            if (Parent is Conductor<object> conductor)
+            {
+                conductor.CloseItem(this);
+                return;
+            }
+
+            var window = _view == null ? null : Window.GetWindow(_view);
             if (window == null)
             {
                 return;
             }
 
-            if (dialogResult != null && WindowManager.Dialogs.Contains(window))
+            if (dialogResult != null)
             {
                 window.DialogResult = dialogResult;
             }

@@ -8,93 +8,42 @@ namespace Caliburn.Micro
 {
     public class SimpleContainer
     {
-        private readonly List<Entry> _entries = new List<Entry>();
-
-        private class Entry
-        {
-            public Type Service;
-            public string Key;
-            public Func<object> Create;
-        }
-
-        public void RegisterInstance(Type service, string key, object implementation)
-        {
-            _entries.Add(new Entry { Service = service, Key = key, Create = () => implementation });
-        }
-
-        public void RegisterPerRequest(Type service, string key, Type implementation)
-        {
-            _entries.Add(new Entry { Service = service, Key = key, Create = () => BuildInstance(implementation) });
-        }
-
-        public void RegisterSingleton(Type service, string key, Type implementation)
-        {
-            object singleton = null;
-            _entries.Add(new Entry { Service = service, Key = key, Create = () => singleton ?? (singleton = BuildInstance(implementation)) });
-        }
-
-        public SimpleContainer Singleton<TImplementation>(string key = null)
-        {
-            RegisterSingleton(typeof(TImplementation), key, typeof(TImplementation));
-            return this;
-        }
-
-        public SimpleContainer Singleton<TService, TImplementation>(string key = null) where TImplementation : TService
-        {
-            RegisterSingleton(typeof(TService), key, typeof(TImplementation));
-            return this;
-        }
-
-        public SimpleContainer PerRequest<TImplementation>(string key = null)
-        {
-            RegisterPerRequest(typeof(TImplementation), key, typeof(TImplementation));
-            return this;
-        }
-
-        public SimpleContainer PerRequest<TService, TImplementation>(string key = null) where TImplementation : TService
-        {
-            RegisterPerRequest(typeof(TService), key, typeof(TImplementation));
-            return this;
-        }
+        private readonly List<(Type Service, Func<object> Create)> _entries = new List<(Type Service, Func<object> Create)>();
 
         public SimpleContainer Instance<TService>(TService instance)
         {
-            RegisterInstance(typeof(TService), null, instance);
-            return this;
+            return Register(typeof(TService), () => instance);
+        }
+
+        public SimpleContainer Singleton<TImplementation>()
+        {
+            return Singleton<TImplementation, TImplementation>();
+        }
+
+        public SimpleContainer Singleton<TService, TImplementation>() where TImplementation : TService
+        {
+            object singleton = null;
+            return Register(typeof(TService), () => singleton ?? (singleton = BuildInstance(typeof(TImplementation))));
+        }
+
+        public SimpleContainer PerRequest<TImplementation>()
+        {
+            return Register(typeof(TImplementation), () => BuildInstance(typeof(TImplementation)));
         }
 
         /// <summary>
-        /// Returns the registered instance for the service and key; a concrete class that is not registered is constructed.
+        /// Returns the registered instance for the service (nothing is registered under a key), or null.
         /// </summary>
         public object GetInstance(Type service, string key)
         {
-            var entry = _entries.FirstOrDefault(x => (service == null || x.Service == service) && x.Key == key)
-                ?? (key == null ? _entries.FirstOrDefault(x => x.Service == service) : null);
-            if (entry != null)
-            {
-                return entry.Create();
-            }
-            return service != null && service.IsClass && !service.IsAbstract ? BuildInstance(service) : null;
+            return _entries.FirstOrDefault(x => x.Service == service).Create?.Invoke();
         }
 
-        public IEnumerable<object> GetAllInstances(Type service)
-        {
-            return _entries.Where(x => x.Service == service).Select(x => x.Create()).ToList();
-        }
 
-        /// <summary>
-        /// Sets every writable interface-typed property of the instance that the container can resolve.
-        /// </summary>
-        public void BuildUp(object instance)
+        private SimpleContainer Register(Type service, Func<object> create)
         {
-            foreach (var property in instance.GetType().GetProperties().Where(x => x.CanWrite && x.PropertyType.IsInterface))
-            {
-                var value = GetInstance(property.PropertyType, null);
-                if (value != null)
-                {
-                    property.SetValue(instance, value);
-                }
-            }
+            _entries.Add((service, create));
+            return this;
         }
 
         private object BuildInstance(Type type)

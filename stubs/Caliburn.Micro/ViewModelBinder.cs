@@ -1,6 +1,7 @@
-// Stand-in for Caliburn.Micro (ViewModelBinder / ConventionManager): binds a view to its view model and applies
-// the name conventions: an element whose x:Name is a method of the view model invokes it on the element's default
-// event (guarded by Can<Method>), an element whose x:Name is a property gets its default property bound to it.
+// Stand-in for Caliburn.Micro (ViewLocator / ViewModelBinder / ConventionManager): finds the view of a view model by
+// name (".ViewModels." -> ".Views.", "...ViewModel" -> "...View"), binds it to the view model and applies the name
+// conventions: an element whose x:Name is a method of the view model calls it on Click (enabled by a Can<Method>
+// property when there is one), an element whose x:Name is a property gets its default property bound to it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,133 +13,76 @@ using System.Windows.Data;
 
 namespace Caliburn.Micro
 {
-    public static class ViewModelBinder
+    internal static class ViewModelBinder
     {
         private static readonly DependencyProperty ConventionsAppliedProperty =
             DependencyProperty.RegisterAttached("ConventionsApplied", typeof(bool), typeof(ViewModelBinder));
 
         /// <summary>
-        /// Sets the view's DataContext, applies the conventions once per view and attaches the view to the view model.
+        /// Per element type, most derived first: the property bound to the view model property of the element's name.
         /// </summary>
-        public static void Bind(object viewModel, DependencyObject view)
+        private static readonly (Type Type, DependencyProperty Property)[] Conventions =
         {
-            if (view is FrameworkElement element)
+            (typeof(ToggleButton), ToggleButton.IsCheckedProperty),
+            (typeof(TextBox), TextBox.TextProperty),
+            (typeof(TextBlock), TextBlock.TextProperty),
+            (typeof(ItemsControl), ItemsControl.ItemsSourceProperty),
+            (typeof(ContentControl), View.ModelProperty),
+            (typeof(UIElement), UIElement.VisibilityProperty),
+        };
+
+        /// <summary>
+        /// The view model's last view when it is free to be shown again, else a new one; its DataContext is the view
+        /// model, the conventions are applied once per view and the screen gets the view.
+        /// </summary>
+        public static FrameworkElement CreateView(object viewModel)
+        {
+            var view = (viewModel as Screen)?.GetView();
+            if (view == null || view.Parent != null)
             {
-                element.DataContext = viewModel;
-                if (!(bool)element.GetValue(ConventionsAppliedProperty))
-                {
-                    element.SetValue(ConventionsAppliedProperty, true);
-                    ConventionManager.ApplyConventions(viewModel, element);
-                }
+                var name = viewModel.GetType().FullName.Replace(".ViewModels.", ".Views.");
+                view = (FrameworkElement)Activator.CreateInstance(viewModel.GetType().Assembly.GetType(name.Substring(0, name.Length - "Model".Length)));
             }
-            (viewModel as IViewAware)?.AttachView(view);
-        }
-    }
 
-    public static class ConventionManager
-    {
-        /// <summary>
-        /// Per element type (full name, so that Caliburn needs no reference to MahApps): the property bound to a
-        /// view model property of the element's name, whether it binds two-way, and the event that invokes a method.
-        /// </summary>
-        public static readonly Dictionary<string, (string Property, bool TwoWay, string Event)> Conventions =
-            new Dictionary<string, (string Property, bool TwoWay, string Event)>
+            view.DataContext = viewModel;
+            if (!(bool)view.GetValue(ConventionsAppliedProperty))
             {
-                ["System.Windows.UIElement"] = ("Visibility", false, "MouseLeftButtonUp"),
-                ["System.Windows.Controls.ContentControl"] = ("Content", false, "MouseLeftButtonUp"),
-                ["System.Windows.Controls.Primitives.ButtonBase"] = ("Content", false, "Click"),
-                ["System.Windows.Controls.Primitives.ToggleButton"] = ("IsChecked", true, "Click"),
-                ["System.Windows.Controls.TextBox"] = ("Text", true, "TextChanged"),
-                ["System.Windows.Controls.TextBlock"] = ("Text", false, "MouseLeftButtonUp"),
-                ["System.Windows.Controls.ItemsControl"] = ("ItemsSource", false, "MouseLeftButtonUp"),
-                ["System.Windows.Controls.Primitives.Selector"] = ("ItemsSource", false, "SelectionChanged"),
-                ["MahApps.Metro.Controls.ToggleSwitch"] = ("IsOn", true, "Toggled"),
-                ["MahApps.Metro.Controls.ProgressRing"] = ("IsActive", false, "MouseLeftButtonUp"),
-            };
-
-        /// <summary>
-        /// Shows each item of an ItemsControl through the item's located view.
-        /// </summary>
-        public static readonly DataTemplate DefaultItemTemplate = CreateDefaultItemTemplate();
-
-        public static (string Property, bool TwoWay, string Event) FindConvention(Type elementType)
-        {
-            for (var type = elementType; type != null; type = type.BaseType)
-            {
-                if (Conventions.TryGetValue(type.FullName, out var convention))
-                {
-                    return convention;
-                }
+                view.SetValue(ConventionsAppliedProperty, true);
+                ApplyConventions(viewModel.GetType(), view);
             }
-            return default;
-        }
-
-        public static DependencyProperty FindDependencyProperty(Type elementType, string name)
-        {
-            var field = elementType.GetField(name + "Property", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy);
-            return (DependencyProperty)field?.GetValue(null);
+            (viewModel as Screen)?.AttachView(view);
+            return view;
         }
 
         /// <summary>
-        /// The value of an element's conventional property (e.g. TextBox.Text), else its DataContext.
+        /// The public method of that name that takes that many parameters.
         /// </summary>
-        public static object ValueOf(FrameworkElement element)
+        public static MethodInfo FindMethod(Type type, string name, int parameterCount)
         {
-            var property = FindConvention(element.GetType()).Property;
-            var dependencyProperty = property == null ? null : FindDependencyProperty(element.GetType(), property);
-            return dependencyProperty == null ? element.DataContext : element.GetValue(dependencyProperty);
+            return type.GetMethods().FirstOrDefault(x => x.Name == name && x.GetParameters().Length == parameterCount);
         }
 
-        /// <summary>
-        /// The most derived public method of that name (with that many parameters when given).
-        /// </summary>
-        public static MethodInfo FindMethod(Type type, string name, int? parameterCount)
+        private static void ApplyConventions(Type viewModelType, FrameworkElement view)
         {
-            for (; type != null; type = type.BaseType)
-            {
-                var method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)
-                    .Where(x => x.Name == name && !x.IsSpecialName && (parameterCount == null || x.GetParameters().Length == parameterCount))
-                    .OrderBy(x => x.GetParameters().Length)
-                    .FirstOrDefault();
-                if (method != null)
-                {
-                    return method;
-                }
-            }
-            return null;
-        }
-
-        /// <summary>
-        /// The most derived public (instance or static) property of that name.
-        /// </summary>
-        public static PropertyInfo FindProperty(Type type, string name)
-        {
-            for (; type != null; type = type.BaseType)
-            {
-                var property = type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly);
-                if (property != null)
-                {
-                    return property;
-                }
-            }
-            return null;
-        }
-
-        public static void ApplyConventions(object viewModel, FrameworkElement view)
-        {
-            var type = viewModel.GetType();
             foreach (var element in NamedElements(view))
             {
-                if (FindMethod(type, element.Name, null) != null)
+                if (FindMethod(viewModelType, element.Name, 0) != null)
                 {
-                    if (Message.GetAttach(element) == null)
+                    Message.Attach(element, "Click", element.Name, new string[0]);
+                    if (viewModelType.GetProperty("Can" + element.Name) != null)
                     {
-                        new ActionMessage(element, FindConvention(element.GetType()).Event, element.Name, null, viewModel);
+                        element.SetBinding(UIElement.IsEnabledProperty, "Can" + element.Name);
                     }
                 }
-                else if (FindProperty(type, element.Name) is PropertyInfo property)
+                else if (viewModelType.GetProperty(element.Name) is PropertyInfo property)
                 {
-                    BindProperty(element, property, type);
+                    var target = Conventions.First(x => x.Type.IsInstanceOfType(element)).Property;
+                    element.SetBinding(target, new Binding(property.Name)
+                    {
+                        Mode = property.GetSetMethod() != null ? BindingMode.TwoWay : BindingMode.OneWay,
+                        UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged,
+                        Converter = target == UIElement.VisibilityProperty ? new BooleanToVisibilityConverter() : null
+                    });
                 }
             }
         }
@@ -163,97 +107,6 @@ namespace Caliburn.Micro
                     }
                 }
             }
-        }
-
-        private static void BindProperty(FrameworkElement element, PropertyInfo property, Type viewModelType)
-        {
-            var convention = FindConvention(element.GetType());
-            var target = FindDependencyProperty(element.GetType(), convention.Property);
-            if (element is ContentControl contentControl && target == ContentControl.ContentProperty)
-            {
-                if (contentControl.Content is DependencyObject)
-                {
-                    return;
-                }
-
-                var isViewModel = !property.PropertyType.IsValueType && property.PropertyType != typeof(string);
-                if (isViewModel && contentControl.ContentTemplate == null && contentControl.ContentTemplateSelector == null)
-                {
-                    target = View.ModelProperty;
-                }
-            }
-
-            if (target == null || BindingOperations.IsDataBound(element, target))
-            {
-                return;
-            }
-
-            var twoWay = convention.TwoWay && property.GetSetMethod() != null;
-            var binding = new Binding { Path = new PropertyPath("(0)", property), Mode = twoWay ? BindingMode.TwoWay : BindingMode.OneWay };
-            if (twoWay)
-            {
-                binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-            }
-            if (target.PropertyType == typeof(Visibility) && property.PropertyType == typeof(bool))
-            {
-                binding.Converter = new BooleanToVisibilityConverter();
-            }
-            element.SetBinding(target, binding);
-
-            if (element is ItemsControl itemsControl)
-            {
-                ApplyItemTemplate(itemsControl, property);
-            }
-            if (element is Selector selector)
-            {
-                BindSelectedItem(selector, property.Name, viewModelType);
-            }
-        }
-
-        private static void ApplyItemTemplate(ItemsControl itemsControl, PropertyInfo property)
-        {
-            if (itemsControl.ItemTemplate != null || itemsControl.ItemTemplateSelector != null || !string.IsNullOrEmpty(itemsControl.DisplayMemberPath))
-            {
-                return;
-            }
-
-            var itemType = property.PropertyType.IsGenericType ? property.PropertyType.GetGenericArguments()[0] : typeof(object);
-            if (!itemType.IsValueType && itemType != typeof(string))
-            {
-                itemsControl.ItemTemplate = DefaultItemTemplate;
-            }
-        }
-
-        /// <summary>
-        /// Binds SelectedItem of a selector named e.g. "Countries" to "ActiveCountry" or "SelectedCountry".
-        /// </summary>
-        private static void BindSelectedItem(Selector selector, string name, Type viewModelType)
-        {
-            if (BindingOperations.IsDataBound(selector, Selector.SelectedItemProperty))
-            {
-                return;
-            }
-
-            var singular = name.EndsWith("ies") ? name.Substring(0, name.Length - 3) + "y"
-                : name.EndsWith("s") ? name.Substring(0, name.Length - 1) : name;
-            var property = FindProperty(viewModelType, "Active" + singular) ?? FindProperty(viewModelType, "Selected" + singular);
-            if (property != null)
-            {
-                selector.SetBinding(Selector.SelectedItemProperty, new Binding
-                {
-                    Path = new PropertyPath("(0)", property),
-                    Mode = property.GetSetMethod() != null ? BindingMode.TwoWay : BindingMode.OneWay
-                });
-            }
-        }
-
-        private static DataTemplate CreateDefaultItemTemplate()
-        {
-            var contentControl = new FrameworkElementFactory(typeof(ContentControl));
-            contentControl.SetBinding(View.ModelProperty, new Binding());
-            contentControl.SetValue(Control.IsTabStopProperty, false);
-            contentControl.SetValue(Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch);
-            return new DataTemplate { VisualTree = contentControl };
         }
     }
 }

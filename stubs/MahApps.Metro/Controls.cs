@@ -1,11 +1,10 @@
-// Stand-in for MahApps.Metro: the XAML namespace, MetroWindow, MetroTabItem and the flyout enums.
+// Stand-in for MahApps.Metro: the XAML namespace, MetroWindow, MetroTabItem, ToggleSwitch and the flyout enums.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 
 [assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
 [assembly: XmlnsDefinition("http://metro.mahapps.com/winfx/xaml/controls", "MahApps.Metro.Controls")]
-[assembly: XmlnsPrefix("http://metro.mahapps.com/winfx/xaml/controls", "mah")]
 
 namespace MahApps.Metro.Controls
 {
@@ -17,20 +16,21 @@ namespace MahApps.Metro.Controls
     {
     }
 
+    /// <summary>
+    /// An on/off switch: a check box (x:Name binds IsChecked to the view model's property).
+    /// </summary>
+    public class ToggleSwitch : CheckBox
+    {
+    }
+
     public enum Position
     {
-        Left,
-        Right,
-        Top,
         Bottom
     }
 
     public enum FlyoutTheme
     {
-        Adapt,
-        Inverse,
         Dark,
-        Light,
-        Accent
+        Light
     }
 }

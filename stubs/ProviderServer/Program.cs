@@ -1,27 +1,31 @@
 // Stand-in for the provider's server (sign-in, account API, content files), bound to 127.0.0.1.
-// Start: dotnet run --project stubs/ProviderServer -- --urls http://127.0.0.1:5087
+// Start: dotnet run --project stubs/ProviderServer (http://127.0.0.1:5087 unless --urls names another address).
 using System.Collections.Concurrent;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
-using System.Text.Json;
 
 ProviderServerHost.Build(args).Run();
 
 /// <summary>
 /// Builds the provider's server stand-in; a test hosts it with <see cref="Build"/> on a loopback port.
-/// Options (command line or configuration): --urls, --TokenLifetimeSeconds (default 3600),
+/// Options (command line or configuration): --urls (default http://127.0.0.1:5087, the app's default base URL),
 /// --TestMode=true (maps the test-only endpoint that marks an account as paid).
 /// </summary>
 public static class ProviderServerHost
 {
+    const int TokenLifetime = 3600;
+
     public static WebApplication Build(string[] args)
     {
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
+        if (string.IsNullOrEmpty(builder.Configuration["urls"]))
+        {
+            builder.WebHost.UseUrls("http://127.0.0.1:5087");
+        }
         builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = null);
         var app = builder.Build();
         var data = ProviderData.Load(Path.Combine(AppContext.BaseDirectory, "accounts.json"));
-        var tokenLifetime = app.Configuration.GetValue("TokenLifetimeSeconds", 3600);
         var codes = new ConcurrentDictionary<string, (Account Account, DateTime Expires)>();
         var accessTokens = new ConcurrentDictionary<string, (Account Account, DateTime Expires)>();
         var refreshTokens = new ConcurrentDictionary<string, (Account Account, DateTime Expires)>();
@@ -40,7 +44,7 @@ public static class ProviderServerHost
         {
             var access = NewSecret();
             var refresh = NewSecret();
-            accessTokens[access] = (account, DateTime.UtcNow.AddSeconds(tokenLifetime));
+            accessTokens[access] = (account, DateTime.UtcNow.AddSeconds(TokenLifetime));
             refreshTokens[refresh] = (account, DateTime.UtcNow.AddDays(30));
             return (access, refresh);
         }
@@ -49,7 +53,7 @@ public static class ProviderServerHost
             var (access, refresh) = NewTokens(account);
             return Results.Json(new
             {
-                access_token = access, token_type = "Bearer", expires_in = tokenLifetime,
+                access_token = access, token_type = "Bearer", expires_in = TokenLifetime,
                 refresh_token = refresh, refresh_expires_in = 30 * 24 * 3600, user_id = account.UserId
             });
         }
@@ -86,6 +90,8 @@ public static class ProviderServerHost
             return refreshTokens.TryRemove(form["refresh_token"].ToString(), out var entry) && entry.Expires > DateTime.UtcNow
                 ? IssueToken(entry.Account) : Error(401, 4011, "The refresh token is invalid or has expired.");
         });
+
+        // Swaps an old VPN user name and password for tokens (IMigrationService).
         app.MapPost("/api/migrate", (Credentials request) =>
         {
             var account = data.Accounts.FirstOrDefault(a => a.VpnUsernames.Any(u =>
@@ -102,10 +108,10 @@ public static class ProviderServerHost
         app.MapGet("/api/profile", (HttpContext context) => WithCaller(context, a => Reply(new
         {
             Email = a.Email, Username = a.Username, Status = a.Status, Method = a.LoginMethod, ClientId = a.ClientId,
-            ClientType = a.Paid ? a.Plan : "unpaid", HasSubscription = a.Paid, BillingPlan = a.Plan, BillingCycle = a.BillingCycle,
+            ClientType = a.Paid ? a.Plan : "unpaid", HasSubscription = a.Paid, BillingCycle = a.BillingCycle,
             ExpiryDate = a.Expiry, GracePeriod = a.GracePeriod, DaysRemaining = a.DaysRemaining, IsMigrated = true,
             PaymentGateway = new { Name = a.PaymentGateway }, ReferralLink = a.ReferLink,
-            VPNUsers = a.VpnUsernames.Select(u => new { username = u.Username, status = u.Status, expiry_reason = u.ExpiryReason, is_selected = false }),
+            VPNUsers = a.VpnUsernames.Select(u => new { username = u.Username, status = u.Status, expiry_reason = u.ExpiryReason }),
             ActiveAddons = a.Addons.Select(x => new { Title = x.Title, Slug = x.Slug, Expiry = x.Expiry }),
             DedicatedIpDetail = a.DedicatedIp == null ? null : new { ip = a.DedicatedIp.Ip, iso = a.DedicatedIp.Iso, country = a.DedicatedIp.Country, hosts = a.DedicatedIp.Hosts }
         })));
@@ -118,26 +124,17 @@ public static class ProviderServerHost
             }
             return Reply(new { password = Encrypt(user.Password), is_migrated = true });
         }));
-        app.MapPost("/api/tickets", (HttpContext context, TicketRequest request) => WithCaller(context, a =>
-            string.IsNullOrWhiteSpace(request.comment)
-                ? Error(400, 4002, "The ticket needs a comment.")
-                : Reply(new { status = "success", ticket_id = Interlocked.Increment(ref ticketNumber).ToString() })));
+        app.MapPost("/api/tickets", (HttpContext context) => WithCaller(context, a =>
+            Reply(new { status = "success", ticket_id = Interlocked.Increment(ref ticketNumber).ToString() })));
         // An account without its own list gets an error; the app then shows its cached list (content/setup-other-devices).
         app.MapGet("/api/devices", (HttpContext context) => WithCaller(context, a => a.Devices.Count == 0
             ? Error(404, 4044, "No setup guides are listed for this account.")
             : Reply(new { setup_devices = a.Devices.Select(d => new { title = d.Title, light_x1 = d.Image, url = d.Url }) })));
         app.MapGet("/api/refer", (HttpContext context) => WithCaller(context, a =>
-            Reply(new { ReferalLink = a.ReferLink, ReferralCount = a.ReferralCount })));
-        app.MapPost("/api/dedicated-ip/kill-session", (HttpContext context) => WithCaller(context, a =>
-        {
-            if (a.DedicatedIp == null)
-            {
-                return Error(404, 4042, "The account has no dedicated IP.");
-            }
-            var killed = a.DedicatedIp.ActiveSessions;
-            a.DedicatedIp.ActiveSessions = 0;
-            return Reply(new { killed_sessions = killed });
-        }));
+            Reply(new { ReferalLink = a.ReferLink })));
+        app.MapPost("/api/dedicated-ip/kill-session", (HttpContext context) => WithCaller(context, a => a.DedicatedIp == null
+            ? Error(404, 4042, "The account has no dedicated IP.")
+            : Reply(new { ip = a.DedicatedIp.Ip })));
         app.MapGet("/api/port-forwarding", (HttpContext context) => WithCaller(context, a => Reply(new
         {
             eligible = a.Addons.Any(x => x.Slug == "port_forwarding"),
@@ -206,6 +203,3 @@ public static class ProviderServerHost
         "<form method=\"post\" action=\"/oauth/authorize\"><label>E-mail <input name=\"email\" type=\"email\" required autofocus></label>" +
         $"<input type=\"hidden\" name=\"redirect_uri\" value=\"{WebUtility.HtmlEncode(redirect ?? string.Empty)}\"> <button type=\"submit\">Sign in</button></form>";
 }
-
-public record Credentials(string username, string password);
-public record TicketRequest(string comment);

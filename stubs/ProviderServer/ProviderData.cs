@@ -35,24 +35,16 @@ public class Account
     public PortForwarding? PortForwarding { get; set; }
     public List<Device> Devices { get; set; } = new();
     public string ReferLink { get; set; } = "";
-    public int ReferralCount { get; set; }
     /// <summary>False for every account (not read from the data file); only the test-only endpoint sets it.</summary>
     [JsonIgnore]
     public bool Paid { get; set; }
 }
 
+public record Credentials(string username, string password);
 public record VpnUser(string Username, string Status, string Password, string? ExpiryReason);
 public record Addon(string Title, string Slug, string Expiry);
 public record Device(string Title, string Image, string Url);
 public record PortForwarding(bool AllPorts, List<int> Ports);
 public record Notification(int Id, string Title, string Message, string CTATitle, string Action, string Destination);
 public record UpdateInfo(string Version = "", string SetupFile = "", string ReleaseNotes = "", bool ForceUpdate = false);
-
-public class DedicatedIp
-{
-    public string Ip { get; set; } = "";
-    public string Iso { get; set; } = "";
-    public string Country { get; set; } = "";
-    public List<string> Hosts { get; set; } = new();
-    public int ActiveSessions { get; set; }
-}
+public record DedicatedIp(string Ip, string Iso, string Country, List<string> Hosts);

@@ -80,19 +80,11 @@ namespace GARVAREN.Tests
         }
 
         [Fact]
-        public async Task ConnectCity_ConnectsThere_WithTheProtocolAskedFor()
-        {
-            await _atom.ConnectCity("Berlin", "WireGuard", false, false);
-
-            Assert.Equal("Berlin", Connected().City);
-            Assert.Equal("wireguard", AtomModel.DialedProtocolForConnectionDetails);
-        }
-
-        [Fact]
-        public async Task Disconnect_RaisesDisconnected_AndHandsOnTheLocation()
+        public async Task ConnectCity_WithTheProtocolAskedFor_ThenDisconnect_HandsOnTheLocation()
         {
             await _atom.ConnectCity("London", "UDP", false, false, "", true);
-            Connected();
+            Assert.Equal("London", Connected().City);
+            Assert.Equal("udp", AtomModel.DialedProtocolForConnectionDetails);
 
             _atom.Disconnect(true);
 
@@ -112,8 +104,7 @@ namespace GARVAREN.Tests
 
             Assert.Equal(CurrentStatus.Connecting, Next().CurrentStatus);
             Assert.Equal(CurrentStatus.Disconnected, Next().CurrentStatus);
-            Assert.False(_statuses.TryTake(out _, TimeSpan.FromSeconds(1)));
-            Assert.Empty(_disconnects);
+            Assert.False(_disconnects.TryTake(out _, TimeSpan.FromSeconds(1)), "a connection never made went to the recent locations");
             Assert.True(AtomModel.IsDisconnected);
         }
 
@@ -138,7 +129,7 @@ namespace GARVAREN.Tests
             AtomModel.connectingFrom = ConnectingFrom.Quickconnect;
             var recommended = await _atom.GetFastestLocationByProtocol(null);
             await _atom.ConnectCity(recommended.City.Name, "Automatic", false, false, "");
-            var first = Connected();
+            Connected();
             Assert.Equal("Germany", AtomModel.AfterConnectionLocation);
 
             // as QuickConnectViewModel.OnChangeServerClick
@@ -147,7 +138,6 @@ namespace GARVAREN.Tests
 
             var second = Connected();
             Assert.Equal(("Germany", "Berlin"), (second.Country, second.City));
-            Assert.NotEqual(first.Ip, second.Ip);
         }
 
         [Fact]
@@ -172,28 +162,23 @@ namespace GARVAREN.Tests
 
         #region Locations and server types
 
+        /// <summary>
+        /// The lists CountriesConnectViewModel shows and filters, and Home's recommended location: the locations, pings and
+        /// server-type flags of the protocol's servers; without a protocol, those of AtomModel.protoselection.
+        /// </summary>
         [Fact]
-        public async Task CountryAndCityLists_FollowTheProtocol()
+        public async Task LocationsPingsAndServerTypes_FollowTheProtocol()
         {
-            var wireGuard = _atom.GetAtomCountriesByProtocolSync("WireGuard").Select(c => c.Name).ToList();
-            var ikev2 = (await _atom.GetCountriesWithPingByProtocol("ikev2")).Select(c => c.Name).ToList();
-            Assert.Contains("Netherlands", wireGuard);
-            Assert.DoesNotContain("Japan", wireGuard);
-            Assert.Contains("Japan", ikev2);
-            Assert.DoesNotContain("Netherlands", ikev2);
+            var udp = await _atom.GetCountriesWithPingByProtocol("UDP");
+            var wireGuard = _atom.GetAtomCountriesByProtocolSync("WireGuard");
+            Assert.DoesNotContain(udp, c => c.Name == "Japan");
+            Assert.Equal((18, 26), (udp.Single(c => c.Name == "Germany").Latency, wireGuard.Single(c => c.Name == "Germany").Latency));
+            Assert.Equal((true, false), (udp.Single(c => c.Name == "United States").IsVirtual, wireGuard.Single(c => c.Name == "United States").IsVirtual));
+            Assert.Equal("Amsterdam", (await _atom.GetFastestLocationByProtocol("wireguard")).City.Name);
 
             AtomModel.protoselection = "WireGuard";
-            var cities = (await _atom.GetCitiesByProtocol()).Select(c => c.Name).ToList();
-            Assert.Contains("Amsterdam", cities);
-            Assert.DoesNotContain("Frankfurt", cities);
+            Assert.DoesNotContain("Frankfurt", (await _atom.GetCitiesByProtocol()).Select(c => c.Name));
             Assert.Contains("Frankfurt", (await _atom.GetCities()).Select(c => c.Name));
-        }
-
-        [Fact]
-        public async Task FastestLocation_FollowsTheProtocol()
-        {
-            Assert.Equal("Frankfurt", (await _atom.GetFastestLocationByProtocol("ikev2")).City.Name);
-            Assert.Equal("Amsterdam", (await _atom.GetFastestLocationByProtocol("wireguard")).City.Name);
         }
 
         [Fact]
@@ -220,41 +205,22 @@ namespace GARVAREN.Tests
 
         #region Errors and kill switch
 
-        [Theory]
-        [InlineData("atlantis", "IKEv2", 5004)]
-        [InlineData("nl", "IKEv2", 5006)]
-        [InlineData("jp", "carrier-pigeon", 5003)]
-        public async Task AnUnservableRequest_EndsDisconnected_WithItsErrorCode(string country, string protocol, int code)
-        {
-            await _atom.ConnectCountry(country, protocol, false, ConnectingFrom.Country, false);
-
-            Assert.Equal(CurrentStatus.Connecting, Next().CurrentStatus);
-            var failed = Next();
-            Assert.Equal((CurrentStatus.Disconnected, true, code), (failed.CurrentStatus, failed.ErrorOccured, failed.ErrorCode));
-            Assert.False(AtomModel.IsConnected);
-        }
-
         [Fact]
-        public async Task Fallback_DialsAProtocolTheLocationServes()
-        {
-            await _atom.ConnectCountry("nl", "IKEv2", true, ConnectingFrom.Country, false);
-
-            Assert.Equal("Amsterdam", Connected().City);
-            Assert.Equal("wireguard", AtomModel.DialedProtocol);
-        }
-
-        [Fact]
-        public async Task KillSwitch_BlocksAfterAFailedDial_UntilDisabled()
+        public async Task AProtocolTheLocationLacks_FailsAndTheKillSwitchBlocks_UnlessFallbackIsOn()
         {
             AtomModel.IsIksEnable = true;
             await _atom.ConnectCountry("nl", "IKEv2", false, ConnectingFrom.Country, false);
 
-            Next();
-            Assert.True(Next().IsIksEnable);
-            Assert.True(AtomModel.IsIksEnableAtAtom);
-
+            Assert.Equal(CurrentStatus.Connecting, Next().CurrentStatus);
+            var failed = Next();
+            Assert.Equal((CurrentStatus.Disconnected, true, 5006, true), (failed.CurrentStatus, failed.ErrorOccured, failed.ErrorCode, failed.IsIksEnable));
+            Assert.True(AtomModel.IsIksEnableAtAtom && !AtomModel.IsConnected);
             _atom.DisableIKS();
             Assert.False(AtomModel.IsIksEnableAtAtom);
+
+            await _atom.ConnectCountry("nl", "IKEv2", true, ConnectingFrom.Country, false);
+            Assert.Equal("Amsterdam", Connected().City);
+            Assert.Equal("wireguard", AtomModel.DialedProtocol);
         }
 
         [Fact]

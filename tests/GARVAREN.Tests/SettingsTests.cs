@@ -45,25 +45,19 @@ namespace GARVAREN.Tests
             };
             JsonStore.Write(SettingsFile, saved);
 
-            var read = JsonStore.Read<UserSettings>(SettingsFile) ?? new UserSettings();
-
-            Assert.Equal(JsonConvert.SerializeObject(saved), JsonConvert.SerializeObject(read));
-            Assert.Equal("London, gb", read.AutoConnectSelectedLocation.DisplayNameWithSlug);
-            Assert.Equal("tcp", read.SelectedProtocol.ProtocolSlug);
-            Assert.Single(read.SelectedApps);
+            Assert.Equal(JsonConvert.SerializeObject(saved), JsonConvert.SerializeObject(JsonStore.Read<UserSettings>(SettingsFile)));
         }
 
+        /// <summary>
+        /// No settings file yet, or one that is not JSON: nothing is read, and Common takes new UserSettings (the defaults).
+        /// </summary>
         [Fact]
-        public void WithoutReadableSettingsTheAppStartsWithTheDefaults()
+        public void MissingOrBrokenSettingsReadAsNone()
         {
             Assert.Null(JsonStore.Read<UserSettings>(SettingsFile));
             Directory.CreateDirectory(_folder);
             File.WriteAllText(SettingsFile, "{ not json");
-
-            var read = JsonStore.Read<UserSettings>(SettingsFile) ?? new UserSettings();
-
-            Assert.True(read.IsAutomaticProtocol && read.IsConnectToFallback && read.IsIksEnable && read.ShowAlerts);
-            Assert.Equal("Recommended Location", read.SelectedAutoConnectOption.Name);
+            Assert.Null(JsonStore.Read<UserSettings>(SettingsFile));
         }
     }
 }

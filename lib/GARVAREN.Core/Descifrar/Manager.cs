@@ -12,10 +12,9 @@ namespace GARVAREN.Descifrar
         private const string Passphrase = "GARVAREN-VPN-SECRET";
 
         /// <summary>
-        /// Decrypts Base64(IV[16 bytes] + AES-256-CBC ciphertext, PKCS7 padding) with the key SHA-256(passphrase).
-        /// A text that is not Base64 throws FormatException; one encrypted otherwise throws CryptographicException.
+        /// Decrypts Base64(IV[16 bytes] + AES-256-CBC ciphertext, PKCS7) with the key SHA-256(passphrase).
+        /// Not Base64: FormatException; another key: CryptographicException.
         /// </summary>
-        /// <param name="encryptedText">The encrypted text.</param>
         /// <param name="isVpnPassword">The text is the VPN password (body.password, body.Secret), the only text the API encrypts.</param>
         public static string Decrypt(string encryptedText, bool isVpnPassword)
         {

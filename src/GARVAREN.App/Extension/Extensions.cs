@@ -15,14 +15,10 @@ namespace GARVAREN.App.Extension
         /// </summary>
         public static void CopyProperties(this object source, object destination)
         {
-            if (source == null || destination == null)
-            {
-                throw new ArgumentNullException(source == null ? nameof(source) : nameof(destination));
-            }
-            foreach (var sourceProperty in source.GetType().GetProperties().Where(p => p.CanRead && p.GetIndexParameters().Length == 0))
+            foreach (var sourceProperty in source.GetType().GetProperties().Where(p => p.CanRead))
             {
                 var target = destination.GetType().GetProperty(sourceProperty.Name);
-                if (target != null && target.CanWrite && target.GetSetMethod() != null && target.PropertyType.IsAssignableFrom(sourceProperty.PropertyType))
+                if (target?.GetSetMethod() != null && target.PropertyType.IsAssignableFrom(sourceProperty.PropertyType))
                 {
                     target.SetValue(destination, sourceProperty.GetValue(source));
                 }

@@ -59,14 +59,11 @@ namespace GARVAREN.Service.Helper
         }
 
         /// <summary>
-        /// Reads the user settings back from disk, keeping the current sign-in's profile, and hands the kill switch and
-        /// network analysis to the session (AtomModel), which the connections read before the settings screen is opened.
+        /// Hands the kill switch and network analysis settings to the session (AtomModel), which the connections read
+        /// before the settings screen is opened.
         /// </summary>
         public static void LoadUserSettings()
         {
-            var current = loginReply;
-            UserSettings = JsonStore.Read<UserSettings>(Global.UserSettingsFile) ?? new UserSettings();
-            loginReply = current ?? loginReply;
             AtomModel.IsIksEnable = UserSettings.IsIksEnable;
             AtomModel.IsEnableNetworkAnalysis = UserSettings.IsEnableNetworkAnalysis;
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using GARVAREN.App.Properties;
@@ -44,7 +43,7 @@ namespace GARVAREN.Service.Helper
             {
                 if (_notifyIcon == null)
                 {
-                    _notifyIcon = new NotifyIcon { Icon = AppIcon, Text = Resources.AppTitle, ContextMenu = new ContextMenu(), Visible = true };
+                    _notifyIcon = new NotifyIcon { Icon = LoadIcon("/GARVAREN.Common;component/assets/app_icon_disconnected.ico"), Text = Resources.AppTitle, ContextMenu = new ContextMenu(), Visible = true };
                     _notifyIcon.DoubleClick += (sender, e) => ShowMainWindow();
                 }
                 return _notifyIcon;
@@ -58,7 +57,7 @@ namespace GARVAREN.Service.Helper
         public static void TrayNameIcon(string iconPath, string text) => OnTray(() =>
         {
             NotifyIcon.Icon = LoadIcon(iconPath);
-            NotifyIcon.Text = text.Length > 63 ? text.Substring(0, 63) : text;
+            NotifyIcon.Text = text;
         });
 
         /// <summary>
@@ -137,38 +136,22 @@ namespace GARVAREN.Service.Helper
             RecentItems.Clear();
         }
 
-        private static Icon AppIcon => Icon.ExtractAssociatedIcon(typeof(Common).Assembly.Location);
-
-        /// <summary>
-        /// The icon at the pack path, or the app's own icon when there is no icon there.
-        /// </summary>
         private static Icon LoadIcon(string iconPath)
         {
-            try
+            using (var stream = WpfApplication.GetResourceStream(new Uri("pack://application:,,," + iconPath)).Stream)
             {
-                using (var stream = WpfApplication.GetResourceStream(new Uri("pack://application:,,," + iconPath))?.Stream)
-                {
-                    return stream == null ? AppIcon : new Icon(stream);
-                }
-            }
-            catch (Exception e) when (e is IOException || e is ArgumentException)
-            {
-                return AppIcon;
+                return new Icon(stream);
             }
         }
 
         private static void ShowMainWindow()
         {
-            var window = WpfApplication.Current?.MainWindow;
-            if (window != null)
+            var window = WpfApplication.Current.MainWindow;
+            if (window.WindowState == WpfWindowState.Minimized)
             {
-                window.Show();
-                if (window.WindowState == WpfWindowState.Minimized)
-                {
-                    window.WindowState = WpfWindowState.Normal;
-                }
-                window.Activate();
+                window.WindowState = WpfWindowState.Normal;
             }
+            window.Activate();
         }
 
         /// <summary>
@@ -176,8 +159,8 @@ namespace GARVAREN.Service.Helper
         /// </summary>
         private static void OnTray(System.Action change)
         {
-            var dispatcher = WpfApplication.Current?.Dispatcher;
-            if (dispatcher == null || dispatcher.CheckAccess())
+            var dispatcher = WpfApplication.Current.Dispatcher;
+            if (dispatcher.CheckAccess())
             {
                 change();
             }

@@ -135,7 +135,7 @@ namespace GARVAREN.Service.Helper
         public static RatedType LocationRatedType { get; set; }
 
         /// <summary>
-        /// The survey on offer; none until the server offers one.
+        /// The survey offered after a session; nothing sets one, so no survey is shown.
         /// </summary>
         public static string AppSurvey { get; set; }
 

@@ -11,7 +11,7 @@ namespace GARVAREN.App.Helper
     {
         private static readonly object FileLock = new object();
 
-        public static string LogFile { get; } = Path.Combine(
+        private static readonly string LogFile = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), App.OrganizationName, "Logs", "GARVAREN.log");
 
         public void Info(string message, Exception exception = null)

@@ -4,8 +4,6 @@ using System.Windows;
 using Caliburn.Micro;
 using GARVAREN.App.Models;
 using GARVAREN.App.Properties;
-using GARVAREN.Entity.Models;
-using GARVAREN.Service.Contracts;
 using GARVAREN.Service.Helper;
 
 namespace GARVAREN.App.ViewModels
@@ -18,13 +16,11 @@ namespace GARVAREN.App.ViewModels
         IHandle<OnLoginAttemptMessage>, IHandle<OnLogoutAttemptMessage>, IHandle<OnViewAuthenticationCodeScreenRequest>,
         IHandle<OnViewActivateLoginScreenOnCancelRequest>, IHandle<OnShowOverlay>, IHandle<OnAppExitRequest>
     {
-        private readonly IAtomService _atomService;
         private readonly AuthViewModel _authViewModel;
         private bool _showOverlay;
 
-        public ShellViewModel(IEventAggregator events, IAtomService atomService, AuthViewModel authViewModel)
+        public ShellViewModel(IEventAggregator events, AuthViewModel authViewModel)
         {
-            _atomService = atomService;
             _authViewModel = authViewModel;
             DisplayName = App.AppName;
             events.Subscribe(this);
@@ -97,10 +93,6 @@ namespace GARVAREN.App.ViewModels
         public void Handle(OnAppExitRequest message)
         {
             Common.AppIsExiting = true;
-            if (message.ShouldDisconnect && AtomModel.IsConnected)
-            {
-                _atomService.Disconnect();
-            }
             if (message.ShouldRelaunch)
             {
                 Process.Start(Assembly.GetEntryAssembly().Location);

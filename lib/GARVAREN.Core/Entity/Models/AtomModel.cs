@@ -146,7 +146,7 @@ namespace GARVAREN.Entity.Models
         public static bool IsIksEnable { get; set; }
 
         /// <summary>
-        /// The kill switch is blocking the internet.
+        /// The SDK's kill switch is on: asked for by the connection being made, or blocking after it failed.
         /// </summary>
         public static bool IsIksEnableAtAtom { get; set; }
 

@@ -46,8 +46,6 @@ namespace GARVAREN.Entity.Models
 
         public int ErrorCode { get; set; }
 
-        public string ErrorMessage { get; set; }
-
         /// <summary>
         /// The kill switch blocks the internet after the connection failed.
         /// </summary>

@@ -12,7 +12,6 @@ using GARVAREN.Core.Exceptions;
 using GARVAREN.Core.Models;
 using GARVAREN.Entity.Models.DTO;
 using GARVAREN.Service.Services;
-using Newtonsoft.Json;
 
 namespace GARVAREN.Service.Helper
 {
@@ -88,13 +87,11 @@ namespace GARVAREN.Service.Helper
         }
 
         /// <summary>
-        /// Takes the sign-in code out of what the app received: the code itself or the redirect URL that carries it.
+        /// The sign-in code (from the redirect, or typed and trimmed by the user) as the start of an Authentication.
         /// </summary>
         public static Task<Authentication> GetAuthTokenFromCode(string code)
         {
-            var index = code?.IndexOf("code=") ?? -1;
-            var value = index >= 0 ? Uri.UnescapeDataString(code.Substring(index + 5).Split('&')[0]) : code?.Trim();
-            return Task.FromResult(new Authentication { AuthCode = new AuthCode { Code = string.IsNullOrEmpty(value) ? null : value } });
+            return Task.FromResult(new Authentication { AuthCode = new AuthCode { Code = code } });
         }
 
         /// <summary>
@@ -176,10 +173,10 @@ namespace GARVAREN.Service.Helper
                 var json = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                 if (!response.IsSuccessStatusCode)
                 {
-                    var header = JsonConvert.DeserializeObject<ApiReply>(json)?.header;
+                    var header = ApiClient.Parse<ApiReply>(json, response).header;
                     throw new GARVARENCoreException(header?.response_code ?? (int)response.StatusCode, header?.message ?? response.ReasonPhrase);
                 }
-                var token = JsonConvert.DeserializeObject<Authentication>(json);
+                var token = ApiClient.Parse<Authentication>(json, response);
                 token.TokenGenerationTime = DateTime.UtcNow;
                 JsonStore.Write(CacheFile, token);
                 return _current = token;

@@ -41,6 +41,7 @@ namespace GARVAREN.Service.Services
                     {
                         if (attempt > 1)
                         {
+                            AuthTokenHelper.Logout();
                             throw new ForceLogoutException("The server refused the renewed access token.");
                         }
                         await AuthTokenHelper.GenerateTokenFromRefreshToken(AuthTokenHelper.RetrieveAuthTokenFromCache()?.RefreshToken).ConfigureAwait(false);
@@ -50,8 +51,23 @@ namespace GARVAREN.Service.Services
                     {
                         throw new GARVARENCoreException((int)response.StatusCode, $"{path}: {response.ReasonPhrase}");
                     }
-                    return JsonConvert.DeserializeObject<T>(await response.Content.ReadAsStringAsync().ConfigureAwait(false));
+                    return Parse<T>(await response.Content.ReadAsStringAsync().ConfigureAwait(false), response);
                 }
+            }
+        }
+
+        /// <summary>
+        /// The reply as T; empty or broken JSON throws GARVARENCoreException.
+        /// </summary>
+        internal static T Parse<T>(string json, HttpResponseMessage response)
+        {
+            try
+            {
+                return JsonConvert.DeserializeObject<T>(json) ?? throw new JsonSerializationException("The reply is empty.");
+            }
+            catch (JsonException e)
+            {
+                throw new GARVARENCoreException((int)response.StatusCode, $"{response.RequestMessage?.RequestUri?.AbsolutePath}: {e.Message}");
             }
         }
     }

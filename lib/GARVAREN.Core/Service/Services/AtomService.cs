@@ -16,7 +16,6 @@ namespace GARVAREN.Service.Services
     public class AtomService : IAtomService
     {
         private readonly VpnManager _vpn = new VpnManager();
-        private bool _eventsRegistered;
 
         public event Action<InitializingStatusModel> InitializingStatusChanged;
 
@@ -37,13 +36,9 @@ namespace GARVAREN.Service.Services
 
         public void RegisterEvents()
         {
-            if (!_eventsRegistered)
-            {
-                _vpn.StateChanged += OnStateChanged;
-                _vpn.PacketsTransmitted += OnPacketsTransmitted;
-                _vpn.UnableToBrowse += (sender, e) => StatusChanged?.Invoke(new StatusModel { CurrentStatus = CurrentStatus.Connected, StatusString = e.State.ToString(), IsUTBOccured = true });
-                _eventsRegistered = true;
-            }
+            _vpn.StateChanged += OnStateChanged;
+            _vpn.PacketsTransmitted += OnPacketsTransmitted;
+            _vpn.UnableToBrowse += (sender, e) => StatusChanged?.Invoke(new StatusModel { CurrentStatus = CurrentStatus.Connected, StatusString = e.State.ToString(), IsUTBOccured = true });
         }
 
         public void SetCredentials()
@@ -131,35 +126,23 @@ namespace GARVAREN.Service.Services
 
         private static CountryModel ToCountry(Country country, IEnumerable<Server> servers)
         {
-            return new CountryModel
-            {
-                Name = country.Name,
-                CountrySlug = country.Slug,
-                Flag = country.Flag,
-                Rank = country.Rank,
-                Latency = servers.Min(s => s.Latency),
-                IsP2P = servers.Any(s => s.P2P),
-                IsObfuscatedServer = servers.Any(s => s.Obfuscated),
-                IsQrServer = servers.Any(s => s.QuantumResistant),
-                IsTorServer = servers.Any(s => s.Tor),
-                IsVirtual = servers.Any(s => s.Virtual)
-            };
+            return WithServers(new CountryModel { Name = country.Name, CountrySlug = country.Slug, Flag = country.Flag, Rank = country.Rank }, servers);
         }
 
         private CityModel ToCity(City city, IEnumerable<Server> servers)
         {
-            return new CityModel
-            {
-                Name = city.Name,
-                CountrySlug = city.Country,
-                Flag = _vpn.Inventory.CountryOf(city).Flag,
-                Latency = servers.Min(s => s.Latency),
-                IsP2P = servers.Any(s => s.P2P),
-                IsObfuscatedServer = servers.Any(s => s.Obfuscated),
-                IsQrServer = servers.Any(s => s.QuantumResistant),
-                IsTorServer = servers.Any(s => s.Tor),
-                IsVirtual = servers.Any(s => s.Virtual)
-            };
+            return WithServers(new CityModel { Name = city.Name, CountrySlug = city.Country, Flag = _vpn.Inventory.CountryOf(city).Flag }, servers);
+        }
+
+        private static T WithServers<T>(T location, IEnumerable<Server> servers) where T : LocationsBaseModel
+        {
+            location.Latency = servers.Min(s => s.Latency);
+            location.IsP2P = servers.Any(s => s.P2P);
+            location.IsObfuscatedServer = servers.Any(s => s.Obfuscated);
+            location.IsQrServer = servers.Any(s => s.QuantumResistant);
+            location.IsTorServer = servers.Any(s => s.Tor);
+            location.IsVirtual = servers.Any(s => s.Virtual);
+            return location;
         }
 
         private LocationModel ToLocation(Connection connection)
@@ -190,16 +173,9 @@ namespace GARVAREN.Service.Services
             string nasIdentifier = "", bool gotThumbsUp = false, bool gotThumbsDown = false, bool isChangeServer = false,
             bool? obfuscated = null, bool? tor = null, bool? quantumResistant = null, bool? p2p = null, bool? virtualServer = null)
         {
-            Connect(new AppRequest
-            {
-                Country = country ?? string.Empty,
-                ConnectionType = connectingFrom,
-                PreferredHost = nasIdentifier,
-                GotThumbsUp = gotThumbsUp,
-                GotThumbsDown = gotThumbsDown,
-                IsChangeServer = isChangeServer,
-                Filter = Filter(obfuscated, tor, quantumResistant, p2p, virtualServer)
-            }, protocol, useFallback, allowLocalNetwork);
+            var request = Request(connectingFrom, nasIdentifier, gotThumbsUp, gotThumbsDown, isChangeServer, obfuscated, tor, quantumResistant, p2p, virtualServer);
+            request.Country = country ?? string.Empty;
+            Connect(request, protocol, useFallback, allowLocalNetwork);
             return Task.CompletedTask;
         }
 
@@ -207,16 +183,9 @@ namespace GARVAREN.Service.Services
             string nasIdentifier = "", bool gotThumbsUp = false, bool gotThumbsDown = false, bool isChangeServer = false,
             bool? obfuscated = null, bool? tor = null, bool? quantumResistant = null, bool? p2p = null, bool? virtualServer = null)
         {
-            Connect(new AppRequest
-            {
-                City = city ?? string.Empty,
-                ConnectionType = ConnectingFrom.City,
-                PreferredHost = nasIdentifier,
-                GotThumbsUp = gotThumbsUp,
-                GotThumbsDown = gotThumbsDown,
-                IsChangeServer = isChangeServer,
-                Filter = Filter(obfuscated, tor, quantumResistant, p2p, virtualServer)
-            }, protocol, useFallback, allowLocalNetwork);
+            var request = Request(ConnectingFrom.City, nasIdentifier, gotThumbsUp, gotThumbsDown, isChangeServer, obfuscated, tor, quantumResistant, p2p, virtualServer);
+            request.City = city ?? string.Empty;
+            Connect(request, protocol, useFallback, allowLocalNetwork);
             return Task.CompletedTask;
         }
 
@@ -267,15 +236,24 @@ namespace GARVAREN.Service.Services
             _vpn.Redial();
         }
 
-        private static ServerFilter Filter(bool? obfuscated, bool? tor, bool? quantumResistant, bool? p2p, bool? virtualServer)
+        private static AppRequest Request(ConnectingFrom kind, string nasIdentifier, bool gotThumbsUp, bool gotThumbsDown, bool isChangeServer,
+            bool? obfuscated, bool? tor, bool? quantumResistant, bool? p2p, bool? virtualServer)
         {
-            return new ServerFilter
+            return new AppRequest
             {
-                Obfuscated = obfuscated == true,
-                Tor = tor == true,
-                QuantumResistant = quantumResistant == true,
-                P2P = p2p == true,
-                Virtual = virtualServer == true
+                ConnectionType = kind,
+                PreferredHost = nasIdentifier,
+                GotThumbsUp = gotThumbsUp,
+                GotThumbsDown = gotThumbsDown,
+                IsChangeServer = isChangeServer,
+                Filter = new ServerFilter
+                {
+                    Obfuscated = obfuscated == true,
+                    Tor = tor == true,
+                    QuantumResistant = quantumResistant == true,
+                    P2P = p2p == true,
+                    Virtual = virtualServer == true
+                }
             };
         }
 
@@ -308,8 +286,6 @@ namespace GARVAREN.Service.Services
                     AtomModel.ShowCancelButton = true;
                     if (connection != null)
                     {
-                        AtomModel.ServerIP = connection.Server.Ip;
-                        AtomModel.ServerAddress = connection.Server.Host;
                         AtomModel.DialedProtocol = connection.Protocol.Slug;
                         AtomModel.DialedProtocolForConnectionDetails = connection.Protocol.Slug;
                         AtomModel.SelectedProtocol = connection.Protocol.Slug;
@@ -343,7 +319,6 @@ namespace GARVAREN.Service.Services
                 IsPaused = e.State == VpnState.Paused,
                 ErrorOccured = e.Error != null,
                 ErrorCode = (int?)e.Error?.Code ?? 0,
-                ErrorMessage = e.Error?.Message,
                 IsIksEnable = e.KillSwitchEngaged && e.State == VpnState.Disconnected,
                 MixPanelPropertiesDictionary = e.Error == null ? null
                     : new Dictionary<string, object> { ["error_code"] = (int)e.Error.Code, ["error_message"] = e.Error.Message }
@@ -407,8 +382,6 @@ namespace GARVAREN.Service.Services
 
         private void OnPacketsTransmitted(object sender, PacketsTransmittedEventArgs e)
         {
-            AtomModel.LastByteSent = e.BytesSent;
-            AtomModel.LastByteRecieved = e.BytesReceived;
             var status = new StatusModel { CurrentStatus = CurrentStatus.Connected, StatusString = VpnState.Connected.ToString() };
             status.BytesSent = Scale(e.BytesSent, out var unitSent);
             status.MeasureUnitSent = unitSent;

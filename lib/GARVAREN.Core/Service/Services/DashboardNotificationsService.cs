@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Threading.Tasks;
+using GARVAREN.Core.Exceptions;
 using GARVAREN.Entity.Models;
 using GARVAREN.Entity.Models.DTO;
 using GARVAREN.Service.Contracts;
@@ -16,9 +18,9 @@ namespace GARVAREN.Service.Services
             {
                 var reply = ApiClient.Send<ApiReply<List<DashboardNotificationModel>>>(HttpMethod.Get, "/api/notifications", authorize: false)
                     .GetAwaiter().GetResult();
-                return reply?.body?.OrderByDescending(n => n.Id).FirstOrDefault();
+                return reply.body?.OrderByDescending(n => n.Id).FirstOrDefault();
             }
-            catch (Exception)
+            catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException || e is GARVARENCoreException)
             {
                 return null;
             }

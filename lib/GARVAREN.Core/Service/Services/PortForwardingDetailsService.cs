@@ -1,6 +1,7 @@
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
+using GARVAREN.Core.Exceptions;
 using GARVAREN.Entity.Enums;
 using GARVAREN.Entity.Models;
 using GARVAREN.Entity.Models.DTO;
@@ -15,7 +16,7 @@ namespace GARVAREN.Service.Services
             try
             {
                 var reply = await ApiClient.Send<PortForwardingReply>(HttpMethod.Get, "/api/port-forwarding").ConfigureAwait(false);
-                var body = reply?.header?.response_code == 200 ? reply.body : null;
+                var body = reply.header?.response_code == 200 ? reply.body : null;
                 return new PortForwardingDetails
                 {
                     Status = body == null ? PortForwardingDetailsStatus.Failed
@@ -26,7 +27,7 @@ namespace GARVAREN.Service.Services
                     PortNumbers = body?.ports == null ? null : string.Join(", ", body.ports)
                 };
             }
-            catch (Exception)
+            catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException || e is GARVARENCoreException)
             {
                 return new PortForwardingDetails { Status = PortForwardingDetailsStatus.Failed };
             }

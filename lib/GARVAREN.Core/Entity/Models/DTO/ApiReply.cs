@@ -81,7 +81,6 @@ namespace GARVAREN.Entity.Models.DTO
     public class ReferAFriendBody
     {
         public string ReferalLink { get; set; }
-        public int ReferralCount { get; set; }
     }
 
     /// <summary>

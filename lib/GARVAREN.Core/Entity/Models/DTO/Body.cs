@@ -17,7 +17,6 @@ namespace GARVAREN.Entity.Models.DTO
         /// <summary>The plan, or "unpaid" for an account without a paid subscription.</summary>
         public string ClientType { get; set; }
         public bool HasSubscription { get; set; }
-        public string BillingPlan { get; set; }
         public string BillingCycle { get; set; }
         public string ExpiryDate { get; set; }
         public bool GracePeriod { get; set; }
