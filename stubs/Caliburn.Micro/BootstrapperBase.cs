@@ -1,7 +1,6 @@
 // Stand-in for Caliburn.Micro (BootstrapperBase / IoC): configures the container, hooks the application's start and
 // exit, and opens the root view model's window.
 using System;
-using System.Collections.Generic;
 using System.Windows;
 
 namespace Caliburn.Micro

@@ -1,5 +1,5 @@
 // Stand-in for Caliburn.Micro (SimpleContainer): a small dependency injection container with singleton,
-// per-request and instance registrations, constructor injection (greediest constructor) and property build-up.
+// per-request and instance registrations, and constructor injection (greediest constructor).
 using System;
 using System.Collections.Generic;
 using System.Linq;
