@@ -109,6 +109,7 @@ namespace GARVAREN.App.ViewModels
                 IoC.Get<SupportViewModel>(),
                 IoC.Get<SettingsViewModel>(),
                 IoC.Get<ReferAFriendViewModel>(),
+                IoC.Get<PasswordManagerAddOnViewModel>(),
             };
             MainItems = dashboardViewModels;
             OptionItems = new BindableCollection<object> { IoC.Get<SettingsViewModel>() };
@@ -187,7 +188,7 @@ namespace GARVAREN.App.ViewModels
 
             if (index is ConnectionStatus item1 && item1.DisplayName == "ic_password_manager")
             {
-                Task.Run(async () => { RedirectToLastActiveTab(); });
+                ShowGetPwmScreen();
             }
             else
             {

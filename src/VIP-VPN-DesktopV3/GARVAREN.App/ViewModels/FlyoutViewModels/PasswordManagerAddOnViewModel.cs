@@ -23,6 +23,8 @@ namespace GARVAREN.App.ViewModels
             CachingService = cachingService;
             _events = eventAggregator;
             DisplayName = "ic_password_manager";
+            DisplayImage = System.Windows.Application.Current.Resources[DisplayName] as System.Windows.Media.DrawingImage;
+            DisplayItemName = Properties.Resources.PasswordManagerMenuText;
         }
 
         protected override void OnActivate()
