@@ -55,7 +55,7 @@ namespace GARVAREN.App.Views
                 WebView2Control.Visibility = Visibility.Hidden;
                 IsLoading.Visibility = Visibility.Visible;
                 //Load the URL
-                WebView2Control.Source = new Uri(((SupportViewModel)DataContext).WebUri);
+                WebView2Control.Source = new Uri((DataContext as SupportViewModel)?.WebUri ?? "https://support.example/");
                 //Configure the web view settings
                 WebView2Control.CoreWebView2.Settings.IsScriptEnabled = false; // Java Script
                 WebView2Control.CoreWebView2.Settings.IsGeneralAutofillEnabled = false; // Auto Saved Data
