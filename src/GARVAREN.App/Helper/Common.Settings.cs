@@ -50,11 +50,11 @@ namespace GARVAREN.Service.Helper
         }
 
         /// <summary>
-        /// Reads the user settings and the saved sign-in from disk: true when the user was signed in.
+        /// The saved sign-in (UserSettings is read from disk on first use and written by SaveSettings): true when the
+        /// user was signed in.
         /// </summary>
         public static Task<bool> ReadUserLoginDetail()
         {
-            UserSettings = JsonStore.Read<UserSettings>(Global.UserSettingsFile) ?? new UserSettings();
             return Task.FromResult(UserSettings.IsLoggedIn && loginReply != null);
         }
 
