@@ -81,6 +81,11 @@ namespace AtomSdk
 
         public bool KillSwitch { get; set; }
 
+        /// <summary>
+        /// Split tunnelling: the programs (paths) whose traffic goes around the tunnel; empty when split tunnelling is off.
+        /// </summary>
+        public List<string> ExcludedApplications { get; set; } = new List<string>();
+
         public ServerFilter Filter { get; set; } = new ServerFilter();
 
         public string PreferredHost { get; set; }

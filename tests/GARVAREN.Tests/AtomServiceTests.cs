@@ -136,8 +136,24 @@ namespace GARVAREN.Tests
             var server = AtomModel.UserPreferenceServers.LastOrDefault();
             _ = _atom.ConnectCountry(server.LocationSlug, server.SelectedProtocol, false, AtomModel.connectingFrom, false, "", false, false, true, false, null, false, false);
 
+            Assert.Equal(CurrentStatus.Disconnected, Next().CurrentStatus);
             var second = Connected();
             Assert.Equal(("Germany", "Berlin"), (second.Country, second.City));
+        }
+
+        [Fact]
+        public async Task ConnectOverALiveConnection_HandsTheOldLocationOnAsDisconnected()
+        {
+            await _atom.ConnectCountry("de", "IKEv2", false, ConnectingFrom.Country, false);
+            Connected();
+
+            // as CountriesConnectViewModel.ConnectCountry while connected, after Common.ShouldStartCOC
+            await _atom.ConnectCountry("se", "IKEv2", false, ConnectingFrom.Country, false);
+
+            Assert.Equal(CurrentStatus.Disconnected, Next().CurrentStatus);
+            Assert.True(_disconnects.TryTake(out var old, Wait), "the old location never reached the recent locations");
+            Assert.Equal((ConnectingFrom.Country, "Germany"), (old.ConnectionType, old.CountryName));
+            Assert.Equal("Stockholm", Connected().City);
         }
 
         [Fact]

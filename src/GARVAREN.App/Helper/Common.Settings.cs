@@ -59,13 +59,15 @@ namespace GARVAREN.Service.Helper
         }
 
         /// <summary>
-        /// Hands the kill switch and network analysis settings to the session (AtomModel), which the connections read
-        /// before the settings screen is opened.
+        /// Hands the kill switch, network analysis and split tunnelling settings to the session (AtomModel), which the
+        /// connections read before the settings screen is opened.
         /// </summary>
         public static void LoadUserSettings()
         {
             AtomModel.IsIksEnable = UserSettings.IsIksEnable;
             AtomModel.IsEnableNetworkAnalysis = UserSettings.IsEnableNetworkAnalysis;
+            AtomModel.IsSplitEnable = UserSettings.IsSplitEnable;
+            AtomModel.SelectedAppsForSplit = UserSettings.SelectedApps;
         }
 
         /// <summary>

@@ -263,7 +263,16 @@ namespace GARVAREN.Service.Services
             request.UseFallback = useFallback;
             request.AllowLocalNetwork = allowLocalNetwork;
             request.KillSwitch = AtomModel.IsIksEnable;
+            request.ExcludedApplications = AtomModel.IsSplitEnable && AtomModel.SelectedAppsForSplit != null
+                ? AtomModel.SelectedAppsForSplit.Select(a => a.Path).ToList() : new List<string>();
             request.ExcludedHost = request.IsChangeServer ? _vpn.Connection?.Server.Host : null;
+
+            // a connect over a live connection ends it first (unless the caller already did), so its location is handed on
+            if ((_vpn.State == VpnState.Connected || _vpn.State == VpnState.Paused) && !AtomModel.IsDisconnecting)
+            {
+                Disconnect(false);
+            }
+
             _vpn.Connect(request);
         }
 

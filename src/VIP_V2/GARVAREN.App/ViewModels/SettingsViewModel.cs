@@ -766,6 +766,7 @@ namespace GARVAREN.App.ViewModels
                 IsAutomaticProtocol = true;
                 IsConnectToFallback = true;
                 IsSplitEnable = false;
+                IsEnableNetworkAnalysis = false;
                 IsShowPingValues = true;
                 IsFriendReffered = false;
                 DoAchieved = 0;

@@ -500,6 +500,7 @@ UpdateViewModel updateViewModel, BackgroundWorker backgroundWorker, ISettingsPro
                 AtomModel.UserToken = await GetToken();
                 _atomService.SetCredentials();
                 await Common.ReadRecentJson();
+                await Common.ReadFavoriteJson();
            
                 if (Common.HasSubscription)
                 {
