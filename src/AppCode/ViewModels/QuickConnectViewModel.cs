@@ -518,7 +518,7 @@ namespace GARVAREN.App.ViewModels
             initializeDurationtimer();
             try
             {
-                if (!_isLastConnectionWasConnected)
+                if (!_isLastConnectionWasConnected && !AtomModel.IsConnected)
                 {
                     if (Common.UserSettings?.UserPreferenceServers?.Count > 0)
                     {
@@ -1179,6 +1179,12 @@ namespace GARVAREN.App.ViewModels
             };
 
             return mixpanelPropertiesForDashboardNotification;
+        }
+
+        public void OpenNotification()
+        {
+            Common.MixPanelPropertiesDictionary = GetMixpanelPropertiesForDashboardNotification();
+            BrowserHelper.OpenBrowser("DashboardNotification", NotificationModel?.Destination);
         }
 
         public void RedirectToSpeedMeasurementURL()

@@ -281,8 +281,9 @@ namespace GARVAREN.Service.Helper
                 case 5005:
                     return new GeneralError(code, Resources.TryAnotherLocation, Resources.TryAnotherLocationDesc, Action.Navigate, Resources.ChangeLocation);
                 case 5003:
-                case 5006:
                     return new GeneralError(code, Resources.UnabletoConnectHeading, Resources.ProtocolNotAvailableMessage, Action.Protocol, Resources.ChangeVPNProtocol);
+                case 5006:
+                    return new GeneralError(code, Resources.UnabletoConnectHeading, Resources.ProtocolNotAvailableMessage, Action.TryTobeThere, Resources.ChangeVPNProtocol);
                 default:
                     return new GeneralError(code, Resources.UnabletoConnectHeading, Resources.GeneralErrorMessage, Action.TryTobeThere, Resources.ContactSupport)
                     {

@@ -7,6 +7,7 @@ namespace GARVAREN.Entity.Models
     {
         public int Id { get; set; }
         public string Title { get; set; }
+        public string Message { get; set; }
         /// <summary>Text of the notice's button.</summary>
         public string CTATitle { get; set; }
         /// <summary>What the button does ("open_url").</summary>
