@@ -10,7 +10,8 @@ ProviderServerHost.Build(args).Run();
 /// <summary>
 /// Builds the provider's server stand-in; a test hosts it with <see cref="Build"/> on a loopback port.
 /// Options (command line or configuration): --urls (default http://127.0.0.1:5087, the app's default base URL),
-/// --TestMode=true (maps the test-only endpoint that marks an account as paid).
+/// --TestMode=true (maps the test-only endpoint that marks an account as paid), --SessionsFile (where the issued tokens and
+/// the chosen VPN users are kept across a restart; default sessions.json beside accounts.json).
 /// </summary>
 public static class ProviderServerHost
 {
@@ -27,8 +28,9 @@ public static class ProviderServerHost
         var app = builder.Build();
         var data = ProviderData.Load(Path.Combine(AppContext.BaseDirectory, "accounts.json"));
         var codes = new ConcurrentDictionary<string, (Account Account, DateTime Expires)>();
-        var accessTokens = new ConcurrentDictionary<string, (Account Account, DateTime Expires)>();
-        var refreshTokens = new ConcurrentDictionary<string, (Account Account, DateTime Expires)>();
+        var sessionsFile = app.Configuration["SessionsFile"] ?? Path.Combine(AppContext.BaseDirectory, "sessions.json");
+        var sessions = Sessions.Load(sessionsFile);
+        var (accessTokens, refreshTokens) = (sessions.AccessTokens, sessions.RefreshTokens);
         var ticketNumber = 104000;
 
         IResult Error(int status, int code, string message) =>
@@ -38,14 +40,15 @@ public static class ProviderServerHost
         {
             var auth = context.Request.Headers.Authorization.ToString();
             var token = auth.StartsWith("Bearer ") ? auth.Substring(7) : string.Empty;
-            return accessTokens.TryGetValue(token, out var entry) && entry.Expires > DateTime.UtcNow ? entry.Account : null;
+            return accessTokens.TryGetValue(token, out var entry) && entry.Expires > DateTime.UtcNow ? data.Find(entry.Email) : null;
         }
         (string Access, string Refresh) NewTokens(Account account)
         {
             var access = NewSecret();
             var refresh = NewSecret();
-            accessTokens[access] = (account, DateTime.UtcNow.AddSeconds(TokenLifetime));
-            refreshTokens[refresh] = (account, DateTime.UtcNow.AddDays(30));
+            accessTokens[access] = new Session(account.Email, DateTime.UtcNow.AddSeconds(TokenLifetime));
+            refreshTokens[refresh] = new Session(account.Email, DateTime.UtcNow.AddDays(30));
+            sessions.Save(sessionsFile);
             return (access, refresh);
         }
         IResult IssueToken(Account account)
@@ -60,7 +63,8 @@ public static class ProviderServerHost
         IResult WithCaller(HttpContext context, Func<Account, IResult> answer) =>
             Caller(context) is Account account ? answer(account) : Error(401, 4010, "The access token is invalid or has expired.");
 
-        // Sign-in page: a known e-mail gets a one-time code, sent to the app's loopback redirect or shown for typing.
+        // Sign-in page: a known e-mail gets a one-time code, shown for typing and, with the app's loopback redirect, also
+        // handed to it in the background (the page's image); whichever uses the code first wins.
         app.MapGet("/oauth/authorize", (string? redirect_uri) => Page(SignInForm(redirect_uri, null)));
         app.MapPost("/oauth/authorize", async (HttpContext context) =>
         {
@@ -73,11 +77,10 @@ public static class ProviderServerHost
             }
             var code = Convert.ToHexString(RandomNumberGenerator.GetBytes(4));
             codes[code] = (account, DateTime.UtcNow.AddMinutes(10));
-            if (Uri.TryCreate(redirect, UriKind.Absolute, out var target) && target.IsLoopback)
-            {
-                return Results.Redirect($"{redirect}{(redirect.Contains('?') ? "&" : "?")}code={code}");
-            }
-            return Page($"<p>Your sign-in code:</p><h2 id=\"code\">{code}</h2><p>Enter it in GARVAREN.</p>");
+            var handOn = Uri.TryCreate(redirect, UriKind.Absolute, out var target) && target.IsLoopback
+                ? WebUtility.HtmlEncode($"{redirect}{(redirect.Contains('?') ? "&" : "?")}code={code}") : null;
+            return Page($"<p>Your sign-in code:</p><h2 id=\"code\">{code}</h2>" + (handOn == null ? "<p>Enter it in GARVAREN.</p>"
+                : $"<p>GARVAREN takes it by itself; if it doesn't, enter it there.</p><img src=\"{handOn}\" alt=\"\" width=\"1\" height=\"1\">"));
         });
         app.MapPost("/oauth/token", async (HttpContext context) =>
         {
@@ -88,7 +91,7 @@ public static class ProviderServerHost
                     ? IssueToken(grant.Account) : Error(400, 4001, "The sign-in code is invalid or has expired.");
             }
             return refreshTokens.TryRemove(form["refresh_token"].ToString(), out var entry) && entry.Expires > DateTime.UtcNow
-                ? IssueToken(entry.Account) : Error(401, 4011, "The refresh token is invalid or has expired.");
+                && data.Find(entry.Email) is Account owner ? IssueToken(owner) : Error(401, 4011, "The refresh token is invalid or has expired.");
         });
 
         // Swaps an old VPN user name and password for tokens (IMigrationService).
@@ -111,7 +114,8 @@ public static class ProviderServerHost
             ClientType = a.Paid ? a.Plan : "unpaid", HasSubscription = a.Paid, BillingCycle = a.BillingCycle,
             ExpiryDate = a.Expiry, GracePeriod = a.GracePeriod, DaysRemaining = a.DaysRemaining, IsMigrated = true,
             PaymentGateway = new { Name = a.PaymentGateway }, ReferralLink = a.ReferLink,
-            VPNUsers = a.VpnUsernames.Select(u => new { username = u.Username, status = u.Status, expiry_reason = u.ExpiryReason }),
+            VPNUsers = a.VpnUsernames.Select(u => new { username = u.Username, status = u.Status, expiry_reason = u.ExpiryReason,
+                is_selected = sessions.SelectedVpnUsers.TryGetValue(a.Email, out var chosen) && chosen == u.Username }),
             ActiveAddons = a.Addons.Select(x => new { Title = x.Title, Slug = x.Slug, Expiry = x.Expiry }),
             DedicatedIpDetail = a.DedicatedIp == null ? null : new { ip = a.DedicatedIp.Ip, iso = a.DedicatedIp.Iso, country = a.DedicatedIp.Country, hosts = a.DedicatedIp.Hosts }
         })));
@@ -122,6 +126,8 @@ public static class ProviderServerHost
             {
                 return Error(404, 4041, "This VPN user name does not belong to the account.");
             }
+            sessions.SelectedVpnUsers[a.Email] = user.Username;
+            sessions.Save(sessionsFile);
             return Reply(new { password = Encrypt(user.Password), is_migrated = true });
         }));
         app.MapPost("/api/tickets", (HttpContext context) => WithCaller(context, a =>

@@ -1,4 +1,5 @@
 // Stand-in for the provider's server: the accounts and information it serves, read from accounts.json.
+using System.Collections.Concurrent;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
@@ -40,6 +41,25 @@ public class Account
     public bool Paid { get; set; }
 }
 
+/// <summary>The issued tokens and each account's chosen VPN user, kept in a file so that they outlive a restart.</summary>
+public class Sessions
+{
+    public ConcurrentDictionary<string, Session> AccessTokens { get; set; } = new();
+    public ConcurrentDictionary<string, Session> RefreshTokens { get; set; } = new();
+    public ConcurrentDictionary<string, string> SelectedVpnUsers { get; set; } = new();
+
+    public static Sessions Load(string path) => File.Exists(path) ? JsonSerializer.Deserialize<Sessions>(File.ReadAllText(path))! : new();
+
+    public void Save(string path)
+    {
+        lock (this)
+        {
+            File.WriteAllText(path, JsonSerializer.Serialize(this));
+        }
+    }
+}
+
+public record Session(string Email, DateTime Expires);
 public record Credentials(string username, string password);
 public record VpnUser(string Username, string Status, string Password, string? ExpiryReason);
 public record Addon(string Title, string Slug, string Expiry);

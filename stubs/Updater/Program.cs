@@ -1,5 +1,5 @@
 // Stand-in for the GARVAREN updater (GARVAREN.Updater.exe): it reads the arguments UpdateBox starts it with and tells
-// the user which version would be installed from where; it installs nothing.
+// the user which version would be installed from where, with which release notes; it installs nothing.
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -18,7 +18,8 @@ namespace GARVAREN.Updater
             }
             options.TryGetValue("live_version", out var version);
             options.TryGetValue("setup_url", out var setupUrl);
-            MessageBox.Show($"GARVAREN {version} would be installed from {setupUrl}.", "GARVAREN Updater");
+            options.TryGetValue("release_notes_url", out var releaseNotesUrl);
+            MessageBox.Show($"GARVAREN {version} would be installed from {setupUrl}.\nRelease notes: {releaseNotesUrl}", "GARVAREN Updater");
         }
     }
 }

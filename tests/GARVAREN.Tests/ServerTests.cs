@@ -33,15 +33,16 @@ namespace GARVAREN.Tests
 
         private static async Task<WebApplication> StartServer()
         {
-            var server = ProviderServerHost.Build(new[] { "--urls", "http://127.0.0.1:0", "--TestMode=true", "--Logging:LogLevel:Default=Warning" });
+            var server = ProviderServerHost.Build(new[] { "--urls", "http://127.0.0.1:0", "--TestMode=true", "--Logging:LogLevel:Default=Warning",
+                "--SessionsFile=" + Path.Combine(ApiSettings.DataFolder, "sessions.json") });
             await server.StartAsync();
             ApiSettings.BaseUrl = server.Urls.First();
             return server;
         }
 
         /// <summary>
-        /// As the login button: the app opens the sign-in page, the "browser" here submits the e-mail and follows the
-        /// redirect to the app's listener, and the code brought back is exchanged for the token.
+        /// As the login button: the app opens the sign-in page, the "browser" here submits the e-mail and loads the page's
+        /// image from the app's listener, and the code brought back is exchanged for the token.
         /// </summary>
         private static async Task SignIn(string email)
         {
@@ -55,8 +56,9 @@ namespace GARVAREN.Tests
                 AuthTokenHelper.IntiateTokenRequest();
                 var redirect = HttpUtility.ParseQueryString(new Uri(signInPage).Query)["redirect_uri"];
                 using var browser = new HttpClient();
-                (await browser.PostAsync(ApiSettings.BaseUrl + "/oauth/authorize",
-                    new FormUrlEncodedContent(new Dictionary<string, string> { ["email"] = email, ["redirect_uri"] = redirect }))).EnsureSuccessStatusCode();
+                var page = await (await browser.PostAsync(ApiSettings.BaseUrl + "/oauth/authorize",
+                    new FormUrlEncodedContent(new Dictionary<string, string> { ["email"] = email, ["redirect_uri"] = redirect }))).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                (await browser.GetAsync(HttpUtility.HtmlDecode(page.Split("<img src=\"")[1].Split('"')[0]))).EnsureSuccessStatusCode();
                 var code = await AuthTokenHelper.GetAuthTokenFromCode(await received.Task.WaitAsync(TimeSpan.FromSeconds(10)));
                 await AuthTokenHelper.GenerateAuthToken(code.AuthCode.Code);
             }
@@ -112,6 +114,30 @@ namespace GARVAREN.Tests
             AuthTokenHelper.SetRetrievedTokenToAuthenticationManager(kept);
 
             Assert.Equal("alex@example.com", (await _dialer.GetUserProfile()).body.Email);
+            Assert.NotEqual(kept.Token, (await AuthTokenHelper.GetAuthToken()).Token);
+        }
+
+        /// <summary>
+        /// The next start after a restart of the server: the kept token and its refresh token still hold, and the VPN user
+        /// whose password was asked for last is answered as the chosen one (no chooser).
+        /// </summary>
+        [Fact]
+        public async Task TheSessionAndTheChosenVpnUserOutliveARestartOfTheServer()
+        {
+            await using (var server = await StartServer())
+            {
+                await SignIn("sam@example.com");
+                await _dialer.GetAuthenticationKeyByUserName("sam_office", (await AuthTokenHelper.GetAuthToken()).UserId);
+            }
+            await using var restarted = await StartServer();
+            AuthTokenHelper.SetRetrievedTokenToAuthenticationManager(null);
+            var kept = AuthTokenHelper.RetrieveAuthTokenFromCache();
+            Assert.Equal("sam_office", (await _dialer.GetUserProfile()).body.VPNUsers.Single(u => u.is_selected).username);
+            Assert.Equal(kept.Token, (await AuthTokenHelper.GetAuthToken()).Token);
+
+            kept.TokenGenerationTime = kept.TokenGenerationTime.AddSeconds(-kept.ExpiresIn);
+            AuthTokenHelper.SetRetrievedTokenToAuthenticationManager(kept);
+            Assert.Equal("sam@example.com", (await _dialer.GetUserProfile()).body.Email);
             Assert.NotEqual(kept.Token, (await AuthTokenHelper.GetAuthToken()).Token);
         }
 
