@@ -65,20 +65,20 @@ public static class ProviderServerHost
 
         // Sign-in page: a known e-mail gets a one-time code, shown for typing and, with the app's loopback redirect, also
         // handed to it in the background (the page's image); whichever uses the code first wins.
-        app.MapGet("/oauth/authorize", (string? redirect_uri) => Page(SignInForm(redirect_uri, null)));
+        app.MapGet("/oauth/authorize", (string? redirect_uri, string? state) => Page(SignInForm(redirect_uri, state, null)));
         app.MapPost("/oauth/authorize", async (HttpContext context) =>
         {
             var form = await context.Request.ReadFormAsync();
-            string email = form["email"].ToString().Trim(), redirect = form["redirect_uri"].ToString();
+            string email = form["email"].ToString().Trim(), redirect = form["redirect_uri"].ToString(), state = form["state"].ToString();
             var account = data.Find(email);
             if (account == null)
             {
-                return Page(SignInForm(redirect, $"No account is registered with {WebUtility.HtmlEncode(email)}."), 404);
+                return Page(SignInForm(redirect, state, $"No account is registered with {WebUtility.HtmlEncode(email)}."), 404);
             }
             var code = Convert.ToHexString(RandomNumberGenerator.GetBytes(4));
             codes[code] = (account, DateTime.UtcNow.AddMinutes(10));
             var handOn = Uri.TryCreate(redirect, UriKind.Absolute, out var target) && target.IsLoopback
-                ? WebUtility.HtmlEncode($"{redirect}{(redirect.Contains('?') ? "&" : "?")}code={code}") : null;
+                ? WebUtility.HtmlEncode($"{redirect}{(redirect.Contains('?') ? "&" : "?")}code={code}&state={Uri.EscapeDataString(state)}") : null;
             return Page($"<p>Your sign-in code:</p><h2 id=\"code\">{code}</h2>" + (handOn == null ? "<p>Enter it in GARVAREN.</p>"
                 : $"<p>GARVAREN takes it by itself; if it doesn't, enter it there.</p><img src=\"{handOn}\" alt=\"\" width=\"1\" height=\"1\">"));
         });
@@ -204,8 +204,9 @@ public static class ProviderServerHost
         $"<!DOCTYPE html><html><head><title>GARVAREN sign-in</title></head><body style=\"font-family:sans-serif;margin:3em\">{body}</body></html>",
         "text/html", Encoding.UTF8, status);
 
-    static string SignInForm(string? redirect, string? error) =>
+    static string SignInForm(string? redirect, string? state, string? error) =>
         $"<h1>Sign in to GARVAREN</h1>{(error == null ? "" : $"<p style=\"color:#b00\">{error}</p>")}" +
         "<form method=\"post\" action=\"/oauth/authorize\"><label>E-mail <input name=\"email\" type=\"email\" required autofocus></label>" +
-        $"<input type=\"hidden\" name=\"redirect_uri\" value=\"{WebUtility.HtmlEncode(redirect ?? string.Empty)}\"> <button type=\"submit\">Sign in</button></form>";
+        $"<input type=\"hidden\" name=\"redirect_uri\" value=\"{WebUtility.HtmlEncode(redirect ?? string.Empty)}\">" +
+        $"<input type=\"hidden\" name=\"state\" value=\"{WebUtility.HtmlEncode(state ?? string.Empty)}\"> <button type=\"submit\">Sign in</button></form>";
 }

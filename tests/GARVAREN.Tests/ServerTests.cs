@@ -7,6 +7,7 @@ using GARVAREN.Entity.Models.DTO;
 using GARVAREN.Service.Helper;
 using GARVAREN.Service.Services;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -54,10 +55,12 @@ namespace GARVAREN.Tests
             try
             {
                 AuthTokenHelper.IntiateTokenRequest();
-                var redirect = HttpUtility.ParseQueryString(new Uri(signInPage).Query)["redirect_uri"];
+                var query = HttpUtility.ParseQueryString(new Uri(signInPage).Query);
                 using var browser = new HttpClient();
-                var page = await (await browser.PostAsync(ApiSettings.BaseUrl + "/oauth/authorize",
-                    new FormUrlEncodedContent(new Dictionary<string, string> { ["email"] = email, ["redirect_uri"] = redirect }))).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                // a code that another page sends to the app's listener is not taken
+                (await browser.GetAsync(query["redirect_uri"] + "?code=F0REIGN1")).EnsureSuccessStatusCode();
+                var page = await (await browser.PostAsync(ApiSettings.BaseUrl + "/oauth/authorize", new FormUrlEncodedContent(new Dictionary<string, string>
+                    { ["email"] = email, ["redirect_uri"] = query["redirect_uri"], ["state"] = query["state"] }))).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
                 (await browser.GetAsync(HttpUtility.HtmlDecode(page.Split("<img src=\"")[1].Split('"')[0]))).EnsureSuccessStatusCode();
                 var code = await AuthTokenHelper.GetAuthTokenFromCode(await received.Task.WaitAsync(TimeSpan.FromSeconds(10)));
                 await AuthTokenHelper.GenerateAuthToken(code.AuthCode.Code);
@@ -98,6 +101,16 @@ namespace GARVAREN.Tests
             });
             await Assert.ThrowsAsync<ForceLogoutException>(() => _dialer.GetUserProfile());
             Assert.Null(AuthTokenHelper.RetrieveAuthTokenFromCache());
+
+            // a server that fails, and refuses nothing, keeps the tokens
+            await using var failing = WebApplication.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+            failing.MapPost("/oauth/token", () => Results.StatusCode(503));
+            await failing.StartAsync();
+            ApiSettings.BaseUrl = failing.Urls.First();
+            var expired = new Authentication { Token = "old", RefreshToken = "kept", ExpiresIn = 60, TokenGenerationTime = DateTime.UtcNow.AddHours(-1) };
+            AuthTokenHelper.SetRetrievedTokenToAuthenticationManager(expired);
+            await Assert.ThrowsAsync<HttpRequestException>(() => AuthTokenHelper.GetAuthToken());
+            Assert.Same(expired, AuthTokenHelper.RetrieveAuthTokenFromCache());
         }
 
         /// <summary>

@@ -51,11 +51,12 @@ namespace GARVAREN.Service.Helper
             var listener = _listener = new HttpListener();
             listener.Prefixes.Add(redirect);
             listener.Start();
-            _ = WaitForCode(listener, context);
-            OpenBrowser($"{ApiSettings.BaseUrl}/oauth/authorize?redirect_uri={Uri.EscapeDataString(redirect)}");
+            var state = Guid.NewGuid().ToString("N");
+            _ = WaitForCode(listener, context, state);
+            OpenBrowser($"{ApiSettings.BaseUrl}/oauth/authorize?redirect_uri={Uri.EscapeDataString(redirect)}&state={state}");
         }
 
-        private static async Task WaitForCode(HttpListener listener, SynchronizationContext context)
+        private static async Task WaitForCode(HttpListener listener, SynchronizationContext context, string state)
         {
             try
             {
@@ -63,12 +64,21 @@ namespace GARVAREN.Service.Helper
                 while (string.IsNullOrEmpty(code))
                 {
                     var call = await listener.GetContextAsync().ConfigureAwait(false);
-                    code = call.Request.QueryString["code"];
+                    // only the code of the sign-in this request started, not one sent here by another page or process
+                    code = call.Request.QueryString["state"] == state ? call.Request.QueryString["code"] : null;
                     var page = Encoding.UTF8.GetBytes(string.IsNullOrEmpty(code) ? "No sign-in code."
                         : "<html><body>Signed in. You can close this window and return to GARVAREN.</body></html>");
                     call.Response.ContentType = "text/html; charset=utf-8";
-                    call.Response.OutputStream.Write(page, 0, page.Length);
-                    call.Response.Close();
+                    try
+                    {
+                        call.Response.OutputStream.Write(page, 0, page.Length);
+                        call.Response.Close();
+                    }
+                    catch (Exception e) when (e is HttpListenerException || e is IOException)
+                    {
+                        // the browser left before the page was written; the code it brought still holds
+                        call.Response.Abort();
+                    }
                 }
                 listener.Close();
                 if (context != null)
@@ -171,6 +181,11 @@ namespace GARVAREN.Service.Helper
             using (var response = await ApiClient.Http.PostAsync(ApiSettings.BaseUrl + "/oauth/token", new FormUrlEncodedContent(form)).ConfigureAwait(false))
             {
                 var json = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                if ((int)response.StatusCode >= 500)
+                {
+                    // the server failed and refused nothing: as when it can't be reached, the tokens are kept
+                    throw new HttpRequestException($"/oauth/token: {(int)response.StatusCode} {response.ReasonPhrase}");
+                }
                 if (!response.IsSuccessStatusCode)
                 {
                     var header = ApiClient.Parse<ApiReply>(json, response).header;
