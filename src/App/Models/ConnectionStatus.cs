@@ -884,7 +884,7 @@ namespace GARVAREN.App.Models
         {
             get
             {
-                return (SelectedProtocol.ToLower().Equals("tcp") || SelectedProtocol.ToLower().Equals("udp"));
+                return (SelectedProtocol?.ToLower() == "tcp" || SelectedProtocol?.ToLower() == "udp");
             }
         }
 

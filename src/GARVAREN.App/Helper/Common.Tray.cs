@@ -56,7 +56,9 @@ namespace GARVAREN.Service.Helper
         /// </summary>
         public static void TrayNameIcon(string iconPath, string text) => OnTray(() =>
         {
+            var shown = NotifyIcon.Icon;
             NotifyIcon.Icon = LoadIcon(iconPath);
+            shown?.Dispose();
             NotifyIcon.Text = text;
         });
 

@@ -28,6 +28,9 @@ namespace GARVAREN.App.Views
             var messgebox = new UpdateBox();
             messgebox.SetProperties(displayRemindMe, releaseNotesUrl, liveVersion, setupUrl);
             messgebox.ShowDialog();
+            // however the box was closed (Alt+F4 too), the main window is clear and usable again
+            AppApplication.Current.MainWindow.Effect = new BlurEffect { Radius = 0 };
+            AppApplication.Current.MainWindow.IsEnabled = true;
 
             return messgebox.MessageBoxExtendedResult;
         }

@@ -50,6 +50,20 @@ namespace GARVAREN.App.Views
 
             try
             {
+                // hooked before the initialization, which raises the event only while it runs
+                WebView2Control.CoreWebView2InitializationCompleted += (sender, args) =>
+                {
+
+                    if (args.IsSuccess && WebView2Control.CoreWebView2 != null)
+                    {
+                        WebView2Control.CoreWebView2.DOMContentLoaded += (s, a) =>
+                        {
+                            //To Hide Scroll Bar and applied on all the pages.
+                            WebView2Control.ExecuteScriptAsync($"document.querySelector('body').style.overflow='none';" + $"var style=document.createElement('style');" + $"style.type='text/css';" + $"style.innerHTML='::-webkit-scrollbar{{display:none}}';" + $"document.getElementsByTagName('body')[0].appendChild(style)");
+
+                        };
+                    }
+                };
                 await InitializeWebView2Async();
                 //Set the Initial Visibility
                 WebView2Control.Visibility = Visibility.Hidden;
@@ -69,22 +83,11 @@ namespace GARVAREN.App.Views
                 WebView2Control.CoreWebView2.Settings.AreBrowserAcceleratorKeysEnabled = false; // Ctrl + tab key
                                                                                                 //Set Code or Actions after Navigation Completed
                 WebView2Control.NavigationCompleted += WebView2Control_NavigationCompleted;
-                WebView2Control.CoreWebView2InitializationCompleted += (sender, args) =>
-                {
-
-                    if (args.IsSuccess && WebView2Control.CoreWebView2 != null)
-                    {
-                        WebView2Control.CoreWebView2.DOMContentLoaded += (s, a) =>
-                        {
-                            //To Hide Scroll Bar and applied on all the pages.
-                            WebView2Control.ExecuteScriptAsync($"document.querySelector('body').style.overflow='none';" + $"var style=document.createElement('style');" + $"style.type='text/css';" + $"style.innerHTML='::-webkit-scrollbar{{display:none}}';" + $"document.getElementsByTagName('body')[0].appendChild(style)");
-
-                        };
-                    }
-                };
             }
             catch
             {
+                // the browser could not start: no page comes, so the loader goes
+                IsLoading.Visibility = Visibility.Hidden;
             }
 
 
@@ -121,7 +124,7 @@ namespace GARVAREN.App.Views
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
     }

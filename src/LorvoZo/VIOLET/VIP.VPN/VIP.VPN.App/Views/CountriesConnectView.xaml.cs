@@ -14,6 +14,8 @@ namespace GARVAREN.App.Views
         public CountriesConnectView()
         {
             this.InitializeComponent();
+            // cleared each time the view is shown, not on every render while the user types
+            this.Loaded += (sender, e) => SearchBar.Clear();
         }
 
         #endregion
@@ -21,8 +23,6 @@ namespace GARVAREN.App.Views
 
         protected override void OnRender(DrawingContext drawingContext)
         {
-            SearchBar.Clear();
-
             base.OnRender(drawingContext);
         }
 
