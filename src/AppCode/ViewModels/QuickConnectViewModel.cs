@@ -335,6 +335,8 @@ namespace GARVAREN.App.ViewModels
                         }
                         catch (Exception e)
                         {
+                            // no recommended location (or none with a city): the fetching message and loader go
+                            SetCountryCityFlag(new StatusModel { CurrentStatus = GARVAREN.Entity.Enums.CurrentStatus.Disconnected });
                         }
                     });
 
@@ -428,7 +430,8 @@ namespace GARVAREN.App.ViewModels
 
         private void PostSessionFeedbackThankyouLabelTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            PostSessionFeedbackThankyouLabelTimer.Stop();
+            // the timer that fired, also when a second rating has put a newer one in PostSessionFeedbackThankyouLabelTimer
+            ((System.Timers.Timer)sender).Dispose();
             ConnectionStatus.ShowSessionRatingSubmittedTimerStarted = false;
         }
 

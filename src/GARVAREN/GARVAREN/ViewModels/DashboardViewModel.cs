@@ -1277,9 +1277,9 @@ namespace GARVAREN.App.ViewModels
                     AtomModel.Profile = Common.loginReply ?? AtomModel.Profile;
                     if ((Common.loginReply != null && Common.loginReply.header.response_code == 200))
                     {
-                        Settings.LoginMethod = Common.loginReply.body.Method;
                         if (Common.loginReply.body != null)
                         {
+                            Settings.LoginMethod = Common.loginReply.body.Method;
                             if (Common.loginReply.body.VPNUsers == null || Common.loginReply.body.VPNUsers?.Count <= 0)
                             {
 

@@ -33,6 +33,7 @@ namespace GARVAREN.App.ViewModels
         private UpdateViewModel _updateViewModel;
         private ICommonProperties _commonProperties;
         private CountriesConnectViewModel _countriesConnectViewModel;
+        private Task _locationsReload = Task.CompletedTask;
         public QuickConnectViewModel QuickConnectViewModel { get; }
         public static AllowedSettingsModel AllowedSettings => Common.AllowedSettings;
 
@@ -241,7 +242,7 @@ namespace GARVAREN.App.ViewModels
             IsLoading = false;
             IsLoadingSettings = false;
             SettingViewLoad = false;
-            Task.Run(() =>
+            _locationsReload = Task.Run(() =>
             {
                 AtomModel.Countries = _atomService.GetAtomCountriesByProtocolSync(Common.UserSettings.SelectedProtocol?.Name);
                 AtomModel.Cities = _atomService.GetCitiesByProtocolSync(Common.UserSettings.SelectedProtocol?.Name);
@@ -894,14 +895,14 @@ namespace GARVAREN.App.ViewModels
 
 						LocationModel locationModel = new LocationModel();
 
-						if (!string.IsNullOrEmpty(AtomModel.LastConnectedCityName))
+						if (!string.IsNullOrEmpty(AtomModel.LastConnectedCityName) && AtomModel.Cities.Any(x => x.Name == AtomModel.LastConnectedCityName))
 						{
 							AtomModel.connectingFrom = ConnectingFrom.CityTrayHistory;
 							AtomModel.Cities.Where(x => x.Name == AtomModel.LastConnectedCityName).FirstOrDefault().CopyProperties(locationModel);
 							locationModel.IsCity = true;
 							_countriesConnectViewModel.ConnectLocationFromSidePanel(locationModel, ConnectedTo.CloseConnect, true, true);
 						}
-						else if (!string.IsNullOrEmpty(AtomModel.LastConnectedCountryName))
+						else if (!string.IsNullOrEmpty(AtomModel.LastConnectedCountryName) && AtomModel.Countries.Any(x => x.Name == AtomModel.LastConnectedCountryName))
 						{
 							AtomModel.connectingFrom = ConnectingFrom.CountryTrayHistory;
 							AtomModel.Countries.Where(x => x.Name == AtomModel.LastConnectedCountryName).FirstOrDefault().CopyProperties(locationModel);
@@ -1051,6 +1052,8 @@ namespace GARVAREN.App.ViewModels
                 {
                     if (!SettingViewLoad)
                     {
+                        // the reload begun when the page opened ends first, so it can't overwrite the new protocol's lists
+                        _locationsReload.Wait();
                         Common.UserSettings.SelectedProtocol = value;
                         AtomModel.Countries = _atomService.GetAtomCountriesByProtocolSync(Common.UserSettings.SelectedProtocol.Name);
 
@@ -1128,14 +1131,14 @@ namespace GARVAREN.App.ViewModels
 
 						LocationModel locationModel = new LocationModel();
 
-						if (!string.IsNullOrEmpty(AtomModel.LastConnectedCityName))
+						if (!string.IsNullOrEmpty(AtomModel.LastConnectedCityName) && AtomModel.Cities.Any(x => x.Name == AtomModel.LastConnectedCityName))
 						{
 							AtomModel.connectingFrom = ConnectingFrom.CityTrayHistory;
 							AtomModel.Cities.Where(x => x.Name == AtomModel.LastConnectedCityName).FirstOrDefault().CopyProperties(locationModel);
 							locationModel.IsCity = true;
 							_countriesConnectViewModel.ConnectLocationFromSidePanel(locationModel, ConnectedTo.CloseConnect, true, true);
 						}
-						else if (!string.IsNullOrEmpty(AtomModel.LastConnectedCountryName))
+						else if (!string.IsNullOrEmpty(AtomModel.LastConnectedCountryName) && AtomModel.Countries.Any(x => x.Name == AtomModel.LastConnectedCountryName))
 						{
 							AtomModel.connectingFrom = ConnectingFrom.CountryTrayHistory;
 							AtomModel.Countries.Where(x => x.Name == AtomModel.LastConnectedCountryName).FirstOrDefault().CopyProperties(locationModel);

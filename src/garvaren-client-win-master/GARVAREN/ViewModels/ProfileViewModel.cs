@@ -547,7 +547,7 @@ namespace GARVAREN.App.ViewModels
             {
                 ShowLoader(false);
                 ShowMessageBox(MessageBoxFor.Problemencountered);
-                if (Common.loginReply.body.Method == LoginMethod.email.ToString())
+                if (Common.loginReply?.body?.Method == LoginMethod.email.ToString())
                 {
                     AtomModel.Username = Common.UserEmail;
                 }
@@ -589,7 +589,10 @@ namespace GARVAREN.App.ViewModels
                 Settings.Default.IsLoggedInWithAuth = true;
                 Settings.Default.Save();
 
-                AtomModel.Profile.body.DedicatedIpDetail?.ip = null;
+                if (AtomModel.Profile.body.DedicatedIpDetail != null)
+                {
+                    AtomModel.Profile.body.DedicatedIpDetail.ip = null;
+                }
                 if (Common.HasSubscription)
                 {
                     try
@@ -609,7 +612,7 @@ namespace GARVAREN.App.ViewModels
             }
             catch (Exception ex)
             {
-
+                isFetchedSuccessFully = false;
             }
             return isFetchedSuccessFully;
         }

@@ -576,7 +576,11 @@ UpdateViewModel updateViewModel, BackgroundWorker backgroundWorker, ISettingsPro
                 Common.IsUserLoggedOut = false;
                 Common.SaveSettings(true);
             }
-            catch (Exception ex) { }
+            catch (Exception)
+            {
+                // the caller (start or code exchange) shows the failure, clears the token and ends the loading
+                throw;
+            }
         }
 
         private async Task ShowMessageBox(MessageBoxFor Type, int code = -1)

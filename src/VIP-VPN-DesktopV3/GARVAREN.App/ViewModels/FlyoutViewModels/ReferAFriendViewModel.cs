@@ -134,7 +134,8 @@ namespace GARVAREN.App.ViewModels
         private void LinkCopiedNotifTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             ShowLinkCopied = false;
-            LinkCopiedNotifTimer.Stop();
+            // the timer that fired, also when a second copy has put a newer one in LinkCopiedNotifTimer
+            ((Timer)sender).Dispose();
         }
 
         #endregion

@@ -949,6 +949,7 @@ namespace GARVAREN.App.ViewModels
             {
             }
             OnFav = new ProgressRing().IsActive = false;
+            txtLocationSearchBar = !OnFav;
         }
 
         #endregion
@@ -1942,7 +1943,7 @@ namespace GARVAREN.App.ViewModels
                         location.AddedWithVirtualFilter = true;
                 }
                 location.ActiveFiltersWhenAdded = new List<LocationFilter>();
-                location.ActiveFiltersWhenAdded = AtomModel.locationFilters;
+                location.ActiveFiltersWhenAdded.AddRange(AtomModel.locationFilters);
             }
         }
 
@@ -2259,6 +2260,10 @@ namespace GARVAREN.App.ViewModels
             {
                 AtomModel.ConnectedTo = AtomModel.ConnectedTo == ConnectedTo.RecentLocation || AtomModel.ConnectedTo == ConnectedTo.FavoriteLocation ? AtomModel.ConnectedTo : IsFilter ? ConnectedTo.City : ConnectedTo.Location;
                 interfaceScreenType = SelectedInterfaceScreen.Location;
+                // set here only: a city from the tray keeps RecentLocation
+                if (AtomModel.ConnectedTo != ConnectedTo.Connect)
+                { connectedTo = AtomModel.ConnectedTo; }
+                else { connectedTo = ConnectedTo.Location; }
             }
             else
             {
@@ -2269,9 +2274,6 @@ namespace GARVAREN.App.ViewModels
             {
                 interfaceScreenType = SelectedInterfaceScreen.Recent;
             }
-            if (AtomModel.ConnectedTo != ConnectedTo.Connect)
-            { connectedTo = AtomModel.ConnectedTo; }
-            else { connectedTo = ConnectedTo.Location; }
             connectedToType = connectedTo;
             return interfaceScreenType;
         }
@@ -2290,6 +2292,10 @@ namespace GARVAREN.App.ViewModels
                 {
                     AtomModel.ConnectedTo = AtomModel.ConnectedTo == ConnectedTo.RecentLocation || AtomModel.ConnectedTo == ConnectedTo.FavoriteLocation ? AtomModel.ConnectedTo : IsFilter ? ConnectedTo.City : ConnectedTo.Location;
                     interfaceScreenType = SelectedInterfaceScreen.Location;
+                    // set here only: a country from the tray keeps RecentLocation, the recommended one Fastest
+                    if (AtomModel.ConnectedTo != ConnectedTo.Connect)
+                    { connectedTo = AtomModel.ConnectedTo; }
+                    else { connectedTo = ConnectedTo.Location; }
                 }
                 else
                 {
@@ -2306,9 +2312,6 @@ namespace GARVAREN.App.ViewModels
             {
                 interfaceScreenType = SelectedInterfaceScreen.Recent;
             }
-            if (AtomModel.ConnectedTo != ConnectedTo.Connect)
-            { connectedTo = AtomModel.ConnectedTo; }
-            else { connectedTo = ConnectedTo.Location; }
             connectedToType = connectedTo;
             return interfaceScreenType;
         }
