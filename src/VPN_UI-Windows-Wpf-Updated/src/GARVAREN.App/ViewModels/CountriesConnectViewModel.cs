@@ -2261,9 +2261,7 @@ namespace GARVAREN.App.ViewModels
                 AtomModel.ConnectedTo = AtomModel.ConnectedTo == ConnectedTo.RecentLocation || AtomModel.ConnectedTo == ConnectedTo.FavoriteLocation ? AtomModel.ConnectedTo : IsFilter ? ConnectedTo.City : ConnectedTo.Location;
                 interfaceScreenType = SelectedInterfaceScreen.Location;
                 // set here only: a city from the tray keeps RecentLocation
-                if (AtomModel.ConnectedTo != ConnectedTo.Connect)
-                { connectedTo = AtomModel.ConnectedTo; }
-                else { connectedTo = ConnectedTo.Location; }
+                connectedTo = AtomModel.ConnectedTo;
             }
             else
             {
@@ -2293,9 +2291,7 @@ namespace GARVAREN.App.ViewModels
                     AtomModel.ConnectedTo = AtomModel.ConnectedTo == ConnectedTo.RecentLocation || AtomModel.ConnectedTo == ConnectedTo.FavoriteLocation ? AtomModel.ConnectedTo : IsFilter ? ConnectedTo.City : ConnectedTo.Location;
                     interfaceScreenType = SelectedInterfaceScreen.Location;
                     // set here only: a country from the tray keeps RecentLocation, the recommended one Fastest
-                    if (AtomModel.ConnectedTo != ConnectedTo.Connect)
-                    { connectedTo = AtomModel.ConnectedTo; }
-                    else { connectedTo = ConnectedTo.Location; }
+                    connectedTo = AtomModel.ConnectedTo;
                 }
                 else
                 {
