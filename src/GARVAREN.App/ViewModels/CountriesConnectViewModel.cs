@@ -1,5 +1,4 @@
 using Caliburn.Micro;
-using MahApps.Metro.Controls;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -646,7 +645,7 @@ namespace GARVAREN.App.ViewModels
             try
             {
                 logger.Info("CountriesConnect ViewLoaded - Start Time: " + DateTime.Now, null);
-                OnFav = new ProgressRing().IsActive = true;
+                OnFav = true;
                 txtLocationSearchBar = !OnFav;
 
                 List<CityModel> _tempCities = new List<CityModel>();
@@ -926,7 +925,7 @@ namespace GARVAREN.App.ViewModels
 
                 BindDedicatedIp();
                 ProcessFastestLocation();
-                OnFav = new ProgressRing().IsActive = false;
+                OnFav = false;
                 txtLocationSearchBar = !OnFav;
                 SelectLocationWithPingValues();
                 BackToCountry();
@@ -948,7 +947,7 @@ namespace GARVAREN.App.ViewModels
             catch (Exception)
             {
             }
-            OnFav = new ProgressRing().IsActive = false;
+            OnFav = false;
             txtLocationSearchBar = !OnFav;
         }
 
@@ -2199,7 +2198,7 @@ namespace GARVAREN.App.ViewModels
             AtomModel.IsConnecting = false;
             AtomModel.ConnectedTo = ConnectedTo.Connect;
             ConnectionStatus.ConnectedTo = ConnectedTo.Connect;
-            OnFav = new ProgressRing().IsActive = false;
+            OnFav = false;
             txtLocationSearchBar = !OnFav;
         }
         public async void Cancel()
@@ -2230,7 +2229,7 @@ namespace GARVAREN.App.ViewModels
             }
             AtomModel.IsConnected = false;
             AtomModel.IsConnecting = false;
-            OnFav = new ProgressRing().IsActive = false;
+            OnFav = false;
             txtLocationSearchBar = !OnFav;
         }
         public void MarkRemoveFavoritesFromPendingList()
