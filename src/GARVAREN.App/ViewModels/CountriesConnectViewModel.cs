@@ -906,7 +906,7 @@ namespace GARVAREN.App.ViewModels
                         if (Common.lstFavoriteLocation != null)
                         {
                             FavoriteLocationRecent = new BindableCollection<LocationModel>(Common.lstFavoriteLocation);
-                            var favmodel = FavoriteLocationRecent.Select(c => { c.ShowPing = IsShowPingValues; return c; }).ToList();
+                            FavoriteLocationRecent.Select(c => { c.ShowPing = IsShowPingValues; return c; }).ToList();
                         }
 
 
@@ -1536,20 +1536,20 @@ namespace GARVAREN.App.ViewModels
                         AtomModel.ConnectedTo = connectedTo;
                         if (location == null)
                         {
-                            var t = new LocationModel();
+                            var lastLocation = new LocationModel();
                             if (!string.IsNullOrEmpty(AtomModel.LastConnectedCityName))
                             {
                                 AtomModel.connectingFrom = ConnectingFrom.City;
                                 var city = AtomModel.Cities.Where(x => x.Name == AtomModel.LastConnectedCityName)?.FirstOrDefault();
-                                city.CopyProperties(t);
-                                t.IsCity = true;
+                                city.CopyProperties(lastLocation);
+                                lastLocation.IsCity = true;
                                 ConnectCity(city, IsFromAutoConnectOnLaunch, true, IsProtcolChange);
                             }
                             else if (!string.IsNullOrEmpty(AtomModel.LastConnectedCountryName))
                             {
                                 AtomModel.connectingFrom = ConnectingFrom.Country;
                                 var country = AtomModel.Countries.Where(x => x.Name == AtomModel.LastConnectedCountryName)?.FirstOrDefault();
-                                country.CopyProperties(t);
+                                country.CopyProperties(lastLocation);
                                 ConnectCountry(country, IsFromAutoConnectOnLaunch, true, false, IsProtcolChange);
                             }
 
@@ -2088,7 +2088,7 @@ namespace GARVAREN.App.ViewModels
                 _lstfastest.Add(FastestLocation.City);
             }
             FastestModel = new BindableCollection<CityModel>(_lstfastest);
-            var fav = FastestModel.Select(c => { c.ShowPing = Common.UserSettings.IsShowPingValues; return c; }).ToList();
+            FastestModel.Select(c => { c.ShowPing = Common.UserSettings.IsShowPingValues; return c; }).ToList();
 
             if (!AtomModel.IsConnected && !AtomModel.IsConnecting)
             {
@@ -2151,7 +2151,7 @@ namespace GARVAREN.App.ViewModels
                 _lstfastest.Add(FastestLocation.City);
             }
             FastestModel = new BindableCollection<CityModel>(_lstfastest);
-            var fav = FastestModel.Select(c => { c.ShowPing = Common.UserSettings.IsShowPingValues; return c; }).ToList();
+            FastestModel.Select(c => { c.ShowPing = Common.UserSettings.IsShowPingValues; return c; }).ToList();
 
             if (!AtomModel.IsConnected && !AtomModel.IsConnecting)
             {
@@ -2411,8 +2411,7 @@ namespace GARVAREN.App.ViewModels
 
         public void Handle(OnUpdateDedicatedIP message)
         {
-            var _showDedicatedIP = ShowDedicatedIP;
-            ShowDedicatedIP = _showDedicatedIP;
+            ShowDedicatedIP = ShowDedicatedIP;
             BindDedicatedIp();
         }
 
