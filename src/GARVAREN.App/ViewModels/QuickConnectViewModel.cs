@@ -1149,7 +1149,7 @@ namespace GARVAREN.App.ViewModels
 
                         ConnectionStatus.PFFailedAttemtps++;
 
-                        if (ConnectionStatus.PFFailedAttemtps < 3)
+                        if (ConnectionStatus.PFFailedAttemtps < _MAX_PF_ATTEMPTS_COUNT)
                         {
                             connectionDetailsViewModel.IsPFRetryEnabled = true;
                             connectionDetailsViewModel.EnabledPortsText = string.Empty;
