@@ -101,7 +101,7 @@ namespace GARVAREN.App.ViewModels
                 {
                     try
                     {
-                        var api = new StatusModel
+                        var statusModel = new StatusModel
                         {
                             CurrentStatus = Entity.Enums.CurrentStatus.Disconnected,
                             Country = string.Empty,
@@ -244,7 +244,7 @@ namespace GARVAREN.App.ViewModels
 
                             if (currentStatus.ErrorOccured && !currentStatus.IsIksEnable)
                             {
-                                var generalError = Common.GetGeneralError(Convert.ToInt32(currentStatus?.ErrorCode));
+                                var generalError = Common.GetGeneralError(currentStatus.ErrorCode);
                                 if (generalError.Message.Trim().EndsWith(":"))
                                 {
                                     generalError.Message = generalError.Message.Trim() + " " + currentStatus?.ErrorCode.ToString();
