@@ -3,7 +3,6 @@ using System.Web;
 using System.Windows;
 using System.Windows.Media;
 using MahApps.Metro.Controls;
-using S7 = System.Windows.Controls;
 using GARVAREN.Entity.Models;
 using GARVAREN.App.Models;
 using GARVAREN.App.Properties;
