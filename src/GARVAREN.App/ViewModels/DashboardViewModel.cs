@@ -152,8 +152,8 @@ namespace GARVAREN.App.ViewModels
 
         public async Task Change(ItemClickEventArgs eventArgs)
         {
-            var index = eventArgs.ClickedItem;
-            var status = (ConnectionStatus)index;
+            var clickedItem = eventArgs.ClickedItem;
+            var status = (ConnectionStatus)clickedItem;
 
             if (AtomModel.ActiveTab == TabScreen.GARVARENSetting && status.DisplayName != "ic_menu_support" && AtomModel.IsSplitEnable && (!AtomModel.SelectedAppsForSplit?.Any() ?? false))
             {
@@ -172,13 +172,13 @@ namespace GARVAREN.App.ViewModels
                     Common.SettingsTabIndex = 0;
                     CustomSelectedOptionsItemIndex = 0;
 
-                    CustomSelectedItemIndex = MainItems.IndexOf(index);
+                    CustomSelectedItemIndex = MainItems.IndexOf(clickedItem);
                     ActivateItem(eventArgs.ClickedItem);
                     return;
                 }
             }
 
-            if (index is ConnectionStatus item && item.DisplayName == "ic_menu_location")
+            if (clickedItem is ConnectionStatus item && item.DisplayName == "ic_menu_location")
             {
                 if (AtomModel.IsConnecting)
                 {
@@ -186,7 +186,7 @@ namespace GARVAREN.App.ViewModels
                 }
             }
 
-            if (index is ConnectionStatus item1 && item1.DisplayName == "ic_password_manager")
+            if (clickedItem is ConnectionStatus menuItem && menuItem.DisplayName == "ic_password_manager")
             {
                 ShowGetPwmScreen();
             }
@@ -1576,7 +1576,7 @@ namespace GARVAREN.App.ViewModels
         }
         public void RedirectToProtocol()
         {
-            Common.SettingsTabIndex = 1;
+            Common.SettingsTabIndex = (int)SettingsTab.Protocol;
             CustomSelectedOptionsItemIndex = -1;
             var settingsTabIndex = GetSettingsTabIndex();
             CustomSelectedItemIndex = settingsTabIndex;
@@ -1585,7 +1585,7 @@ namespace GARVAREN.App.ViewModels
 
         public void RedirectToSplit()
         {
-            Common.SettingsTabIndex = 2;
+            Common.SettingsTabIndex = (int)SettingsTab.Split;
             CustomSelectedOptionsItemIndex = -1;
             var settingsTabIndex = GetSettingsTabIndex();
             CustomSelectedItemIndex = settingsTabIndex;
@@ -1594,8 +1594,7 @@ namespace GARVAREN.App.ViewModels
 
         private int GetSettingsTabIndex()
         {
-            var firstOrDefault = MainItems.FirstOrDefault(x => x?.GetType() == typeof(SettingsViewModel));
-            return MainItems.IndexOf(firstOrDefault);
+            return MainItems.IndexOf(MainItems.FirstOrDefault(x => x?.GetType() == typeof(SettingsViewModel)));
         }
 
         public void ClearUTC()
