@@ -309,11 +309,11 @@ namespace GARVAREN.App.ViewModels
         {
             get
             {
-                return _IsProtocolViewSelectedar;
+                return _IsProtocolViewSelected;
             }
             set
             {
-                _IsProtocolViewSelectedar = value;
+                _IsProtocolViewSelected = value;
                 NotifyOfPropertyChange(() => IsProtocolViewSelected);
             }
         }
@@ -834,7 +834,7 @@ namespace GARVAREN.App.ViewModels
 
         private bool _IsLanguageViewSelected;
         private bool _isFromWireGuard;
-        private bool _IsProtocolViewSelectedar;
+        private bool _IsProtocolViewSelected;
         private bool _isSplitTunnelingVisible;
         private bool _isRunAtStartUp;
         private bool _isLoading;
@@ -1047,7 +1047,7 @@ namespace GARVAREN.App.ViewModels
                         return;
                     }
                 }
-                var previousText = Common.UserSettings.SelectedProtocol;
+                var previousProtocol = Common.UserSettings.SelectedProtocol;
                 if (value != null)
                 {
                     if (!SettingViewLoad)
@@ -1077,7 +1077,7 @@ namespace GARVAREN.App.ViewModels
                                     Properties.Resources.Warning, false, Properties.Resources.Proceed,
                                     Properties.Resources.Cancel, true, false, false, false, false, false, false) == MessageBoxResult.Cancel)
                                 {
-                                    Common.UserSettings.SelectedProtocol = previousText;
+                                    Common.UserSettings.SelectedProtocol = previousProtocol;
                                     return;
                                 }
                                 SelectedAutoConnectOption = AutoConnectOptions.FirstOrDefault();
@@ -1108,13 +1108,13 @@ namespace GARVAREN.App.ViewModels
                     Common.SaveRecentLocation();
                     NotifyOfPropertyChange(() => SelectedProtocol);
 
-					if (!IsLoadingSettings && value.Name != "Automatic" && value != previousText && AtomModel.IsConnected && !_commonProperties.IsHidePopupsForDeepLinkActions)
+					if (!IsLoadingSettings && value.Name != "Automatic" && value != previousProtocol && AtomModel.IsConnected && !_commonProperties.IsHidePopupsForDeepLinkActions)
 					{
 						var result = MessageBoxExtended.Show(Properties.Resources.ManualProtocolSwitchWarning, Properties.Resources.Warning, MessageBoxButton.YesNo,
 												Properties.Resources.GARVARENAlert, true, Properties.Resources.Reconnect, Properties.Resources.Cancel, true, false, false, false, false, false, false);
 						if (result == MessageBoxResult.Cancel)
 						{
-							Common.UserSettings.SelectedProtocol = previousText;
+							Common.UserSettings.SelectedProtocol = previousProtocol;
 							Common.SaveSettings(true);
 							return;
 						}
