@@ -639,8 +639,8 @@ namespace GARVAREN.App.ViewModels
                     }
                     break;
                 case MessageBoxFor.InActiveUser:
-                    var result1 = MessageBoxExtended.Show(Resources.AccountInActiveMessage, Resources.AccountInActive, MessageBoxButton.OK, Resources.GARVARENAlert, false, Resources.OK, "", true);
-                    if (result1 == MessageBoxResult.OK)
+                    var resultInActive = MessageBoxExtended.Show(Resources.AccountInActiveMessage, Resources.AccountInActive, MessageBoxButton.OK, Resources.GARVARENAlert, false, Resources.OK, "", true);
+                    if (resultInActive == MessageBoxResult.OK)
                     {
                         BrowserHelper.OpenBrowser("", "https://www.provider.example/", true);
                     }
