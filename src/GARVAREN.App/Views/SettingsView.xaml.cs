@@ -37,7 +37,7 @@ namespace GARVAREN.App.Views
             }
             else
             {
-                if (scv.VerticalOffset + e.Delta > (double)0)
+                if (scv.VerticalOffset + e.Delta > 0)
                 {
                     scv.ScrollToVerticalOffset(scv.VerticalOffset - e.Delta);
                 }
