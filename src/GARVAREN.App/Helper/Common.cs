@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
 using System.Windows;
+using AtomSdk;
 using GARVAREN.App.Extension;
 using GARVAREN.App.Models;
 using GARVAREN.App.Properties;
@@ -277,12 +278,12 @@ namespace GARVAREN.Service.Helper
         {
             switch (code)
             {
-                case 5004:
-                case 5005:
+                case (int)VpnErrorCode.UnknownLocation:
+                case (int)VpnErrorCode.NoServerMatchesFilters:
                     return new GeneralError(code, Resources.TryAnotherLocation, Resources.TryAnotherLocationDesc, Action.Navigate, Resources.ChangeLocation);
-                case 5003:
+                case (int)VpnErrorCode.UnknownProtocol:
                     return new GeneralError(code, Resources.UnabletoConnectHeading, Resources.ProtocolNotAvailableMessage, Action.Protocol, Resources.ChangeVPNProtocol);
-                case 5006:
+                case (int)VpnErrorCode.ProtocolNotServed:
                     return new GeneralError(code, Resources.UnabletoConnectHeading, Resources.ProtocolNotAvailableMessage, Action.TryTobeThere, Resources.ChangeVPNProtocol);
                 default:
                     return new GeneralError(code, Resources.UnabletoConnectHeading, Resources.GeneralErrorMessage, Action.TryTobeThere, Resources.ContactSupport)
