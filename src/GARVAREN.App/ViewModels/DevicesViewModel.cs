@@ -154,11 +154,11 @@ namespace GARVAREN.App.ViewModels
             RedirectToBrowser(_devicesModel.URL);
         }
 
-        private void RedirectToBrowser(string authUrl)
+        private void RedirectToBrowser(string url)
         {
             try
             {
-                System.Diagnostics.Process.Start(authUrl);
+                System.Diagnostics.Process.Start(url);
             }
             catch
             {

@@ -319,12 +319,12 @@ namespace GARVAREN.App.ViewModels
             IsSupportViewVisible = false;
         }
 
-        private void RedirectToBrowser(string authUrl)
+        private void RedirectToBrowser(string url)
         {
             try
             {
                 // Open the default web browser with the specified URL
-                System.Diagnostics.Process.Start(authUrl);
+                System.Diagnostics.Process.Start(url);
             }
             catch
             {
