@@ -27,7 +27,7 @@ namespace GARVAREN.App.ViewModels
         protected override void OnActivate()
         {
             base.OnActivate();
-            string fileName = Common.CachedFiles.GetLocalizedFilename("dedicated-ip-addon-details", GARVAREN.Service.Helper.Common.AppLanguageLocale);
+            string fileName = Common.CachedFiles.GetLocalizedFilename("dedicated-ip-addon-details", Common.AppLanguageLocale);
             HtmlContent = CachingService.GetContent(fileName);
         }
 

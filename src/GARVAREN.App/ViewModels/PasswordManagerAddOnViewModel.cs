@@ -30,7 +30,7 @@ namespace GARVAREN.App.ViewModels
         protected override void OnActivate()
         {
             base.OnActivate();
-            string fileName = Common.CachedFiles.GetLocalizedFilename("password-manager-addon-details", GARVAREN.Service.Helper.Common.AppLanguageLocale);
+            string fileName = Common.CachedFiles.GetLocalizedFilename("password-manager-addon-details", Common.AppLanguageLocale);
             HtmlContent = CachingService.GetContent(fileName);
         }
 

@@ -37,7 +37,7 @@ namespace GARVAREN.App.Views
 
         private void PositiveButton_Click(object sender, RoutedEventArgs e)
         {
-            this.MessageBoxExtendedResult = PositiveButton.Content.ToString() == Properties.Resources.Yes.ToString() ? MessageBoxResult.Yes : MessageBoxResult.OK;
+            this.MessageBoxExtendedResult = PositiveButton.Content.ToString() == Properties.Resources.Yes ? MessageBoxResult.Yes : MessageBoxResult.OK;
             this.DialogResult = true;
 
             ProcessStartInfo proc = new ProcessStartInfo();
@@ -66,7 +66,7 @@ namespace GARVAREN.App.Views
 
         private void NegativeButton_Click(object sender, RoutedEventArgs e)
         {
-            this.MessageBoxExtendedResult = NegativeButton.Content.ToString() == Properties.Resources.No.ToString() ? MessageBoxResult.No : MessageBoxResult.Cancel;
+            this.MessageBoxExtendedResult = NegativeButton.Content.ToString() == Properties.Resources.No ? MessageBoxResult.No : MessageBoxResult.Cancel;
             this.DialogResult = false;
 
             BlurEffect blurEffect = new BlurEffect();
