@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
 using System.Windows;
-using AtomSdk;
 using GARVAREN.App.Extension;
 using GARVAREN.App.Models;
 using GARVAREN.App.Properties;
@@ -278,12 +277,12 @@ namespace GARVAREN.Service.Helper
         {
             switch (code)
             {
-                case (int)VpnErrorCode.UnknownLocation:
-                case (int)VpnErrorCode.NoServerMatchesFilters:
+                case 5004:
+                case 5005:
                     return new GeneralError(code, Resources.TryAnotherLocation, Resources.TryAnotherLocationDesc, Action.Navigate, Resources.ChangeLocation);
-                case (int)VpnErrorCode.UnknownProtocol:
+                case 5003:
                     return new GeneralError(code, Resources.UnabletoConnectHeading, Resources.ProtocolNotAvailableMessage, Action.Protocol, Resources.ChangeVPNProtocol);
-                case (int)VpnErrorCode.ProtocolNotServed:
+                case 5006:
                     return new GeneralError(code, Resources.UnabletoConnectHeading, Resources.ProtocolNotAvailableMessage, Action.TryTobeThere, Resources.ChangeVPNProtocol);
                 default:
                     return new GeneralError(code, Resources.UnabletoConnectHeading, Resources.GeneralErrorMessage, Action.TryTobeThere, Resources.ContactSupport)
