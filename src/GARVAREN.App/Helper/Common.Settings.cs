@@ -13,7 +13,7 @@ namespace GARVAREN.Service.Helper
     /// </summary>
     public static partial class Common
     {
-        private const int MaxRecents = 3;
+        internal const int MaxRecents = 3;
 
         /// <summary>
         /// The user's settings, read from disk at first use (defaults when none are saved).

@@ -899,7 +899,7 @@ namespace GARVAREN.App.ViewModels
                                 }
                             }
                         }
-                        AtomModel.LocationsRecent = AtomModel.LocationsRecent?.OrderByDescending(x => x.DateCreated).Take(3).ToList();
+                        AtomModel.LocationsRecent = AtomModel.LocationsRecent?.OrderByDescending(x => x.DateCreated).Take(Common.MaxRecents).ToList();
 
 
                         LocationsRecent = new BindableCollection<LocationModel>(AtomModel.LocationsRecent);
@@ -2411,7 +2411,8 @@ namespace GARVAREN.App.ViewModels
 
         public void Handle(OnUpdateDedicatedIP message)
         {
-            ShowDedicatedIP = ShowDedicatedIP;
+            var _showDedicatedIP = ShowDedicatedIP;
+            ShowDedicatedIP = _showDedicatedIP;
             BindDedicatedIp();
         }
 
