@@ -191,9 +191,9 @@ namespace GARVAREN.App.ViewModels
                             await _events.PublishOnUIThreadAsync(new OnErrorMessage
                             {
                                 IsError = true,
-                                Message = Resources.ElteNiaExpireStickBannerMessage,
-                                Heading = Resources.ElteNiaExpireStickBannerTitle,
-                                ActionButtonText = Resources.ElteNiaExpireStickBannerButtonText,
+                                Message = Resources.GigaNewsExpireStickBannerMessage,
+                                Heading = Resources.GigaNewsExpireStickBannerTitle,
+                                ActionButtonText = Resources.GigaNewsExpireStickBannerButtonText,
                                 BackgroundColor = "#FFD5D5",
                                 ShowCloseButton = true,
                                 ActionButtonUrl = Common.GenerateLink("https://auth.provider.example/realms/provider/protocol/openid-connect/auth?client_id=member-area&scope=openid%20email%20profile&response_type=code&redirect_uri=https%3A%2F%2Fmy.provider.example%2Fapi%2Fauth%2Fcallback%2Fkeycloak&state=r3QbUzszEdB1z0JliV-eFruhkRksu90kMQ2EyTAuxLI&code_challenge=Oa8uswQv0PB1LcnG8S2AyYfh4KdjY4UFv2IQCmAVqVw&code_challenge_method=S256")
